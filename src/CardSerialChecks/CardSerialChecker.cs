@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ErrorHandler.Models;
+using ErrorHandler;
+using Ins.Models;
+using Diagnostics2;
+using Ins.Resources;
+
+namespace CardSerialChecks
+{
+    internal class CardSerialChecker
+    {
+        /// <summary>
+        /// Flags every slot whose serial number is an empty string; assumes serialNoList and
+        /// slotNameList hold at least cardCout entries.
+        /// </summary>
+        public static void CheckSerialNumbers(InitializedCardCollection cardCollection)
+        {
+            var flag = new List<string>();
+            try
+            {
+                for (int i = 0; i < cardCollection.cardCout; i++)
+                {
+                    if(cardCollection.serialNoList[i]=="") flag.Add(cardCollection.slotNameList[i]);
+                }
+                if(flag.Count>0)
+                {
+                    ErrorLog.SendInfo("Dps8.CheckCardSerialNo", string.Format(ErrorMessages.CardSerialNumberNotEmpty(),string.Join(",",flag)));
+                }
+            }
+            catch (SITEException)
+            {
+                throw;
+            }
+            catch (Exception) { throw; }
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ErrorHandler.Models;
+using ErrorHandler;
+using Diagnostics2;
+using DpsCardInitialization;
+using Ins.Resources;
+
+namespace CardValidation
+{
+    internal class CardChecker
+    {
+        #region ResourceParse
+        /// <summary>
+        /// Returns false with a message when the list is empty or any card reports no power; the
+        /// message lists only the slots that failed.
+        /// </summary>
+        public static bool CheckAllCardsPassed(List<int> handleList, out string errorMessage)
+        {
+            errorMessage = "";
+            if (handleList.Count == 0)
+            {
+                errorMessage = "no card to check.";
+                return false;
+            }
+            var flag = true;
+
+            // foundSlot is filled but never read.
+            var foundSlot = new List<string>();
+            var notFoundSlot = new List<string>();
+            Dictionary<string, bool> dic;
+            CardInitializer.GetPowerStatus(handleList, out dic);
+            foreach (var each in dic)
+            {
+                foundSlot.Add(each.Key);
+                if (!each.Value)
+                {
+                    flag = false;
+                    notFoundSlot.Add(each.Key);
+                }
+            }
+            // The message is built only on failure, so errorMessage stays empty when every card
+            // passes.
+            if (!flag)
+            {
+                errorMessage = string.Format(ErrorMessages.CheckCardInitialized(), string.Join(",", notFoundSlot));
+            }
+            return flag;
+        }
+        #endregion
+
+        #region ResourceParse
+        public static void CheckResourceParse()
+        {
+            try
+            {
+                // Logs rather than throws when no card was initialized, so callers keep running
+                // with zero cards.
+                if (CardInitializer.Cards.cardCout == 0)
+                {
+                    ErrorLog.SendInfo("Dps8.ResourceParse", string.Format(ErrorMessages.CardNotExist(), "DPS8", "DPS8"));
+                }
+            }
+            catch (SITEException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ReportStackTrace(ex);
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,252 @@
+using DLepkqLWAutJIEEV5Nu;
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using ChannelMeter;
+using Instrument.Calibration;
+using Device.GainTables;
+using Utilities;
+
+namespace ChannelConversion
+{
+    /// <summary>
+    /// 添加int类型通道解析
+    /// </summary>
+    class SampleConverter
+    {
+        /// <summary>
+        /// 将int类型组包后数值转换为电流
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int ApplyOffsets(double iRange, List<List<int>> cmd, out List<List<int>> outcmd)
+        {
+            outcmd = new List<List<int>>();
+            for (int i = 0; i < cmd.Count; i++)
+            {
+                outcmd.Add(new List<int>());
+                for (int j = 0; j < cmd[i].Count; j++)
+                {
+                    // Adds an offset of iRange divided by the LSB of the current index to each
+                    // count. For example, iRange 0.5 with an LSB of 0.0001 adds 5000 counts.
+                    outcmd[i].Add((int)Math.Round((iRange / CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()]
+                        + cmd[i][j])));
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// 量程字典
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static double GetRangeScale(CalibrationChannel range)
+        {
+            // Throws when the range value lies outside the row for the current index.
+            return CalibrationTables.LimitsByMode[ChannelMeterState.GetCurrentIndex()][(int)range];
+        }
+
+        /// <summary>
+        /// 采样反推数值到电流
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int LookupValues(List<List<int>> Actual,
+            out List<List<double>> I)
+        {
+            I = new List<List<double>>();
+
+            for (int i = 0; i < Actual.Count; i++)
+            {
+                I.Add(new List<double>());
+                for (int j = 0; j < Actual[i].Count; j++)
+                {
+                    double actual = 0.0;
+                    int r = Actual[i][j];
+
+                    // Each raw value is used directly as an index into the limits row, so it must
+                    // lie within that row.
+                    actual = CalibrationTables.LimitsByMode
+                        [ChannelMeterState.GetCurrentIndex()]
+                        [r];
+                    I[i].Add(actual);
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// 采样反推到二进制
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int EncodeSamples(double iRange,
+            List<List<double>> Actual,
+            List<List<int>> range_index,
+            List<List<int>> currentcmd,
+            out List<List<int>> outcmd)
+        {
+            outcmd = new List<List<int>>();
+
+            for (int i = 0; i < Actual.Count; i++)
+            {
+                outcmd.Add(new List<int>());
+                for (int j = 0; j < Actual[i].Count; j++)
+                {
+                    // The command word selects the scale factor. The code is centred at 32768, so
+                    // a product of zero encodes as 32768.
+                    double factor = CalibrationTables.ScaleByRange[currentcmd[i][j]];
+                    int value = (int)Math.Round( iRange * Actual[i][j] * factor /
+                                                CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()] + 32768);
+                    outcmd[i].Add(value);
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// 组包后数值变为有符号的
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static double DecodeRawValue(uint value ,  double range)
+        {
+            // An 18-bit two's-complement field. Values of 2^17 and above are negative, so 0x3FFFF
+            // gives -1 and 0x20000 gives -131072. Dividing by 327680 and multiplying by 2.5 scales
+            // it by the range.
+            value = value & 0x3FFFF;
+            long lamda = value >= Math.Pow(2,17) 
+                ? -(long)(Math.Pow(2, 18) - value) 
+                : value;
+            double res = lamda * 2.5 * range / 327680;                          
+            return res;
+        }
+
+        /// <summary>
+        /// 组包读取RTV实际值
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int ConvertSignedSamples(List<List<int>> Rtv,
+            List<int> range_index,
+            out List<List<double>> U)
+        {
+            U = new List<List<double>>();
+
+            for (int i = 0; i < Rtv.Count; i++)
+            {
+                U.Add(new List<double>());
+                // Bit 3 of the range byte selects one of two secondary gains, so 0x08 picks entry
+                // 1.
+                double range = GainTables2.SecondaryGains[range_index[i] >> 3 & 0x01];
+                for (int j = 0; j < Rtv[i].Count; j++)
+                {
+                    // Masks the caller's list in place, which changes Rtv.
+                    Rtv[i][j] = Rtv[i][j] & 0x3FFFF;
+                    // Unlike DecodeRawValue, this test is strict and adds 1 for negative values. A
+                    // value of 0x3FFFF gives -2, and 2^17 itself stays positive.
+                    var lamda = (Rtv[i][j] & 0x3FFFF) > Math.Pow(2, 17) ? (int)-(Math.Pow(2, 18) - Rtv[i][j] + 1) : Rtv[i][j];
+                    double actual = lamda * 2.5 * range / 327680;
+                    U[i].Add(actual);
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// 由上传原始值按档位计算电流
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static double ComputeCurrent(int raw, int offset, int mode, int rangeIndex, double gain)
+        {
+            // This sentinel is returned when the mode is not 0 to 3.
+            double current = 9.9e+37;
+            CalibrationChannel range;
+            // A range index that does not parse returns 1, which cannot be told apart from a real
+            // current of 1.
+            if (!Enum.TryParse(rangeIndex.ToString(), out range))
+            {
+                return 1;
+            }
+            double scale = GetRangeScale(range);
+            double voltage = DecodeRawValue((uint)raw, gain);
+            // The offset voltage is measured from the mid-scale code of 32768, so an offset of
+            // 32768 gives zero.
+            double offsetVoltage = CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()] * (32768 - offset);
+            switch (mode)
+            {
+                case 0:
+                    // Modes 0 and 1 use the supplied offset, with divisors of 20 and 10. Modes 2
+                    // and 3 use a fixed 0.5125 of full scale, with divisors of 4 and 2.
+                    current = (voltage - offsetVoltage) / (scale * 20d);
+                    break;
+                case 1:
+                    current = (voltage - offsetVoltage) / (scale * 10d);
+                    break;
+                case 2:
+                    current = (voltage - 0.5125 * CalibrationTables.FullScaleByRange[ChannelMeterState.GetCurrentIndex()]) / (4d * scale);
+                    break;
+                case 3:
+                    current = (voltage - 0.5125 * CalibrationTables.FullScaleByRange[ChannelMeterState.GetCurrentIndex()]) / (2d * scale);
+                    break;
+            }
+            return current;
+        }
+
+        /// <summary>
+        /// 原始值转换为温度
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static double ConvertToTemperature(uint value, double range)
+        {
+            // Converts the voltage linearly, with 1.54 V at 25 degrees and 4.7 mV per degree. For
+            // example, 1.587 V gives 35 degrees.
+            return (DecodeRawValue(value, range) - 1.54) / 0.0047 + 25d;
+        }
+
+        /// <summary>
+        /// 组包读取值转换为温度
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int ConvertToTemperatures(List<List<int>> Rtv,
+            List<int> range_index,
+            out List<List<double>> T)
+        {
+            T = new List<List<double>>();
+
+            for (int i = 0; i < Rtv.Count; i++)
+            {
+                T.Add(new List<double>());
+                // The gain comes from bit 3 of each row's range byte, so range_index must have at
+                // least one entry per row.
+                double range = GainTables2.SecondaryGains[range_index[i] >> 3 & 0x01];
+                for (int j = 0; j < Rtv[i].Count; j++)
+                {
+                    double temperature = (DecodeRawValue((uint)Rtv[i][j], range) - 1.54) / 0.0047 + 25d;
+                    T[i].Add(temperature);
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// 读取通道档位
+        /// </summary>
+        /// <returns>The range channel.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int DecodeBitFields( List<List<int>> tixU,
+            out List<List<double>> ranges )
+        {
+            ranges = new List<List<double>>();
+
+            for (int i = 0; i < tixU.Count; i++)
+            {
+                ranges.Add(new List<double>());
+                for (int j = 0; j < tixU[i].Count; j++)
+                {
+                    // Bits 15 to 8 give the integer part. Bits 7 and 6 give quarters, so 0x05C0
+                    // yields 5.75.
+                    int rangeCode = BitExtensions.ExtractBits(tixU[i][j], 15, 8);
+                    double rangeK = (BitExtensions.ExtractBits(tixU[i][j], 7, 0) >> 6 & 0x03) * 0.25;
+                    ranges[i].Add(rangeCode + rangeK);
+                }
+            }
+            return 0;
+        }
+    }
+}

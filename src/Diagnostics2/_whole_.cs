@@ -1,0 +1,367 @@
+using System;
+
+using Teldetra.Tools;
+using System.Data;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Text;
+
+using ErrorHandler.MyServices;
+using System.Diagnostics;
+using ErrorHandler.Models;
+
+namespace Diagnostics2 {
+	using System;
+	using System.Text;
+	/// <summary>
+	/// Static facade over one shared ErrorReporter. Each overload forwards its arguments unchanged,
+	/// so the error code chosen depends only on which overload the caller picks.
+	/// </summary>
+	internal class ErrorLog {
+		/// <summary>
+		/// Created once when the class is first touched and shared by every caller. Initialize does
+		/// no setup of its own.
+		/// </summary>
+		private static ErrorLog.ErrorReporter reporter = new ErrorLog.ErrorReporter();
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void Initialize() {
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportStringPair(string first, string second) {
+			ErrorLog.reporter.ReportStringPair(first, second);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportStringPair(string first, string second, System.Exception ex) {
+			ErrorLog.reporter.ReportStringPair(first, second, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void RaiseFourStrings(string first, string second, string third, string fourth) {
+			ErrorLog.reporter.RaiseFourStrings(first, second, third, fourth);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void RaiseFourStringsWithException(string first, string second, string third, string fourth, System.Exception ex) {
+			ErrorLog.reporter.RaiseFourStringsWithException(first, second, third, fourth, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void RaiseThreeStrings(string first, string second, string third) {
+			ErrorLog.reporter.RaiseThreeStrings(first, second, third);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void RaiseThreeStringsWithException(string first, string second, string third, System.Exception ex) {
+			ErrorLog.reporter.RaiseThreeStringsWithException(first, second, third, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportSingle(string text) {
+			ErrorLog.reporter.ReportSingle(text);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportSingle(string text, System.Exception ex) {
+			ErrorLog.reporter.ReportSingle(text, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportMeasurement(string first, string second, double value, string third, double limit1, double limit2) {
+			ErrorLog.reporter.ReportMeasurement(first, second, value, third, limit1, limit2, (System.Exception)null);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportMeasurement(string first, string second, double value, string third, double limit1, double limit2, System.Exception ex) {
+			ErrorLog.reporter.ReportMeasurement(first, second, value, third, limit1, limit2, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportFourStrings(string first, string second, string third, string fourth) {
+			ErrorLog.reporter.ReportFourStrings(first, second, third, fourth, (System.Exception)null);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportFourStrings(string first, string second, string third, string fourth, System.Exception ex) {
+			ErrorLog.reporter.ReportFourStrings(first, second, third, fourth, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportException() {
+			ErrorLog.reporter.ReportException((System.Exception)null);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportException(System.Exception ex) {
+			ErrorLog.reporter.ReportException(ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportIndexed(string first, int index, string second, string third) {
+			ErrorLog.reporter.ReportIndexed(first, index, second, third, (System.Exception)null);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportIndexed(string first, int index, string second, string third, System.Exception ex) {
+			ErrorLog.reporter.ReportIndexed(first, index, second, third, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void RaiseTwoStrings(string first, string second) {
+			ErrorLog.reporter.RaiseTwoStrings(first, second);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void RaiseTwoStringsWithException(string first, string second, System.Exception ex) {
+			ErrorLog.reporter.RaiseTwoStringsWithException(first, second, ex);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportStackTrace() {
+			// Skipping one frame leaves this method out of the trace, so the trace starts at the
+			// caller. Passing true asks for file and line details where symbols exist.
+			string callstack = new System.Diagnostics.StackTrace(1, true).ToString().Trim();
+			string time = System.DateTime.Now.ToString();
+			ErrorLog.reporter.ReportStackTrace(callstack, time, (System.Exception)null);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void ReportStackTrace(System.Exception ex) {
+			// Same frame skip as the overload above, so the trace starts at the code that caught
+			// the exception.
+			string callstack = new System.Diagnostics.StackTrace(1, true).ToString().Trim();
+			string time = System.DateTime.Now.ToString();
+			ErrorLog.reporter.ReportStackTrace(callstack, time, ex);
+		}
+
+		/// <summary>
+		/// Maps each report shape to a fixed numeric code that ErrorAgent.GetErrorInfo looks up.
+		/// The numbers are keys into that lookup, so changing one changes which entry is used.
+		/// </summary>
+		public class ErrorReporter : ErrorAgent {
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public ErrorReporter() {
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			protected internal void RaiseError(uint errorcode, System.Exception __ex, params object[] args) {
+				// When the looked-up Behavior is 0, the call returns silently. Callers must not
+				// assume every report reaches ErrorService or throws.
+				ErrorInfo info = ErrorAgent.GetErrorInfo(errorcode);
+				if (info.Behavior != 0)
+					ErrorService.ThrowError(info, args, __ex);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			protected internal void RaiseInternalError(uint errorcode, System.Exception __ex, params object[] args) {
+				// Same Behavior gate as RaiseError, but it goes to the internal-error path. Only
+				// the stack-trace reports use this path.
+				ErrorInfo info = ErrorAgent.GetErrorInfo(errorcode);
+				if (info.Behavior != 0)
+					ErrorService.ThrowInternalError(info, args, __ex);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportStringPair(string first, string second) {
+				this.ReportStringPair(first, second, (System.Exception)null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportStringPair(string first, string second, System.Exception ex) {
+				this.RaiseError(3221225479u, ex, first, second);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportSingle(string text) {
+				this.ReportSingle(text, (System.Exception)null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportSingle(string text, System.Exception ex) {
+				this.RaiseError(3221225474u, ex, text);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportMeasurement(string first, string second, double value, string third, double limit1, double limit2) {
+				this.ReportMeasurement(first, second, value, third, limit1, limit2, (System.Exception)null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportMeasurement(string first, string second, double value, string third, double limit1, double limit2, System.Exception ex) {
+				this.RaiseError(3221225475u, ex, first, second, value, third, limit1, limit2);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportFourStrings(string first, string second, string third, string fourth) {
+				this.ReportFourStrings(first, second, third, fourth, (System.Exception)null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportFourStrings(string first, string second, string third, string fourth, System.Exception ex) {
+				this.RaiseError(3221225476u, ex, first, second, third, fourth);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportException() {
+				this.ReportException((System.Exception)null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportException(System.Exception ex) {
+				this.RaiseError(3221225477u, ex);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportIndexed(string first, int index, string second, string third) {
+				this.ReportIndexed(first, index, second, third, (System.Exception)null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportIndexed(string first, int index, string second, string third, System.Exception ex) {
+				// This code is also used by RaiseFourStringsWithException, so both shapes resolve
+				// to the same entry. Here the index is passed as an int inside the argument list,
+				// not as a string.
+				this.RaiseError(3221225478u, ex, first, index, second, third);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportStackTrace(string callstack, string time) {
+				this.ReportStackTrace(callstack, time, (System.Exception)null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public virtual void ReportStackTrace(string callstack, string time, System.Exception ex) {
+				// The argument order is callstack, then time. The entry this code selects receives
+				// them in that order.
+				this.RaiseInternalError(3221225473u, ex, callstack, time);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			internal void RaiseFourStrings(string first, string second, string third, string fourth) {
+				this.RaiseFourStringsWithException(first, second, third, fourth, null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			internal void RaiseFourStringsWithException(string first, string second, string third, string fourth, System.Exception ex) {
+				// Shares its code with ReportIndexed, but the second argument is a string, not an
+				// int.
+				this.RaiseError(3221225478u, ex, first, second, third, fourth);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			internal void RaiseThreeStrings(string first, string second, string third) {
+				this.RaiseThreeStringsWithException(first, second, third, null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			internal void RaiseThreeStringsWithException(string first, string second, string third, System.Exception ex) {
+				this.RaiseError(3221225481u, ex, first, second, third);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			internal void RaiseTwoStrings(string first, string second) {
+				this.RaiseTwoStringsWithException(first, second, null);
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			internal void RaiseTwoStringsWithException(string first, string second, System.Exception ex) {
+				this.RaiseError(3221225483u, ex, first, second);
+			}
+		}
+	}
+}
+namespace Teldetra.Tools {
+	using System;
+	using System.Text;
+	using System.Data;
+	using System.IO;
+	using System.Text.RegularExpressions;
+
+	/// <summary>
+	/// Loads comma-separated text into a caller-supplied DataTable and returns that same table.
+	/// </summary>
+	public class CSVhelper {
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public DataTable csv2dt(string filePath,int col_index,DataTable dt)
+		{
+			// Matches one field at a time. A field is either a double-quoted run in which a
+			// doubled quote stands for a quote, or any run of non-commas. Quoted values keep their
+			// surrounding quotes, and doubled quotes are not collapsed.
+			string pattern = "(?<=^|,)(\"(?:[^\"]|\"\")*\"|[^,]*)";
+			// Encoding.Default is the system ANSI code page, so the file must be saved in that
+			// code page for non-ASCII text to survive.
+			StreamReader streamReader = new StreamReader(filePath, Encoding.Default,false);
+			int k = 0;
+			int count = 0;
+			streamReader.Peek();
+			// Peek returns -1 at end of file, which ends the loop.
+			while (streamReader.Peek() > 0) {
+			count = count + 1;
+			string input = streamReader.ReadLine();
+			// col_index is the zero-based line index of the header row. Lines before it are
+			// skipped. For example, with col_index 2, line 3 becomes the column names and lines 4
+			// onward become rows.
+			if (count >= col_index + 1){
+				if (count == col_index + 1){
+					foreach (Match match in Regex.Matches(input, pattern)){
+						// Column names come straight from the header fields. Duplicate names make
+						// Columns.Add throw, and so do columns already in dt.
+						dt.Columns.Add(match.Value);//添加栏
+					}
+				}
+				else{
+					// Same pattern as the header. A data line with more fields than there are
+					// columns makes row[k] throw, while fewer fields leave the remaining cells at
+					// their defaults.
+					MatchCollection v_roll = Regex.Matches(input, @"(?<=^|,)(""(?:[^""]|"""")*""|[^,]*)");
+					k = 0; 
+					DataRow row = dt.NewRow();
+					foreach (Match v_item in v_roll)
+					{ 
+						row[k] = v_item.Value;
+						k = k + 1; 
+					}
+					dt.Rows.Add(row);
+				}
+			}
+			}
+			return dt;
+		}
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public CSVhelper()
+		{
+		}
+
+	}
+}
+namespace AlarmReporting {
+	using System;
+	using System.Text;
+	/// <summary>
+	/// Static facade that sends every alarm under one fixed code, with the two strings as
+	/// arguments.
+	/// </summary>
+	internal class AlarmLog {
+		private static AlarmLog.AlarmReporter reporter = new AlarmLog.AlarmReporter();
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void RaiseAlarm(string first, string second) {
+			AlarmLog.reporter.ProcessAlarm(3221225482u, first, second);
+		}
+
+		public class AlarmReporter : AlarmAgent {
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			public AlarmReporter() {
+			}
+
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+			protected internal void ProcessAlarm(uint alarmcode, params object[] args) {
+				AlarmInfo info = AlarmAgent.GetAlarmInfo(alarmcode);
+				// When Behavior is 0, the alarm is dropped without notice.
+				if (info.Behavior != 0)
+					AlarmService.SendAlarm(info, args);
+			}
+		}
+	}
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ErrorHandler.Models;
+using ErrorHandler;
+using Diagnostics2;
+using Ins.Resources;
+
+namespace DpsStateChecks
+{
+    /// <summary>
+    /// Reports channels whose sense readings conflict with the requested state; each method logs
+    /// only when at least one channel is flagged, and silently does nothing on an empty dictionary.
+    /// </summary>
+    internal class DpsStateChecker
+    {
+        #region SetHighImpedanceMode
+        public static void ReportHighImpedance(Dictionary<string, int> hsense)
+        {
+            try
+            {
+                var flag = false;
+                var Offline = new List<string>();
+                var msg = new List<string>();
+                foreach (var each in hsense)
+                {
+                    // Only bit 0 of the reading is tested, so any odd value marks the channel as
+                    // offline here.
+                    if ((each.Value & 1) == 1)
+                    {
+                        flag = true;
+                        Offline.Add(each.Key);
+                    }
+                    // Every key is collected, flagged or not, so the message lists the offending
+                    // channels alongside all channels checked.
+                    msg.Add(each.Key);
+                }
+                if (flag) { ErrorLog.SendInfo("Dps8.SetHighImpedanceMode", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
+
+            }
+            catch (SITEException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ReportStackTrace(ex);
+            }
+        }
+        #endregion
+
+        #region Connect
+        public static void ReportConnectFailure(Dictionary<string, int> hsense)
+        {
+            try
+            {
+                var flag = false;
+                var Offline = new List<string>();
+                var msg = new List<string>();
+                foreach (var each in hsense)
+                {
+                    // Here a reading of exactly zero marks a failed connection; any nonzero value
+                    // counts as connected.
+                    if (each.Value == 0)
+                    {
+                        flag = true;
+                        Offline.Add(each.Key);
+                    }
+                    msg.Add(each.Key);
+                }
+                // This reuses the high-impedance conflict message text under the Connect source
+                // name.
+                if (flag) { ErrorLog.SendInfo("Dps8.Connect", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
+
+            }
+            catch (SITEException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ReportStackTrace(ex);
+            }
+        }
+        #endregion
+
+        #region ConnectHighSense
+        public static void ReportHighSenseFailure(Dictionary<string, int> hsense)
+        {
+            try
+            {
+                var flag = false;
+                var Offline = new List<string>();
+                var msg = new List<string>();
+                foreach (var each in hsense)
+                {
+                    // Only a reading of exactly 1 is flagged here, unlike the bit test used for
+                    // high-impedance mode, so 3 is not flagged.
+                    if (each.Value == 1)
+                    {
+                        flag = true;
+                        Offline.Add(each.Key);
+                    }
+                    msg.Add(each.Key);
+                }
+                if (flag) { ErrorLog.SendInfo("Dps8.ConnectHighSense", string.Format(ErrorMessages.ConnectHighSenseFailed(), String.Join(",", Offline), String.Join(",", msg))); }
+
+            }
+            catch (SITEException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ReportStackTrace(ex);
+            }
+        }
+        #endregion
+    }
+}

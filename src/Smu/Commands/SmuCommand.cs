@@ -1,0 +1,77 @@
+namespace Smu.Commands
+{
+    /// <summary>
+    /// Members are implicitly numbered from 0 in declaration order, so new commands belong at the
+    /// end to keep existing values unchanged.
+    /// </summary>
+    internal enum SmuCommand
+    {
+        CalConnect,
+        CalDisconnect,
+        MeterGetResult,
+        Connect,
+        Disconnect,
+        SetCurrentClamp,
+        SetCurrentClampEnable,
+        SetGate,
+        MeterSetMode,
+        MeterSetCurrentRange,
+        SetCurrentRange,
+        SetMode,
+        SetVoltage,
+        TSENSESelect,
+        MeterGetTemperatureByGPO,
+        SetVoltageRange,
+        GetVoltage,
+        GetCurrentRange,
+        GetForceMode,
+        GetMeterMode,
+        GetGate,
+        GetConnected,
+        SMUKelvinOn,
+        SMUKelvinOff,
+        ConnectSMU,
+        DisconnectSMU,
+        DPSCalibrationCalResistor,
+        GrdToDGSOn,
+        GrdToDGSOff,
+        ReadAlarm,
+        ShutDown,
+        DpsBrdCalibrationReload,
+        DpsBrdCalibrationDisable,
+        DpsBrdCalibrationEnable,
+        DpsBrdCalBDRamWrite,
+        DpsBrdCalBDRamRead,
+        DpsBrdEepromWrite,
+        DpsBrdEepromRead,
+        SlavehiZ,
+        SetMasterMode,
+        SetSlaveMode,
+        ReleaseMasterMode,
+        ReleaseSlaveMode,
+        SlaveOn,
+        DPSBoardAlarm,
+        DPSBoardReadAndClearAlarm,
+        MeterGetResultArray,
+        GetCurrentClamp,
+        SenseMode,
+        ForceConnect,
+        ForceDisconnect,
+        Reset,
+        GetAlarmStatus,
+        ClearAlarm,
+        ConnectHighSense,
+        DiagSelect,
+        TemperatureMeterGetResult,
+        GetChannelTriggerLane,
+        GetTriggerLaneAllSample,
+        TriggerReset,
+        SetTriggerSource,
+        GetTriggerMode,
+        GetAllSampleSizeSet,
+        /// <summary>
+        /// Last member, value 63; a command added after it gets 64.
+        /// </summary>
+        GetTriggerResultArray
+    }
+}
