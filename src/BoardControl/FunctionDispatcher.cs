@@ -3,6 +3,7 @@ using CardValidation;
 using ChannelConversion;
 using ChannelMeter;
 using ChannelRegisterSetup;
+using ChannelCalibration;
 using CommandCode;
 using Device.Lookup;
 using Device.Peripherals;
@@ -11,6 +12,7 @@ using DmaAccess;
 using DpsCardInitialization;
 using DpsChannelRegisters;
 using ErrorHandler.Models;
+using GateControl;
 using Ins.Resources;
 using Instrument.Calibration;
 using MeterAcquisition;
@@ -72,7 +74,7 @@ namespace BoardControl
         // still sent to the cards.
         if (!(CardChecker.CheckAllCardsPassed(operateCardHandleIndex, out hSmuLockedBySmuSlotName)))
 	    {
-	        ErrorLog.LogAndDisplayError(function.ToString(), hSmuLockedBySmuSlotName);
+	        ErrorLog.ReportStringPair(function.ToString(), hSmuLockedBySmuSlotName);
 	    }
 
         switch (function)
@@ -268,7 +270,7 @@ namespace BoardControl
               List<List<int>> operateCardSetStatus;
               RegisterBitCodec.ReadRegisterBits(512, out operateCardSetStatus, AccessMode.fpgaBoard1LSB);
               Dictionary<string, int> operateCardSetStatusByChannel;
-              MeterDataLoader.ToChannelDictionary<int>(operateCardSetStatus, out operateCardSetStatusByChannel);
+              MeterDataLoader.MapChannelData<int>(operateCardSetStatus, out operateCardSetStatusByChannel);
               List<List<int>> measureByteChannelNumber = new List<List<int>>();
               DpsChannelRegister.ReadBitRangeValues(2, 8, 5, out measureByteChannelNumber, BoardDevice.AD5560, true);
               // The meter mode is worked out from the mode field read back from the card, not from
@@ -295,15 +297,15 @@ namespace BoardControl
                   List<List<int>> currentRangeRegisterValue;
                   DpsChannelRegister.ReadBitRangeValues(11, 15, 0, out currentRangeRegisterValue, BoardDevice.AD5560, true);
                   Dictionary<string, int> currentRangeRegisterValueByChannel;
-                  MeterDataLoader.ToChannelDictionary<int>(currentRangeRegisterValue, out currentRangeRegisterValueByChannel);
+                  MeterDataLoader.MapChannelData<int>(currentRangeRegisterValue, out currentRangeRegisterValueByChannel);
                   List<List<int>> measureShortRegisterValue;
                   DpsChannelRegister.ReadBitRangeValues(1, 13, 12, out measureShortRegisterValue, BoardDevice.AD5560, true);
                   Dictionary<string, int> measureShortRegisterValueByChannel;
-                  MeterDataLoader.ToChannelDictionary<int>(measureShortRegisterValue, out measureShortRegisterValueByChannel);
+                  MeterDataLoader.MapChannelData<int>(measureShortRegisterValue, out measureShortRegisterValueByChannel);
                   List<List<int>> measureOpenRegisterValue;
                   DpsChannelRegister.ReadBitRangeValues(2, 13, 11, out measureOpenRegisterValue, BoardDevice.AD5560, true);
                   Dictionary<string, int> measureOpenRegisterValueByChannel;
-                  MeterDataLoader.ToChannelDictionary<int>(measureOpenRegisterValue, out measureOpenRegisterValueByChannel);
+                  MeterDataLoader.MapChannelData<int>(measureOpenRegisterValue, out measureOpenRegisterValueByChannel);
                   MeterDataLoader.ConvertSingleResults(operateCardSetStatusByChannel, ChannelMeterState.GetCurrentMode(),
                       out Dictionary<string, double> currentMeasureValue,
                       currentRangeRegisterValueByChannel, measureShortRegisterValueByChannel, measureOpenRegisterValueByChannel);
@@ -325,7 +327,7 @@ namespace BoardControl
                 default:
                   string meterModeMessage = ErrorMessages.MeterModeNotSupport();
                   getResultMode = ChannelMeterState.GetCurrentMode();
-                  ErrorLog.LogAndDisplayError("GetResult", String.Format(meterModeMessage, getResultMode.ToString(), "Voltage,Current,TSENSE"));
+                  ErrorLog.ReportStringPair("GetResult", String.Format(meterModeMessage, getResultMode.ToString(), "Voltage,Current,TSENSE"));
                   break;
               }
 
@@ -389,7 +391,7 @@ namespace BoardControl
               SampleConverter.DecodeBitFields(temperatureReadBack, out returnV);
 
               Dictionary<string, double> averageV;
-              MeterDataLoader.ToChannelDictionary<double>(returnV, out averageV);
+              MeterDataLoader.MapChannelData<double>(returnV, out averageV);
               resultBackFromCard.Clear();
               resultBackFromCard.Add(averageV);
               break;
@@ -458,9 +460,9 @@ namespace BoardControl
           case SmuCommand.GetVoltage:
             {
               DpsChannelRegister.ReadBitRangeValues(11, 15, 0, out List<List<int>> readBackFVconstant, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackFVconstant, out Dictionary<string, int> ForceVoltageConstant);
+              MeterDataLoader.MapChannelData<int>(readBackFVconstant, out Dictionary<string, int> ForceVoltageConstant);
               DpsChannelRegister.ReadBitRangeValues(80, 15, 0, out List<List<int>> readBackSMUData, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackSMUData, out Dictionary<string, int> smuData);
+              MeterDataLoader.MapChannelData<int>(readBackSMUData, out Dictionary<string, int> smuData);
               MeterDataLoader.ComputeFormulaResults(smuData, out Dictionary<string, double> ForceVoltage, ForceVoltageConstant);
 
               resultBackFromCard.Clear();
@@ -471,7 +473,7 @@ namespace BoardControl
           case SmuCommand.GetCurrentRange:
             {
               DpsChannelRegister.ReadBitRangeValues(2, 13, 11, out List<List<int>> readBackFIconstantSetting, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackFIconstantSetting, out Dictionary<string, int> ForceCurrentRange);
+              MeterDataLoader.MapChannelData<int>(readBackFIconstantSetting, out Dictionary<string, int> ForceCurrentRange);
 
               resultBackFromCard.Clear();
               resultBackFromCard.Add(ForceCurrentRange);
@@ -481,7 +483,7 @@ namespace BoardControl
           case SmuCommand.GetForceMode:
             {
               DpsChannelRegister.ReadBitRangeValues(2, 15, 15, out List<List<int>> readBackForceModeSetting, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackForceModeSetting, out Dictionary<string, int> forceMode);
+              MeterDataLoader.MapChannelData<int>(readBackForceModeSetting, out Dictionary<string, int> forceMode);
 
               resultBackFromCard.Clear();
               resultBackFromCard.Add(forceMode);
@@ -491,7 +493,7 @@ namespace BoardControl
           case SmuCommand.GetGate:
             {
               DpsChannelRegister.ReadBitRangeValues(1, 11, 11, out List<List<int>> readBackGateSetting, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackGateSetting, out Dictionary<string, int> forceGate);
+              MeterDataLoader.MapChannelData<int>(readBackGateSetting, out Dictionary<string, int> forceGate);
 
               resultBackFromCard.Clear();
               resultBackFromCard.Add(forceGate);
@@ -503,7 +505,7 @@ namespace BoardControl
               // Meter mode reads bits 7:5. SetMode and MeterGetResult use bits 8:5, so this value
               // leaves out bit 8.
               DpsChannelRegister.ReadBitRangeValues(2, 7, 5, out List<List<int>> readBackMeterModeSetting, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackMeterModeSetting, out Dictionary<string, int> meterMode);
+              MeterDataLoader.MapChannelData<int>(readBackMeterModeSetting, out Dictionary<string, int> meterMode);
 
               resultBackFromCard.Clear();
               resultBackFromCard.Add(meterMode);
@@ -513,11 +515,11 @@ namespace BoardControl
           case SmuCommand.GetConnected:
             {
               DpsChannelRegister.ReadBitRangeValues(3, 8, 8, out List<List<int>> readBackSZSenseSwitch, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackSZSenseSwitch, out Dictionary<string, int> szSenseSwitchValue);
+              MeterDataLoader.MapChannelData<int>(readBackSZSenseSwitch, out Dictionary<string, int> szSenseSwitchValue);
               RegisterBitCodec.ReadRegisterBits(1280, out List<List<int>> readBackDUTSenseSwitch, AccessMode.fpgaBoardDirect);
-              MeterDataLoader.ToChannelDictionary<int>(readBackDUTSenseSwitch, out Dictionary<string, int> dutSenseSwitchValue);
+              MeterDataLoader.MapChannelData<int>(readBackDUTSenseSwitch, out Dictionary<string, int> dutSenseSwitchValue);
               RegisterBitCodec.ReadRegisterBits(1284, out List<List<int>> readBackDUTCALSenseSwitch, AccessMode.fpgaBoardDirect);
-              MeterDataLoader.ToChannelDictionary<int>(readBackDUTCALSenseSwitch, out Dictionary<string, int> dutCalSenseSwitchValue);
+              MeterDataLoader.MapChannelData<int>(readBackDUTCALSenseSwitch, out Dictionary<string, int> dutCalSenseSwitchValue);
               // The DUT switch, DUT calibration switch and sense switch states are packed into a
               // single value per channel.
               MeterDataLoader.PackChannelFlags(dutSenseSwitchValue, dutCalSenseSwitchValue, szSenseSwitchValue, out Dictionary<string, int> connecteResult);
@@ -530,14 +532,14 @@ namespace BoardControl
             {
               // Read current clamp data
               DpsChannelRegister.ReadBitRangeValues(2, 13, 11, out List<List<int>> readBackCurrentRange, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackCurrentRange, out Dictionary<string, int> currentRangeValue);
+              MeterDataLoader.MapChannelData<int>(readBackCurrentRange, out Dictionary<string, int> currentRangeValue);
               DpsChannelRegister.ReadBitRangeValues(1, 13, 12, out List<List<int>> readBackMeasureRange, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackMeasureRange, out Dictionary<string, int> measureRangeValue);
+              MeterDataLoader.MapChannelData<int>(readBackMeasureRange, out Dictionary<string, int> measureRangeValue);
 
               DpsChannelRegister.ReadBitRangeValues(16, 15, 0, out List<List<int>> readBackHiBData, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackHiBData, out Dictionary<string, int> hiBDataValue);
+              MeterDataLoader.MapChannelData<int>(readBackHiBData, out Dictionary<string, int> hiBDataValue);
               DpsChannelRegister.ReadBitRangeValues(13, 15, 0, out List<List<int>> readBackLoBData, BoardDevice.AD5560, true);
-              MeterDataLoader.ToChannelDictionary<int>(readBackLoBData, out Dictionary<string, int> loBDataValue);
+              MeterDataLoader.MapChannelData<int>(readBackLoBData, out Dictionary<string, int> loBDataValue);
               Dictionary<string, double> CurrentClampHiFinal;
               Dictionary<string, double> CurrentClampLoFinal;
               // Both clamp limits are scaled with the same measure and current range readbacks.
@@ -607,7 +609,7 @@ namespace BoardControl
               // The switch sub-register is written 255 and then read back. The readback is kept
               // only in a local and is not returned.
               SubRegisterController.WriteSubRegister(0, 255, BoardDevice.MAXSwitch, false);
-              SubRegisterController.ReadSubRegister(0, out sendResource, BoardDevice.MAXSwitch);
+              SubRegisterController.ReadSubRegisters(0, out sendResource, BoardDevice.MAXSwitch);
               break;
             }
 
@@ -669,7 +671,7 @@ namespace BoardControl
           case SmuCommand.DpsBrdEepromRead:
             {
               List<int> eepromReadBack;
-              SubRegisterController.ReadSubRegister((int)dataIntoCardControlFunction[0], out eepromReadBack, BoardDevice.EEPROM);
+              SubRegisterController.ReadSubRegisters((int)dataIntoCardControlFunction[0], out eepromReadBack, BoardDevice.EEPROM);
               // The EEPROM data is appended without clearing, so earlier entries in the caller's
               // list stay in place.
               resultBackFromCard.Add(eepromReadBack);
@@ -686,7 +688,7 @@ namespace BoardControl
           case SmuCommand.DpsBrdCalBDRamRead:
             {
               List<int> calibrationRamReadBack;
-              SubRegisterController.ReadSubRegister((int)dataIntoCardControlFunction[0], out calibrationRamReadBack, BoardDevice.CalibrationBRAM);
+              SubRegisterController.ReadSubRegisters((int)dataIntoCardControlFunction[0], out calibrationRamReadBack, BoardDevice.CalibrationBRAM);
               resultBackFromCard.Add(calibrationRamReadBack);
               break;
             }
@@ -885,7 +887,7 @@ namespace BoardControl
                   }
                   else if (!(hardwareAverageMultilpe[i] == 0 && OnTime[i] < 539034389))
                   {
-                    ErrorLog.LogAndDisplayError("Dps8.Trigger.GetSampleSize", string.Format("FPGA Hardware average {0} is out of range at slot ", hardwareAverageMultilpe[i]) + CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[i])
+                    ErrorLog.ReportStringPair("Dps8.Trigger.GetSampleSize", string.Format("FPGA Hardware average {0} is out of range at slot ", hardwareAverageMultilpe[i]) + CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[i])
                         + " , " + string.Format("legal range is from 1 to {0}.", 5000));
                   }
                 }
@@ -947,7 +949,7 @@ namespace BoardControl
             }
 
           default:
-            ErrorLog.LogAndDisplayError("Dps8.FunctionDispatch", function.ToString() + " function don't support. Please check this function have added.");
+            ErrorLog.ReportStringPair("Dps8.FunctionDispatch", function.ToString() + " function don't support. Please check this function have added.");
             break;
         }
       }

@@ -26,7 +26,7 @@ namespace CardSerialChecks
                 }
                 if(flag.Count>0)
                 {
-                    ErrorLog.SendInfo("Dps8.CheckCardSerialNo", string.Format(ErrorMessages.CardSerialNumberNotEmpty(),string.Join(",",flag)));
+                    ErrorLog.ReportStringPair("Dps8.CheckCardSerialNo", string.Format(ErrorMessages.CardSerialNumberNotEmpty(),string.Join(",",flag)));
                 }
             }
             catch (SITEException)

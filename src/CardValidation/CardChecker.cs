@@ -59,7 +59,7 @@ namespace CardValidation
                 // with zero cards.
                 if (CardInitializer.Cards.cardCout == 0)
                 {
-                    ErrorLog.SendInfo("Dps8.ResourceParse", string.Format(ErrorMessages.CardNotExist(), "DPS8", "DPS8"));
+                    ErrorLog.ReportStringPair("Dps8.ResourceParse", string.Format(ErrorMessages.CardNotExist(), "DPS8", "DPS8"));
                 }
             }
             catch (SITEException)

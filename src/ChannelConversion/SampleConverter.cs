@@ -1,4 +1,4 @@
-using DLepkqLWAutJIEEV5Nu;
+using ChannelCalibration;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

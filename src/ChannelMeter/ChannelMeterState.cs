@@ -1,4 +1,4 @@
-using DLepkqLWAutJIEEV5Nu;
+using ChannelCalibration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -230,18 +230,18 @@ namespace ChannelMeter
             {
                 if (unsetChannels.Count > 0)
                 {
-                    ErrorLog.bmitEsxA9("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.MeasureOutDisableWhenMeter(), string.Join(",", unsetChannels)));
+                    ErrorLog.ReportStringPair("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.MeasureOutDisableWhenMeter(), string.Join(",", unsetChannels)));
                 }
                 if (unknownChannels.Count > 0)
                 {
-                    ErrorLog.bmitEsxA9("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.MeterModeNotExist(), string.Join(",", unknownChannels), string.Join(",", unknownChannelValue)));
+                    ErrorLog.ReportStringPair("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.MeterModeNotExist(), string.Join(",", unknownChannels), string.Join(",", unknownChannelValue)));
                 }
             }
 
             // No channel had a defined mode, for example when every code was undefined.
             if (modes.Count == 0)
             {
-                ErrorLog.bmitEsxA9("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.IsNullOrEmpty(), "Meter mode"));
+                ErrorLog.ReportStringPair("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.IsNullOrEmpty(), "Meter mode"));
             }
             else if (modes.Count > 1)
             {
@@ -251,7 +251,7 @@ namespace ChannelMeter
                 {
                     outputMessages.Add($"channel '{string.Join(",", mode.Value)}' meter mode is {mode.Key.ToString()}");
                 }
-                ErrorLog.bmitEsxA9("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.NotSupportDiffMeterModeOnce(), string.Join(",", outputMessages)));
+                ErrorLog.ReportStringPair("Dps8.UpdateDPSChannelMeterMode", string.Format(ErrorMessages.NotSupportDiffMeterModeOnce(), string.Join(",", outputMessages)));
             }
             // When the modes differ, the first mode added is kept after logging, so channels are
             // not rejected.

@@ -28,7 +28,7 @@ namespace CurrentClampReporting
                 // An inverted pair is reported but not rejected. Checking continues with the same
                 // values.
                 if (highClampValue < lowClampValue)
-                    Diagnostics2.ErrorLog.ReportError("Dps8.SetCurrentClamp", Teldetra.Resources.ErrorMessages.CurrentClampHighLessThanLow());
+                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", Teldetra.Resources.ErrorMessages.CurrentClampHighLessThanLow());
                 Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
                 foreach (KeyValuePair<string, int> keyValuePair in eachLineInfo)
                 {
@@ -64,7 +64,7 @@ namespace CurrentClampReporting
                     }
                 }
                 if (flag1)
-                    Diagnostics2.ErrorLog.ReportError("Dps8.SetCurrentClamp", str1);
+                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", str1);
                 Dictionary<string, List<string>> exceedHighClampSite = new Dictionary<string, List<string>>();
                 List<string> stringList1 = new List<string>();
                 Dictionary<string, List<string>> exceedLowClampSite = new Dictionary<string, List<string>>();
@@ -174,7 +174,7 @@ namespace CurrentClampReporting
                             }) + System.Environment.NewLine;
                         }
                     }
-                    Diagnostics2.ErrorLog.ReportError("Dps8.SetCurrentClamp", empty);
+                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", empty);
                 }
             }
             catch (SITEException ex)
@@ -250,7 +250,7 @@ namespace CurrentClampReporting
                 }
             }
             else
-                Diagnostics2.ErrorLog.ReportError("Dps8.GetCurrentRangeName", string.Format("Can't find current range name of {0}.", (object)currentValue));
+                Diagnostics2.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format("Can't find current range name of {0}.", (object)currentValue));
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace CurrentClampReporting
                 unit = 1000.0;
             }
             else
-                Diagnostics2.ErrorLog.ReportError("Dps8.GetCurrentRangeName", string.Format(Teldetra.Resources.ErrorMessages.UnSupportedCurrentUnit(), (object)key));
+                Diagnostics2.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format(Teldetra.Resources.ErrorMessages.UnSupportedCurrentUnit(), (object)key));
         }
     }
 }

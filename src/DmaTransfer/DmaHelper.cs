@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Utilities;
 using RegisterAccess;
 using Ins.GtPhy;
+using GtPhyDriver = Ins.GtPhy.GT;
 
 namespace DmaTransfer
 {

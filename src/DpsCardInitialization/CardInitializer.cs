@@ -12,6 +12,8 @@ using ErrorHandler.Models;
 using HardwareAccess;
 using Ins.Models;
 using ohWkPKc1W37JmxZjTe;
+using GtPhyDriver = Ins.GtPhy.GT;
+using ChannelRegisterAccessor = ohWkPKc1W37JmxZjTe.DpsSubRegisterFunction;
 
 namespace DpsCardInitialization
 {
@@ -87,12 +89,13 @@ namespace DpsCardInitialization
                 // The driver fills both arrays and the found count. Each array has MaxSlots (32)
                 // entries, so the count must not exceed 32 or the loop in BuildCardCollection
                 // would index past the end.
-                Teldetra.GtPhy.GtPhyDriver.Initial(driverType, ref baseAddrList, ref handleList, ref ulRealFoundSlots);
+                GtPhyDriver.Initial(driverType, ref baseAddrList, ref handleList, ref ulRealFoundSlots);
                 if (ulRealFoundSlots > 0)
                 {
                     string dpsCardName;
                     BuildCardCollection(baseAddrList, handleList, ulRealFoundSlots,
                         out Cards, out dpsCardName);
+                    VoltageLimits.VoltageRangeLimiter.InitializeLimits(Cards.cardCout, MaxChannel);
                     if (Cards.cardCout > 0)
                     {                        
                         isInitialOk = true;
@@ -633,7 +636,7 @@ namespace DpsCardInitialization
                         {
                             // A missing file is only reported. The card stays in the collection
                             // with isCalFileExistingList false.
-                            ErrorLog.ShowMessage("Dps8.EnableSlotCalibration",
+                            ErrorLog.ReportStringPair("Dps8.EnableSlotCalibration",
                                string.Format(Teldetra.Resources.ErrorMessages.FileNotExist(),
                                calibrationFilePath + serialNo + ".csv"));
                             

@@ -11,6 +11,7 @@ using CardReadiness;
 using Device.Peripherals;
 using Ins.Resources;
 using ohWkPKc1W37JmxZjTe;
+using pwFXGUk85RV5Hnquar = ohWkPKc1W37JmxZjTe.DpsSubRegisterFunction;
 
 
 namespace DpsChannelRegisters
@@ -52,7 +53,7 @@ namespace DpsChannelRegisters
                         {
                             // An empty range is logged through the error log and not thrown; the
                             // base value is still written back below.
-                            ErrorLog.bmitEsxA9("Dps8.DpsChannelSubRegister.Write",
+                            ErrorLog.ReportStringPair("Dps8.DpsChannelSubRegister.Write",
                                 string.Format(ErrorMessages.OutOfRange(), bitNum, "", "bit length", 1, "", 16, ""));
                         }
                         else if (bitNum == 16)
@@ -115,7 +116,7 @@ namespace DpsChannelRegisters
                         int len1 = endBit - startBit + 1;
                         if (len1 < 1)
                         {
-                            ErrorLog.bmitEsxA9("Dps8.DpsChannelSubRegister.Write",
+                            ErrorLog.ReportStringPair("Dps8.DpsChannelSubRegister.Write",
                                 string.Format(ErrorMessages.OutOfRange(), len1, "", "bit length", 1, "", 16, ""));
                         }
                         else if (len1 == 16)
@@ -202,7 +203,7 @@ namespace DpsChannelRegisters
                 if (!FifoWaiter.WaitReadFifoReady(ChannelMeterState.GetHandles()[selcnt], reg, tgroup_no))
                 {
                     ret = false;
-                    chs.Add("Card " + CardInitializer.SlotNameResolver.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[selcnt]) +
+                    chs.Add("Card " + CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[selcnt]) +
                         " check read ready timout.");
                 }
             }

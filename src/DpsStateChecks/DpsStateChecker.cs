@@ -35,7 +35,7 @@ namespace DpsStateChecks
                     // channels alongside all channels checked.
                     msg.Add(each.Key);
                 }
-                if (flag) { ErrorLog.SendInfo("Dps8.SetHighImpedanceMode", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
+                if (flag) { ErrorLog.ReportStringPair("Dps8.SetHighImpedanceMode", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
 
             }
             catch (SITEException)
@@ -70,7 +70,7 @@ namespace DpsStateChecks
                 }
                 // This reuses the high-impedance conflict message text under the Connect source
                 // name.
-                if (flag) { ErrorLog.SendInfo("Dps8.Connect", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
+                if (flag) { ErrorLog.ReportStringPair("Dps8.Connect", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
 
             }
             catch (SITEException)
@@ -103,7 +103,7 @@ namespace DpsStateChecks
                     }
                     msg.Add(each.Key);
                 }
-                if (flag) { ErrorLog.SendInfo("Dps8.ConnectHighSense", string.Format(ErrorMessages.ConnectHighSenseFailed(), String.Join(",", Offline), String.Join(",", msg))); }
+                if (flag) { ErrorLog.ReportStringPair("Dps8.ConnectHighSense", string.Format(ErrorMessages.ConnectHighSenseFailed(), String.Join(",", Offline), String.Join(",", msg))); }
 
             }
             catch (SITEException)

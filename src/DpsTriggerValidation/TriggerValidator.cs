@@ -29,7 +29,7 @@ namespace DpsTriggerValidation
                 RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
                 for (int i = 0; i < listSubChannelList.Count; i++)
                 {
-                    string strInstrName = CardInitializer.SlotNameResolver.FindtheSlotNameByHandle((uint)handleList[i]);
+                    string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
                     for (int j = 0; j < listSubChannelList[i].Count; j++)
                     {
                         string strChaneelName = String.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
@@ -53,7 +53,7 @@ namespace DpsTriggerValidation
                     string strJustForError = String.Join("", listErrorMessageCombine) + " need to set to the disable mode first.";
                     // The error is attributed to the caller's method name, taken from stack frame
                     // 1, not to this checker.
-                    Diagnostics2.ErrorLog.ReportError(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
+                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
                 }
             }
             catch (SITEException)
@@ -86,7 +86,7 @@ namespace DpsTriggerValidation
                     if (((intRegValue >> triggerLaneNumber) & 1) != 0)
                     {
                         bIsConnect = true;
-                        string strInstrName = CardInitializer.SlotNameResolver.FindtheSlotNameByHandle((uint)handleList[i]);
+                        string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
                         List<string> listPins = new List<string>();
                         // Eight channel registers are read, spaced 4 bytes apart starting at 2304.
                         // Each one holds the lane number its channel is assigned to. For example,
@@ -114,7 +114,7 @@ namespace DpsTriggerValidation
                         listChnnelList.Add(String.Format("Channel list {0} asssigned to trigger lane {1}.", String.Join(",", item.Value), item.Key));
                     }
                     string strMessage = string.Format("Trigger lane {0}  must be in the disable state.The corresponding relationship between trigger lane and channel is as follows: {1}", String.Join(",", listSlotAndCh), String.Join(",", listChnnelList));
-                    Diagnostics2.ErrorLog.ReportError(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
+                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
                 }
             }
             catch (SITEException)
@@ -157,7 +157,7 @@ namespace DpsTriggerValidation
                     // Channel names are joined with no separator, while the values are
                     // comma-separated.
                     string strMessage = string.Format("The sample size of the channels are out of range. The legal range is from 1 to {0}. Reference out of range channels and values : channels {1} corresponding sampe values are {2}", TriggerCaptureCountMax, String.Join("", listOutOfRangeChannel), String.Join(",", listOutOfRangeSample));
-                    Diagnostics2.ErrorLog.ReportError("Check DPS Trigger Sample Size", strMessage);
+                    Diagnostics2.ErrorLog.ReportStringPair("Check DPS Trigger Sample Size", strMessage);
                 }
             }
             catch (SITEException)
@@ -195,7 +195,7 @@ namespace DpsTriggerValidation
                     bIsQueueBusy = false;
                     for (int i = 0; i < handleList.Count; i++)
                     {
-                        string strInstrName = CardInitializer.SlotNameResolver.FindtheSlotNameByHandle((uint)handleList[i]);
+                        string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
                         for (int j = 0; j < triggerLaneNumberList[i].Count; j++)
                         {
                             string strChannelName = String.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
@@ -216,7 +216,7 @@ namespace DpsTriggerValidation
                 if (bIsQueueBusy)
                 {
                     string strMessage = String.Join("", listTriggerBusyChannel) + " trigger capture is busy.";
-                    Diagnostics2.ErrorLog.ReportError(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
+                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
                 }
             }
             catch (SITEException)
@@ -239,7 +239,7 @@ namespace DpsTriggerValidation
                 RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
                 for (int i = 0; i < listSubChannelList.Count; i++)
                 {
-                    string strInstrName = CardInitializer.SlotNameResolver.FindtheSlotNameByHandle((uint)handleList[i]);
+                    string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
                     for (int j = 0; j < listSubChannelList[i].Count; j++)
                     {
                         string strChannelName = String.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
@@ -257,7 +257,7 @@ namespace DpsTriggerValidation
                 if (bIsTriggerModeError)
                 {
                     string strJustForError = "Channel " + String.Join("", listErrorMessageCombine) + " get trigger data, but the trigger mode is disable.Please use the Dps.Pins(PinList).HWn() or Dps.Pins(PinList).SW() to select the trigger source and at the same time to enable the Dps8 trigger function.";
-                    Diagnostics2.ErrorLog.ReportError(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
+                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
                 }
             }
             catch (SITEException)
@@ -285,7 +285,7 @@ namespace DpsTriggerValidation
                 List<int> listTriggerCount = new List<int>();
                 for (int i = 0; i < handleList.Count; i++)
                 {
-                    string strInstrName = CardInitializer.SlotNameResolver.FindtheSlotNameByHandle((uint)handleList[i]);
+                    string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
                     for (int j = 0; j < triggerLaneNumberList[i].Count; j++)
                     {
                         string strChannelName = String.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
@@ -304,7 +304,7 @@ namespace DpsTriggerValidation
                 }
                 if (bIsTriggerCountError)
                 {
-                    Diagnostics2.ErrorLog.ReportError("GetResultOfTheTriggerMode", string.Format(ErrorMessages.GetResultSampleSizeOutOfRange(), String.Join(",", listTriggerCount)));
+                    Diagnostics2.ErrorLog.ReportStringPair("GetResultOfTheTriggerMode", string.Format(ErrorMessages.GetResultSampleSizeOutOfRange(), String.Join(",", listTriggerCount)));
                 }
             }
             catch (SITEException)
@@ -365,7 +365,7 @@ namespace DpsTriggerValidation
                     RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1628, out allChannelCapCount, false);
                     for (int i = 0; i < handleList.Count; i++)
                     {
-                        string strInstrName = CardInitializer.SlotNameResolver.FindtheSlotNameByHandle((uint)handleList[i]);
+                        string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
                         for (int j = 0; j < triggerLaneNumberList[i].Count; j++)
                         {
                             string strChannelSlotName = string.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
@@ -411,13 +411,13 @@ namespace DpsTriggerValidation
                 if (bIsCapExceessExpect)
                 {
                     string strMessage = string.Format("Trigger count is out of except trigger count.");
-                    Diagnostics2.ErrorLog.ReportError("WaitForCaptureDone", strMessage);
+                    Diagnostics2.ErrorLog.ReportStringPair("WaitForCaptureDone", strMessage);
                 }
 
                 if (bIsTimeOut)
                 {
                     string strMessage = string.Format("Trigger capture is time out.");
-                    Diagnostics2.ErrorLog.ReportError("WaitForCaptureDone", strMessage);
+                    Diagnostics2.ErrorLog.ReportStringPair("WaitForCaptureDone", strMessage);
                 }
             }
             catch (SITEException)

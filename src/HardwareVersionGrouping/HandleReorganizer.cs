@@ -41,22 +41,22 @@ namespace HardwareVersionGrouping
                 for (int index = 0; index < handleList.Count; index++)
                 {
                     // The card breadcrumb and index for handle.
-                    int indexOfBoardNum = CardInitializer.SlotNameResolver.handleList.IndexOf((uint)handleList[index]);
+                    int indexOfBoardNum = CardInitializer.Cards.handleList.IndexOf((uint)handleList[index]);
 
                     // If the card is not on the list
                     if (indexOfBoardNum == -1)
                     {
-                        ErrorLog.SaveLogText("Dps8.ReorganizeHandleWithHWVersion", $"{handleList[index]}" + " doesn't" +
+                        ErrorLog.ReportStringPair("Dps8.ReorganizeHandleWithHWVersion", $"{handleList[index]}" + " doesn't" +
                         $" exist in the initialize cards. Refer to the initialize card list : " +
-                        $"{ string.Join<uint>(",", CardInitializer.SlotNameResolver.handleList) },and the card slot list : " +
-                        $"{ string.Join(",", CardInitializer.SlotNameResolver.slotNameList) }");
+                        $"{ string.Join<uint>(",", CardInitializer.Cards.handleList) },and the card slot list : " +
+                        $"{ string.Join(",", CardInitializer.Cards.slotNameList) }");
                         // A handle that is not among the initialized cards is logged and skipped,
                         // so it appears in neither output dictionary.
                         continue;
                     }
 
                     // Get the version of the card to a variable
-                    int boardVersion = CardInitializer.SlotNameResolver.intHardwareVersionList[indexOfBoardNum];
+                    int boardVersion = CardInitializer.Cards.intHardwareVersionList[indexOfBoardNum];
 
                     // Insert the variable to the dictionary table
                     if (!outHandleList.ContainsKey(boardVersion))
@@ -103,20 +103,20 @@ namespace HardwareVersionGrouping
             {
                 for (int index = 0; index < handleList.Count; index++)
                 {
-                    int indexOfBoardNum = CardInitializer.SlotNameResolver.handleList.IndexOf((uint)handleList[index]);
+                    int indexOfBoardNum = CardInitializer.Cards.handleList.IndexOf((uint)handleList[index]);
 
                     // An unknown handle is logged and skipped, leaving its pins and values out of
                     // both outputs.
                     if (indexOfBoardNum == -1)
                     {
-                        ErrorLog.SaveLogText("Dps8.ReorganizeHandleWithHWVersion", $"{handleList[index]}" + " doesn't" +
+                        ErrorLog.ReportStringPair("Dps8.ReorganizeHandleWithHWVersion", $"{handleList[index]}" + " doesn't" +
                         $" exist in the initialize cards. Refer to the initialize card list : " +
-                        $"{ string.Join<uint>(",", CardInitializer.SlotNameResolver.handleList) },and the card slot list : " +
-                        $"{ string.Join(",", CardInitializer.SlotNameResolver.slotNameList) }");
+                        $"{ string.Join<uint>(",", CardInitializer.Cards.handleList) },and the card slot list : " +
+                        $"{ string.Join(",", CardInitializer.Cards.slotNameList) }");
                         continue;
                     }
 
-                    int boardVersion = CardInitializer.SlotNameResolver.intHardwareVersionList[indexOfBoardNum];
+                    int boardVersion = CardInitializer.Cards.intHardwareVersionList[indexOfBoardNum];
 
                     // Adding each key to both dictionaries at once keeps every pin entry at the
                     // same position as its value entry.

@@ -281,7 +281,7 @@ namespace MeterAcquisition
                         value = SampleConverter.DecodeRawValue((uint)adcData, adcRange);
                         break;
                     default:
-                        ErrorLog.ReportError(MethodBase.GetCurrentMethod().Name, string.Format("Meter mode '{0:G}' don't support in the trigger mode.", (MeasureChannel)mode));
+                        ErrorLog.ReportStringPair(MethodBase.GetCurrentMethod().Name, string.Format("Meter mode '{0:G}' don't support in the trigger mode.", (MeasureChannel)mode));
                         break;
                 }
                 return value;
@@ -455,7 +455,7 @@ namespace MeterAcquisition
                     // An unsupported mode only logs an error, so that channel is missing from the
                     // result.
                     default:
-                        ErrorLog.ReportError("Dps8.GetChannelNameSingleResult", string.Format(string.Format("The meter mode {0} doesn't support formula.", meterMode)));
+                        ErrorLog.ReportStringPair("Dps8.GetChannelNameSingleResult", string.Format(string.Format("The meter mode {0} doesn't support formula.", meterMode)));
                         break;
                 }
             }

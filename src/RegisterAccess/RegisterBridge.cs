@@ -1,5 +1,6 @@
 using ErrorHandler.Models;
 using Ins.GtPhy;
+using GtPhyDriver = Ins.GtPhy.GT;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,7 +97,7 @@ namespace RegisterAccess
 				// to the register write.
 				if (part2 > 8)
 				{
-					Diagnostics2.ErrorLog.ReportError("Dps8.RegisterToolFunction.WriteDPSRegister", string.Format(Teldetra.Resources.ErrorMessages.OutOfRange(), new object[]
+					Diagnostics2.ErrorLog.ReportStringPair("Dps8.RegisterToolFunction.WriteDPSRegister", string.Format(Teldetra.Resources.ErrorMessages.OutOfRange(), new object[]
 					{
 						part2,
 						"",
@@ -150,7 +151,7 @@ namespace RegisterAccess
 			// Unlike the other methods here, this one has no try/catch, so every exception from
 			// the sub-register read reaches the caller.
 			int num = 0;
-			ohWkPKc1W37JmxZjTe.CardRegisterAccess.ReadSubRegister(handle, channelNo, subRegisterAddress, out num, true);
+			ohWkPKc1W37JmxZjTe.DpsSubRegisterFunction.ReadSubRegister(handle, channelNo, subRegisterAddress, out num, true);
 			registerData = num;
 		}
 

@@ -4,6 +4,7 @@ using System.Linq;
 
 using Ins.Models;
 using Ins.GtPhy;
+using GtPhyDriver = Ins.GtPhy.GT;
 using ChannelMeter;
 using Utilities;
 using Diagnostics2;

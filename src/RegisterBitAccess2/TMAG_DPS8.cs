@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using ErrorHandler;
 using Ins.GtPhy;
+using GtPhyDriver = Ins.GtPhy.GT;
 using ErrorHandler.Models;
 using TargetDefinitions;
 using Device.Peripherals;
@@ -186,7 +187,7 @@ namespace SubRegisterAccess
                         // The writable check runs only when btoggle is set; a time-out is logged
                         // and the write still goes ahead.
                         if (btoggle && FifoWaiter.WaitWriteDataReady((uint)ChannelMeterState.GetHandles()[m], regType, 200) != 0)
-                        { ErrorLog.WriteError("Dps8.WriteSubRegister", string.Format(ErrorMessages.TimeOut(), regType.ToString(), "check writeable")); }
+                        { ErrorLog.ReportStringPair("Dps8.WriteSubRegister", string.Format(ErrorMessages.TimeOut(), regType.ToString(), "check writeable")); }
 
 
                         List<uint> list = new List<uint>();
@@ -277,13 +278,13 @@ namespace SubRegisterAccess
                 else if (regType == BoardDevice.MAXSwitch)
                 { offset.Add(0x420u); }
                 else
-                { ErrorLog.WriteError("Dps8.DpsBrdSubRegister.ReadSubRegister", String.Format(ErrorMessages.EnumFunctionNotSupport(), regType)); }
+                { ErrorLog.ReportStringPair("Dps8.DpsBrdSubRegister.ReadSubRegister", String.Format(ErrorMessages.EnumFunctionNotSupport(), regType)); }
                 uint[] length = new uint[1] { 1 };
                 GtPhyDriver.RegisterWrite(hindexlist, (uint)hindexlist.Length, offset.ToArray(), length, writedata);
                 // A time-out is logged but the result register is still read.
                 if (!FifoWaiter.WaitReadFifoReady(hindex, regType, 1000))
                 {
-                    ErrorLog.WriteError("Dps8.DpsBrdSubRegister.ReadSubRegister", string.Format(ErrorMessages.TimeOut(), regType, "readable check"));
+                    ErrorLog.ReportStringPair("Dps8.DpsBrdSubRegister.ReadSubRegister", string.Format(ErrorMessages.TimeOut(), regType, "readable check"));
                 }
                 list = new List<uint>();
                 list.Add((uint)0);

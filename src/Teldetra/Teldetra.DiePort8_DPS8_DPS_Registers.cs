@@ -55,16 +55,16 @@ namespace Teldetra
 			switch (mode)
 			{
 				case 0:
-					Dps.Dps.Channels(channelList).Mode.FVMI();
+					Dps.Dps.Channels(channelList).Mode.ForceVoltageMeasureCurrent();
 					return;
 				case 1:
-					Dps.Dps.Channels(channelList).Mode.FVMV();
+					Dps.Dps.Channels(channelList).Mode.ForceVoltageMeasureVoltage();
 					return;
 				case 2:
 					Dps.Dps.Channels(channelList).Mode.HighImpedance();
 					return;
 				default:
-					Diagnostics2.ErrorLog.ReportError("Dps8.SetMode", string.Format(Resources.ErrorMessages.ModeNotExist(), mode));
+					Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetMode", string.Format(Resources.ErrorMessages.ModeNotExist(), mode));
 					return;
 			}
 		}
@@ -95,7 +95,7 @@ namespace Teldetra
 					Dps.Dps.Channels(channelList).Gate.On();
 					return;
 				default:
-					Diagnostics2.ErrorLog.ReportError("Dps8.SetGate", "Gate code " + gateStatus + " don't support. Refer to support gate status and gate code relative : 0 - Gate.Off, 1 - Gate.On");
+					Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetGate", "Gate code " + gateStatus + " don't support. Refer to support gate status and gate code relative : 0 - Gate.Off, 1 - Gate.On");
 					return;
 			}
 		}

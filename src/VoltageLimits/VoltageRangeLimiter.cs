@@ -80,7 +80,7 @@ namespace VoltageLimits
                         // ErrorMessageShow is built but not passed to the log call below.
                         ErrorMessageShow.Add(string.Format("the channel {0} legal range is {1}", string.Join(",", item.Value), item.Key));
                     }
-                    ErrorLog.SendInfo("Dps8.SetVoltage", string.Format(ErrorMessages.OutOfVoltageRange(), voltage, "V",string.Join(",", dicMessageShow)));
+                    ErrorLog.ReportStringPair("Dps8.SetVoltage", string.Format(ErrorMessages.OutOfVoltageRange(), voltage, "V",string.Join(",", dicMessageShow)));
                 }
             }
             catch (SITEException)
@@ -104,7 +104,7 @@ namespace VoltageLimits
                 // still throw and be caught as a stack trace.
                 if (UpperLimits == null || UpperLimits.Count == 0)
                 {
-                    ErrorLog.SendInfo("Dps8.SetLimit", "Voltage range limit array is null. Please make sure the DPS8 card have been initialized.");
+                    ErrorLog.ReportStringPair("Dps8.SetLimit", "Voltage range limit array is null. Please make sure the DPS8 card have been initialized.");
                 }
                 for (int i = 0; i < CardInitializer.Cards.cardCout; i++)
                 {

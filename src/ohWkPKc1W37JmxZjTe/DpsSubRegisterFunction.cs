@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Ins.GtPhy;
+using GtPhyDriver = Ins.GtPhy.GT;
 using Ins.Resources;
 using RegisterAddressing;
 using TargetDefinitions;
@@ -97,7 +98,7 @@ namespace ohWkPKc1W37JmxZjTe
                     // A successful read masks to 0..0xFFFF, so -1 lets callers tell a timeout
                     // apart from any register value.
                     readBytes = -1;
-                    ErrorLog.SaveLogText("Dps8.DpsSubRegisterFunction.ReadRegister",
+                    ErrorLog.ReportStringPair("Dps8.DpsSubRegisterFunction.ReadRegister",
                         string.Format(ErrorMessages.TimeOut(), "DPS", "read"));
                 }
             }

@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Ins.ChannelParse;
+using Teldetra.ChannelParse;
 using Ins.ChannelParse.ParameterCheck;
 using Teldetra.Constants;
 using Teldetra.Calibration;
-using Ins.Models;
+using Teldetra.Models;
 using Teldetra.Dps;
 using System.Runtime.CompilerServices;
 using BoardControl;

@@ -9,8 +9,8 @@ using ChannelMeter;
 using Diagnostics2;
 using DpsCardInitialization;
 using ErrorHandler.Models;
-using Ins.ChannelParse;
-using Ins.Models;
+using Teldetra.ChannelParse;
+using Teldetra.Models;
 using LogManagement;
 using Smu.Commands;
 using Utilities;
@@ -217,7 +217,7 @@ namespace Teldetra.DPSSafety
                 // channel.
                 List<List<int>> alarmList = (List<List<int>>)rtnValue[0];
                 List<string> alarmInfo = new List<string>();
-                for (int i = 0; i < rtnValue.Count; ++i)
+                for (int i = 0; i < alarmList.Count; ++i)
                 {
                     string SlotName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)m_ChnProp.HandleList[i]);
                     List<int> reves = alarmList[i];
@@ -242,6 +242,7 @@ namespace Teldetra.DPSSafety
                 // without alarms, and false only after a non-site exception. Callers must read
                 // AlarmFlag to see whether an alarm occurred.
                 AlarmFlag = isAlarm;
+                temperatureReport = string.Join("\n", alarmInfo);
                 if (!isAlarm)
                 {
                     return true;

@@ -4,6 +4,7 @@ using Teldetra.Constants;
 using Teldetra.Dps;
 using Ins.ChannelParse.ParameterCheck;
 using Ins.GtPhy;
+using GtPhyDriver = Ins.GtPhy.GT;
 using System.Runtime.CompilerServices;
 using ErrorHandler.Models;
 using Diagnostics2;

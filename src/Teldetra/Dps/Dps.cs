@@ -807,14 +807,14 @@ namespace Teldetra.Dps
                 // ShowError itself throws.
                 if (((readSize + offset) <= 0) | ((readSize + offset) > 262144))
                 {
-                    Diagnostics2.ErrorLog.ShowError("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
                         readSize + offset, "", "sample", 1, "", 262143, ""));
                 }
                 // Checked separately because a positive span can still hide a non-positive
                 // readSize, for example readSize -10 with offset 100.
                 if (readSize <= 0)
                 {
-                    Diagnostics2.ErrorLog.ShowError("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
                         readSize, "", "read size", 1, "", 262143, ""));
                 }
 

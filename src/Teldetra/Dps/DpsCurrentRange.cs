@@ -68,7 +68,7 @@ namespace Teldetra.Dps
             else
             {
                 // Reached when the magnitude is above 1 A, or when the input is NaN.
-                ErrorLog.META_CODE_FailPrompt("Dps8.SetCurrentRange", string.Format(ErrorMessages.OutOfRange(), temp, "", "CurrentRange", -1d, "A", 1d, "A"));
+                ErrorLog.RaiseTwoStrings("Dps8.SetCurrentRange", string.Format(ErrorMessages.OutOfRange(), temp, "", "CurrentRange", -1d, "A", 1d, "A"));
             }
         }
 

@@ -1,6 +1,5 @@
 using Teldetra.ChannelParse;
 using Teldetra.Models;
-using Teldetra.DriverSupportUtilities;
 using System.Runtime.CompilerServices;
 using ErrorHandler.Models;
 using Teldetra.Dps;

@@ -5,7 +5,6 @@ namespace Teldetra.DpsDiag
     using ErrorHandler.Models;
     using Teldetra.ChannelParse;
     using Teldetra.Dps;
-    using Teldetra.DriverSupportUtilities;
     using Teldetra.Models;
     using System;
     using System.Collections;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Teldetra.ChannelParse;
 using Teldetra.Models;
-using Teldetra.DriverSupportUtilities;
 using System.Runtime.CompilerServices;
 using ErrorHandler.Models;
 using DpsCardInitialization;

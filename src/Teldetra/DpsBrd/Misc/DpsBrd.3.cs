@@ -5,8 +5,6 @@ namespace Teldetra.DpsBrd.Misc
     using ErrorHandler.Models;
     using Teldetra.ChannelParse;
     using Teldetra.Dps;
-    using Teldetra.DriverSupportUtilities;
-    using Teldetra.DriverSupportUtilities.Models;
     using Teldetra.Models;
     using System;
     using System.Collections;

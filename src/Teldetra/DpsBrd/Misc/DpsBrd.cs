@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using Teldetra.ChannelParse;
 using Teldetra.Models;
-using Teldetra.DriverSupportUtilities;
 using System.Runtime.CompilerServices;
 using ErrorHandler.Models;
-using Teldetra.DriverSupportUtilities.Models;
 using DpsCardInitialization;
 
 namespace Teldetra.DpsBrd.Misc
@@ -51,7 +49,7 @@ namespace Teldetra.DpsBrd.Misc
                 // continues depends on CreateErrorMessage, which may throw.
                 if (serialNo.Contains(","))
                 {
-                    Diagnostics2.ErrorLog.CreateErrorMessage("DpsBrd.SerialNo", string.Format(Teldetra.Resources.ErrorMessages.JustSupportOneSerialNo(), serialNo));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("DpsBrd.SerialNo", string.Format(Teldetra.Resources.ErrorMessages.JustSupportOneSerialNo(), serialNo));
                 }
 
                 string strErrMsg = "";

@@ -84,7 +84,7 @@ namespace Teldetra.DpsBrd.Misc
 
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.ShowMessage("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters SN"));
+                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters SN"));
                 }
 
                 // Only the first serial number picks the file. When the list is empty the message
@@ -93,7 +93,7 @@ namespace Teldetra.DpsBrd.Misc
                 string filePath = calDirectory + DpsBrd.ChannelProperties.SerialNoList[0] + ".csv";
                 if (File.Exists(filePath) == false)
                 {
-                    Diagnostics2.ErrorLog.ShowMessage("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + filePath));
+                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + filePath));
                     return;
                 }
 

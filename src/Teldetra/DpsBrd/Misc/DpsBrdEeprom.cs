@@ -86,14 +86,14 @@ namespace Teldetra.DpsBrd.Misc
                 }
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameter board's SN"));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameter board's SN"));
                 }
                 // Only the first serial number selects the CSV file, yet the data is written to
                 // every slot in the list.
                 string calfile = calDirectory + DpsBrd.ChannelProperties.SerialNoList[0] + ".csv"; 
                 if (File.Exists(calfile) != true)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + calfile));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + calfile));
                 }
 
                 // The CSV is read with an argument of 4, and each row gives a channel, a page and
@@ -294,16 +294,16 @@ namespace Teldetra.DpsBrd.Misc
                 // card would end up with the same serial.
                 if (DpsBrd.ChannelProperties.CardCount > 1)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteSerialNumber", string.Format(ErrorMessages.JustSupportOneCart(), "write serial number", DpsBrd.ChannelProperties.CardCount));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.JustSupportOneCart(), "write serial number", DpsBrd.ChannelProperties.CardCount));
                 }
                 int eepromSerialNoLength = 16;
                 if (serialNo.Length > eepromSerialNoLength)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteSerialNumber", string.Format(ErrorMessages.StringLengthOutOfRange(), "serial number", serialNo, serialNo.Length, 1, eepromSerialNoLength));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.StringLengthOutOfRange(), "serial number", serialNo, serialNo.Length, 1, eepromSerialNoLength));
                 }
                 if (eepromSerialNoLength % 2 != 0)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteSerialNumber", string.Format(ErrorMessages.SerialNoReserveSpaceNotEven(), eepromSerialNoLength));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.SerialNoReserveSpaceNotEven(), eepromSerialNoLength));
                 }
 
                 byte[] serialToWrite = Encoding.ASCII.GetBytes(serialNo);
@@ -352,7 +352,7 @@ namespace Teldetra.DpsBrd.Misc
                 }
                 if (cannotfind)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteSerialNumber", "can't find the write serial card's slot name " + string.Join(",", cannotfindlist) + " in intialized card collection. Refer to the initialized card slot : " + string.Join(",", CardInitializer.Cards.slotNameList));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", "can't find the write serial card's slot name " + string.Join(",", cannotfindlist) + " in intialized card collection. Refer to the initialized card slot : " + string.Join(",", CardInitializer.Cards.slotNameList));
                 }
             }
             catch (SITEException)
@@ -377,7 +377,7 @@ namespace Teldetra.DpsBrd.Misc
             {
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
                 }
 
                 
@@ -491,7 +491,7 @@ namespace Teldetra.DpsBrd.Misc
             {
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
                     // This return only happens if Critical itself does not throw.
                     return;
                 }
@@ -561,11 +561,11 @@ namespace Teldetra.DpsBrd.Misc
                 // byte, so the check also bounds the byte count.
                 if (name.Length > allBlanckSize)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.StringLengthOutOfRange(), "string", name, name.Length, 1, allBlanckSize));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.StringLengthOutOfRange(), "string", name, name.Length, 1, allBlanckSize));
                 }
                 if (allBlanckSize % 2 != 0)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.WriteStringToEepromSpaceNotEven(), allBlanckSize));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.WriteStringToEepromSpaceNotEven(), allBlanckSize));
                 }
                 
                 byte[] nameToWrite = Encoding.ASCII.GetBytes(name);
@@ -725,7 +725,7 @@ namespace Teldetra.DpsBrd.Misc
             {
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.Critical("Dps8.ClearCalMisc", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.ClearCalMisc", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
                 }
 
 

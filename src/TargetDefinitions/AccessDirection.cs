@@ -1,0 +1,8 @@
+namespace TargetDefinitions
+{
+    internal enum AccessDirection
+    {
+        Write = 0,
+        Read = 1
+    }
+}
