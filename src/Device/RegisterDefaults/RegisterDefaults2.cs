@@ -9,11 +9,11 @@ namespace Device.RegisterDefaults
     internal static class RegisterDefaults2
     {
         /// <summary>
-        /// Power on: buffer power, DPS enable, then the power enable of all eight channels.
+        /// Power on: the DPS enable, then the power enable of all eight channels.
         /// </summary>
         internal static readonly Dictionary<uint, int> ResetValues = new Dictionary<uint, int>
         {
-            { 0x534, 0x01 }, { 0x524, 0x01 }, { 0x508, 0xFF }
+            { 0x524, 0x01 }, { 0x508, 0xFF }
         };
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace Device.RegisterDefaults
         /// </summary>
         internal static readonly Dictionary<uint, int> ClearedValues = new Dictionary<uint, int>
         {
-            { 0x508, 0x00 }, { 0x524, 0x00 }, { 0x534, 0x00 }
+            { 0x508, 0x00 }, { 0x524, 0x00 }
         };
 
         /// <summary>

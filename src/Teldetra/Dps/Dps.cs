@@ -38,6 +38,9 @@ namespace Teldetra.Dps
             {
                 //Check if function is allowed to execute.
                 this.eXEC_Merge2_validate(2);
+                // Master mode and its release zero the force DAC through the calibration tables,
+                // so a model index must be set; the zero code is the same for every version.
+                ChannelMeter.ChannelMeterState.SetCurrentIndex(DpsCardInitialization.CardInitializer.Cards.GetHardwareIDBySlotName(DpsCardContext.SlotNameList.FirstOrDefault()));
 
                 //Declaration(s)****************************************************
                 ArrayList arrLst1 = new ArrayList();
@@ -90,6 +93,7 @@ namespace Teldetra.Dps
                     (Smu.Commands.SmuCommand.SetSlaveMode),
                     arrLst1, ref arrLst2,
                     false);
+                ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
             }
             catch (SITEException)
             {
@@ -115,6 +119,8 @@ namespace Teldetra.Dps
             {
                 //Check if function is allowed to execute.
                 this.eXEC_Merge2_validate(4);
+                // The model index is set as in Merge2.
+                ChannelMeter.ChannelMeterState.SetCurrentIndex(DpsCardInitialization.CardInitializer.Cards.GetHardwareIDBySlotName(DpsCardContext.SlotNameList.FirstOrDefault()));
 
                 //Declaration(s)****************************************************
                 ArrayList arrLst1 = new ArrayList();
@@ -171,6 +177,7 @@ namespace Teldetra.Dps
                     (Smu.Commands.SmuCommand.SlaveOn),
                     arrLst1, ref arrLst2,
                     false);
+                ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
             }
             catch (SITEException)
             {
@@ -197,6 +204,8 @@ namespace Teldetra.Dps
                 ArrayList arrLst1 = new ArrayList();
                 ArrayList arrLst2 = new ArrayList();
                 //******************************************************************
+                // The model index is set as in Merge2.
+                ChannelMeter.ChannelMeterState.SetCurrentIndex(DpsCardInitialization.CardInitializer.Cards.GetHardwareIDBySlotName(DpsCardContext.SlotNameList.FirstOrDefault()));
 
                 //Merge disable functionality..
                 if (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2MasterChannelList != null && DpsCardInitialization.CardInitializer.ChannelProperties.Merge2MasterChannelList.Count > 0)
@@ -257,6 +266,7 @@ namespace Teldetra.Dps
                         arrLst1, ref arrLst2,
                         false);
                 }
+                ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
             }
             catch (SITEException)
             {
