@@ -378,8 +378,10 @@ namespace BoardControl
               DpsChannelRegister.ReadBitRangeValues(2, 11, 11, out List<List<int>> temperaturebyteRead, BoardDevice.AD5560, true);
               //Clear GPO temp flag
               DpsChannelRegister.WriteBitRangeParallel(3, 11, 11, 0, true, 0, BoardDevice.AD5560, true);
+              // DpsChannelMeter reads the flags by channel name.
+              MeterDataLoader.MapChannelData<double>(temperaturebyteRead.Select(flags => flags.Select(flag => (double)flag).ToList()).ToList(), out Dictionary<string, double> temperatureByChannel);
               resultBackFromCard.Clear();
-              resultBackFromCard.Add(temperaturebyteRead);
+              resultBackFromCard.Add(temperatureByChannel);
               break;
             }
 
