@@ -29,6 +29,8 @@ namespace Dps8.Tests
             Environment.SetEnvironmentVariable("DPS8_SIM_HWVER", hardwareVersion.ToString());
             Environment.SetEnvironmentVariable("DPS8_CALDATA_DIR", null);
             GT.Close();
+            // The gang tables outlive Init, as in a tester process that never restarts.
+            DpsCardInitialization.CardInitializer.ChannelProperties = new Ins.Models.MergerChannelProperties();
             Console.SetError(log);
             Assert.Equal(0, DPSInit.Init());
             log.GetStringBuilder().Clear();
