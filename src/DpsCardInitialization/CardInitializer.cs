@@ -544,7 +544,7 @@ namespace DpsCardInitialization
         internal static void LoadCalibrationData()
         {
             // The path is used only to build the missing-file message below.
-            string calibrationFilePath = "C:\\SITE\\bin\\CalData\\";
+            string calibrationFilePath = Teldetra.Constants.CalibrationOffset.Folder;
 
             try
             {
