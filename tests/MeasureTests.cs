@@ -82,8 +82,9 @@ namespace Dps8.Tests
             SetFpga(0, 0x904, 1);
             SetFpga(0, 0x600, 0x3);
             SetFpga(0, 0x60C, 0x3);
-            SetFpga(0, 0x65C, 2);
-            SetFpga(0, 0x660, 2);
+            SetFpga(0, 0x230, 2);
+            SetFpga(0, 0x65C, 4);
+            SetFpga(0, 0x660, 4);
             uint Sample(int code) => 0x02000000u | (uint)code;
             VerifyCode.DMAWrite(Handle(0), 0, new uint[16].Select((word, i) => i % 8 == 0 ? Sample(1000 * (i / 8 + 1)) : 0).ToList());
             VerifyCode.DMAWrite(Handle(0), 1 << 23, new uint[16].Select((word, i) => i % 8 == 1 ? Sample(0x3FFFF - i) : 0).ToList());
@@ -106,6 +107,14 @@ namespace Dps8.Tests
             SetFpga(0, 0x600, 1);
             Dps.Channels("4").GetResult(out results, 1, 0, 0.001);
             Assert.Contains("trigger capture is busy", Log);
+
+            SetFpga(0, 0x230, 5001);
+            Dps.Channels("3").GetResult(out results, 1, 0, 0.001);
+            Assert.Contains("FPGA Hardware average 5001 is out of range at slot 1.5", Log);
+
+            DpsTriggerValidation.TriggerValidator.CheckSampleCountLimit(new List<int> { Handle(0) }, new List<List<int>> { new List<int> { 0, 1 } },
+                new Dictionary<string, string>(), new List<List<int>> { new List<int> { 262144, 262145 } });
+            Assert.Contains("Trigger sample count 262145 is out of range.", Log);
 
             Assert.Throws<SITEException>(() => Dps.Channels("3").GetResult(out results, 0));
             Assert.Throws<SITEException>(() => Dps.Channels("3").GetResult(out results, 262000, 145));
