@@ -6,6 +6,7 @@ using RegisterTool;
 using Teldetra.Calibration;
 using Teldetra.Dps;
 using Teldetra.DPSSafety;
+using Utilities;
 using Xunit;
 
 namespace Dps8.Tests
@@ -29,9 +30,9 @@ namespace Dps8.Tests
         public void SysFsConnectsThroughTheCalibrationBitOfTheSelectedChannels()
         {
             DpsCalibration.Channels("2").ConnectSysFS();
-            Assert.Equal(new[] { 0, 1, 0 }, Enumerable.Range(0, 3).Select(channel => Bits(Ad5560(0, channel, 3), 15, 15)));
+            Assert.Equal(new[] { 0, 1, 0 }, Enumerable.Range(0, 3).Select(channel => Ad5560(0, channel, 3).ExtractBits(15, 15)));
             DpsCalibration.Channels("2").DisconnectSysFS();
-            Assert.Equal(0, Bits(Ad5560(0, 1, 3), 15, 15));
+            Assert.Equal(0, Ad5560(0, 1, 3).ExtractBits(15, 15));
         }
 
         [Fact]

@@ -64,8 +64,6 @@ namespace Dps8.Tests
 
         protected static void SetAd5560(int card, int channel, int register, int value) => VerifyCode.WriteDPSRegister(Handle(card), channel, register, value);
 
-        protected static int Bits(int value, int high, int low) => (value >> low) & ((1 << (high - low + 1)) - 1);
-
         /// <summary>
         /// Sets the sense status bits (open sense 12/13, Kelvin 10/11, clamp 9, temperature 15)
         /// of the alarm register 0x43 of these channels to "no alarm".

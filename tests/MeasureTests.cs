@@ -7,6 +7,7 @@ using Teldetra;
 using Teldetra.Dps;
 using Teldetra.DpsBehaviors;
 using Teldetra.DpsDiag;
+using Utilities;
 using Xunit;
 
 namespace Dps8.Tests
@@ -163,8 +164,8 @@ namespace Dps8.Tests
 
         private static void AssertModeRestored()
         {
-            Assert.Equal(0xA, Bits(Ad5560(0, 0, 2), 8, 5));
-            Assert.Equal(0xA, Bits(Ad5560(1, 7, 2), 8, 5));
+            Assert.Equal(0xA, Ad5560(0, 0, 2).ExtractBits(8, 5));
+            Assert.Equal(0xA, Ad5560(1, 7, 2).ExtractBits(8, 5));
         }
 
         [Fact]
@@ -174,7 +175,7 @@ namespace Dps8.Tests
             DpsDiag.Channels("1").GetTemperature(out temperatures);
             Assert.Equal(24, temperatures["1.5:0"].Count);
             Assert.Equal((2.5 - 1.54) / 0.0047 + 25, temperatures["1.5:0"]["CoolBlock_p25mA"], 9);
-            Assert.Equal(31, Bits(Ad5560(0, 0, 7), 11, 7));
+            Assert.Equal(31, Ad5560(0, 0, 7).ExtractBits(11, 7));
             AssertModeRestored();
         }
 
@@ -195,7 +196,7 @@ namespace Dps8.Tests
             DpsDiag.Channels("1").GetDiagA(out values);
             Assert.Equal(12, values["1.5:0"].Count);
             Assert.Equal(2.5, values["1.5:0"]["MeasureBlock_MV"]);
-            Assert.Equal(15, Bits(Ad5560(0, 0, 7), 15, 12));
+            Assert.Equal(15, Ad5560(0, 0, 7).ExtractBits(15, 12));
             AssertModeRestored();
         }
 

@@ -5,6 +5,7 @@ using Teldetra;
 using Teldetra.Dps;
 using Teldetra.DpsBehaviors;
 using VoltageLimits;
+using Utilities;
 using Xunit;
 
 namespace Dps8.Tests
@@ -24,7 +25,7 @@ namespace Dps8.Tests
             Assert.Equal(0x06, Fpga(0, 0x504));
             Assert.Equal(0x06, Fpga(0, 0x534));
             Assert.Equal(0xF9, Fpga(0, 0x52C));
-            Assert.Equal(0, Bits(Ad5560(0, 1, 1), 11, 11));
+            Assert.Equal(0, Ad5560(0, 1, 1).ExtractBits(11, 11));
 
             Dictionary<string, int> connected;
             dps.GetConnect("2:3", out connected);
@@ -36,7 +37,7 @@ namespace Dps8.Tests
         {
             Assert.Equal(3, Dps.Channels("1").Connect());
             Assert.Equal(0, Fpga(0, 0x500));
-            Assert.Equal(1, Bits(Ad5560(0, 0, 3), 8, 8));
+            Assert.Equal(1, Ad5560(0, 0, 3).ExtractBits(8, 8));
             Assert.Contains("Channel 1.5:0 open sense alarm", Log);
             Assert.Contains("Channel 1.5:0 DGS sense kelvin alarm", Log);
         }
@@ -107,7 +108,7 @@ namespace Dps8.Tests
             dps.SetCurrentClamp("1", 0.02, -0.01);
             Assert.Equal((int)Math.Round(0.02 * 20 * 20 / Lsb + 32768), Ad5560(0, 0, 16));
             Assert.Equal((int)Math.Round(-0.01 * 20 * 20 / Lsb + 32768), Ad5560(0, 0, 13));
-            Assert.Equal(1, Bits(Ad5560(0, 0, 2), 4, 4));
+            Assert.Equal(1, Ad5560(0, 0, 2).ExtractBits(4, 4));
             Assert.Equal("", Log);
 
             Dictionary<string, double> high, low;
@@ -136,9 +137,9 @@ namespace Dps8.Tests
             foreach (var (current, code) in cases)
             {
                 dps.SetCurrentRange("3", current);
-                Assert.Equal(code, Bits(Ad5560(0, 2, 2), 13, 11));
+                Assert.Equal(code, Ad5560(0, 2, 2).ExtractBits(13, 11));
             }
-            Assert.Equal(0, Bits(Ad5560(0, 2, 1), 13, 12));
+            Assert.Equal(0, Ad5560(0, 2, 1).ExtractBits(13, 12));
             Dictionary<string, int> ranges;
             dps.GetCurrentRange("3", out ranges);
             Assert.Equal(Keys(("1.5:2", 6)), ranges);
@@ -155,7 +156,7 @@ namespace Dps8.Tests
             {
                 Dps.Channels("4");
                 named[code]();
-                Assert.Equal(code, Bits(Ad5560(0, 3, 2), 13, 11));
+                Assert.Equal(code, Ad5560(0, 3, 2).ExtractBits(13, 11));
             }
         }
 
@@ -167,7 +168,7 @@ namespace Dps8.Tests
             foreach (var (mode, forced, field) in cases)
             {
                 dps.SetMode("1,16", mode);
-                Assert.Equal(field, Bits(Ad5560(1, 7, 2), 8, 5));
+                Assert.Equal(field, Ad5560(1, 7, 2).ExtractBits(8, 5));
                 dps.GetForceMode("1,16", out force);
                 Assert.Equal(Keys(("1.5:0", forced), ("1.6:7", forced)), force);
                 dps.GetMeterMode("1", out meter);
@@ -176,7 +177,7 @@ namespace Dps8.Tests
 
             dps.SetMode("1", 3);
             Assert.Contains("Mode code 3 does not exist.", Log);
-            Assert.Equal(0xA, Bits(Ad5560(0, 0, 2), 8, 5));
+            Assert.Equal(0xA, Ad5560(0, 0, 2).ExtractBits(8, 5));
         }
 
         [Fact]
@@ -196,11 +197,11 @@ namespace Dps8.Tests
             dps.GetGate("5:7", out gate);
             Assert.Equal(Keys(("1.5:4", 1), ("1.5:5", 1), ("1.5:6", 0)), gate);
             dps.SetGate("5", 0);
-            Assert.Equal(0, Bits(Ad5560(0, 4, 1), 11, 11));
+            Assert.Equal(0, Ad5560(0, 4, 1).ExtractBits(11, 11));
 
             dps.SetGate("6", 2);
             Assert.Contains("Gate code 2 don't support.", Log);
-            Assert.Equal(1, Bits(Ad5560(0, 5, 1), 11, 11));
+            Assert.Equal(1, Ad5560(0, 5, 1).ExtractBits(11, 11));
         }
 
         [Fact]
@@ -224,26 +225,26 @@ namespace Dps8.Tests
         public void Merge2MakesTheMasterDriveItsSlaveAndMergeDisableReleasesThem()
         {
             Dps.Channels("1+2,5").Merge2();
-            Assert.Equal(1, Bits(Ad5560(0, 0, 3), 10, 9));
-            Assert.Equal(3, Bits(Ad5560(0, 1, 3), 10, 9));
-            Assert.Equal(0, Bits(Ad5560(0, 1, 2), 15, 15));
+            Assert.Equal(1, Ad5560(0, 0, 3).ExtractBits(10, 9));
+            Assert.Equal(3, Ad5560(0, 1, 3).ExtractBits(10, 9));
+            Assert.Equal(0, Ad5560(0, 1, 2).ExtractBits(15, 15));
             Assert.Equal(0x6200, Ad5560(0, 0, 8));
-            Assert.Equal(0, Bits(Ad5560(0, 4, 3), 10, 9));
+            Assert.Equal(0, Ad5560(0, 4, 3).ExtractBits(10, 9));
 
             Dps.Channels("1+2,5").MergeDisable();
-            Assert.Equal(0, Bits(Ad5560(0, 0, 3), 10, 9));
-            Assert.Equal(0, Bits(Ad5560(0, 1, 3), 10, 9));
+            Assert.Equal(0, Ad5560(0, 0, 3).ExtractBits(10, 9));
+            Assert.Equal(0, Ad5560(0, 1, 3).ExtractBits(10, 9));
         }
 
         [Fact]
         public void Merge4SwitchesItsThreeSlavesOn()
         {
             Dps.Channels("13+14+15+16").Merge4();
-            Assert.Equal(1, Bits(Ad5560(1, 4, 3), 10, 9));
+            Assert.Equal(1, Ad5560(1, 4, 3).ExtractBits(10, 9));
             for (int slave = 5; slave < 8; slave++)
             {
-                Assert.Equal(3, Bits(Ad5560(1, slave, 3), 10, 9));
-                Assert.Equal(1, Bits(Ad5560(1, slave, 2), 15, 15));
+                Assert.Equal(3, Ad5560(1, slave, 3).ExtractBits(10, 9));
+                Assert.Equal(1, Ad5560(1, slave, 2).ExtractBits(15, 15));
             }
         }
     }
@@ -269,7 +270,7 @@ namespace Dps8.Tests
             new Dps8PI().SetGate("1", 1);
             new Dps8PI().SetGate(list, 0);
             Assert.Contains(report, Log);
-            Assert.Equal(1, Bits(Ad5560(0, 0, 1), 11, 11));
+            Assert.Equal(1, Ad5560(0, 0, 1).ExtractBits(11, 11));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Instrument.Calibration
     /// Conversion constants of the AD5560 channels. The tables indexed by the model index
     /// (ChannelMeterState.GetCurrentIndex(), the card's hardware version 0-15) hold one entry per
     /// version: versions 0 and 1 run the AD5560 from a 2.5 V reference and later ones from 5 V,
-    /// which is why their standby and trim codes differ by a factor of two.
+    /// which is why their standby clamp codes lie twice as far from mid-scale.
     /// </summary>
     internal static class CalibrationTables
     {
