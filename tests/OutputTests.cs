@@ -45,9 +45,11 @@ namespace Dps8.Tests
         [Fact]
         public void ConnectHighSenseLeavesTheSenseSwitchClosedAndTheCalibrationSwitchOpen()
         {
-            SenseOk(1, 0);
-            dps.ConnectHighSense("9");
-            Assert.Equal(1, Fpga(1, 0x500));
+            SenseOk(1, 0, 1);
+            dps.SetMode("10", 1);
+            dps.ConnectHighSense("9:10");
+            Assert.Contains("Channel 1.6:1 failed to connect high sense. Checked channels: 1.6:0,1.6:1.", Log);
+            Assert.Equal(3, Fpga(1, 0x500));
             Assert.Equal(0, Fpga(1, 0x504));
             Assert.Equal(0, Fpga(1, 0x52C));
             Dictionary<string, int> connected;
@@ -181,12 +183,16 @@ namespace Dps8.Tests
         }
 
         [Fact]
-        public void HighImpedanceReportsAChannelThatIsStillConnected()
+        public void ConnectAndHighImpedanceReportAConflictOfTheTwo()
         {
-            SenseOk(0, 0);
-            dps.Connect("1");
+            SenseOk(0, 0, 1);
+            dps.SetMode("1", 0);
+            dps.Connect("1:2");
+            Assert.Contains("Channel 1.5:1 is connected while it is set to high impedance. Checked channels: 1.5:0,1.5:1.", Log);
+            Assert.DoesNotContain("Channel 1.5:0 is", Log);
+
             dps.SetMode("1", 2);
-            Assert.Contains("Channel 1.5:0 is connected while it is set to high impedance.", Log);
+            Assert.Contains("Channel 1.5:0 is connected while it is set to high impedance. Checked channels: 1.5:0.", Log);
         }
 
         [Fact]

@@ -494,6 +494,8 @@ namespace Teldetra.Dps
 
                 //Gets forced mode.
                 Dictionary<string, int> forcedMode = (Dictionary<string, int>)arrLstData2[0];
+                // Channels in high impedance are reported before they are connected.
+                DpsStateChecks.DpsStateChecker.ReportConnectFailure(forcedMode);
 
                 //Connect functionality.
                 arrLstData1 = new ArrayList();
@@ -584,6 +586,8 @@ namespace Teldetra.Dps
 
                 //Gets forced mode.
                 Dictionary<string, int> forcedMode = (Dictionary<string, int>)arrLstData2[0];
+                // Channels that are forcing are reported before their high sense is connected.
+                DpsStateChecks.DpsStateChecker.ReportHighSenseFailure(forcedMode);
 
                 //ConnectHighSense functionality.
                 arrLstData1 = new ArrayList();
