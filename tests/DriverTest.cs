@@ -42,6 +42,9 @@ namespace Dps8.Tests
             GT.Close();
         }
 
+        /// <summary>Volts per force DAC code at hardware version 2.</summary>
+        protected const double Lsb = 5.125 * 5 / 65536;
+
         protected string Log => log.ToString();
 
         protected static int Handle(int card) => (int)DPSInit.Dps8CardInitializedCardCollection.handleList[card];

@@ -14,7 +14,6 @@ namespace Dps8.Tests
 {
     public class MeasureTests : DriverTest
     {
-        private const double Lsb = 5.125 * 5 / 65536;
         private readonly Dps8PI dps = new Dps8PI();
 
         public MeasureTests()

@@ -12,7 +12,6 @@ namespace Dps8.Tests
 {
     public class OutputTests : DriverTest
     {
-        private const double Lsb = 5.125 * 5 / 65536;
         private readonly Dps8PI dps = new Dps8PI();
 
         [Fact]
@@ -285,7 +284,7 @@ namespace Dps8.Tests
             SetFpga(1, 0x0C, 1);
             DPSInit.Init();
             new Dps8PI().SetVoltage("1,9", 1.0);
-            Assert.Equal((int)Math.Round(1.0 / (5.125 * 5 / 65536) + 0x6200), Ad5560(0, 0, 8));
+            Assert.Equal((int)Math.Round(1.0 / Lsb + 0x6200), Ad5560(0, 0, 8));
             Assert.Equal((int)Math.Round(1.0 / (5.125 * 2.5 / 65536) + 0x4500), Ad5560(1, 0, 8));
         }
     }
