@@ -95,10 +95,6 @@ namespace Dps8.Tests
         [Fact]
         public void AlarmCheckReportsTheActiveLowTemperatureAlarmsOfEveryCard()
         {
-            for (int card = 0; card < 2; card++)
-            {
-                for (int channel = 0; channel < 8; channel++) SetAd5560(card, channel, 0x44, 0xC000);
-            }
             string report;
             bool alarm;
             Assert.True(DPSSafety.Slot("1.5,1.6").AlarmCheck(out report, out alarm));

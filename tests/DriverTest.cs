@@ -67,15 +67,6 @@ namespace Dps8.Tests
 
         protected static void SetAd5560(int card, int channel, int register, int value) => VerifyCode.WriteDPSRegister(Handle(card), channel, register, value);
 
-        /// <summary>
-        /// Sets the sense status bits (open sense 12/13, Kelvin 10/11, clamp 9, temperature 15)
-        /// of the alarm register 0x43 of these channels to "no alarm".
-        /// </summary>
-        protected static void SenseOk(int card, params int[] channels)
-        {
-            foreach (int channel in channels) SetAd5560(card, channel, 0x43, 0xBE00);
-        }
-
         protected static Dictionary<string, T> Keys<T>(params (string key, T value)[] entries)
         {
             Dictionary<string, T> result = new Dictionary<string, T>();

@@ -16,18 +16,11 @@ namespace Dps8.Tests
     {
         private readonly Dps8PI dps = new Dps8PI();
 
-        public MeasureTests()
-        {
-            SetFpga(0, 0x228, 1);
-            SetFpga(1, 0x228, 1);
-        }
-
         private static double Volts(int code) => code * 10.0 / 131072;
 
         [Fact]
         public void GetResultReadsTheVoltageOfEachChannel()
         {
-            SenseOk(0, 0, 1);
             dps.SetMode("1:2", 1);
             SetFpga(0, 0x200, 26214);
             SetFpga(0, 0x204, 0x3FFFF);
@@ -51,8 +44,7 @@ namespace Dps8.Tests
         public void GetResultReturnsTheSenseChecksAsAStatusMask()
         {
             dps.SetMode("1:2", 1);
-            SenseOk(0, 0);
-            SetAd5560(0, 1, 0x43, 0xBE00 & ~(1 << 9) & ~(1 << 15));
+            SetAd5560(0, 1, 0x43, 0xFF00 & ~(1 << 9) & ~(1 << 15));
             Dictionary<string, double> result;
             Assert.Equal(12, Dps.Channels("1:2").GetResult(out result));
             Assert.Contains("Channel 1.5:1 current clamp alarm", Log);
@@ -78,7 +70,6 @@ namespace Dps8.Tests
         [Fact]
         public void TriggeredCaptureConvertsTheDmaBlockOfEachChannelsLane()
         {
-            SenseOk(0, 0, 1);
             SetFpga(0, 0x904, 1);
             SetFpga(0, 0x600, 0x3);
             SetFpga(0, 0x60C, 0x3);
@@ -134,8 +125,7 @@ namespace Dps8.Tests
         [Fact]
         public void GetAlarmStatusMasksTheAlarmsOfEachChannel()
         {
-            SenseOk(0, 0, 1);
-            SetAd5560(0, 1, 0x43, 0xBE00 & ~(1 << 13) & ~(1 << 15));
+            SetAd5560(0, 1, 0x43, 0xFF00 & ~(1 << 13) & ~(1 << 15));
             int status;
             Dictionary<string, int> channels;
             Dps.Channels("1:2").GetAlarmStatus(out status, out channels);
@@ -155,8 +145,6 @@ namespace Dps8.Tests
     {
         public DiagnosticTests()
         {
-            SetFpga(0, 0x228, 1);
-            SetFpga(1, 0x228, 1);
             new Dps8PI().SetMode("1:16", 1);
             SetFpga(0, 0x200, 0x8000);
         }

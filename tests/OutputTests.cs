@@ -17,7 +17,6 @@ namespace Dps8.Tests
         [Fact]
         public void ConnectClosesTheSwitchesOfTheSelectedChannelsAndRestoresTheGate()
         {
-            SenseOk(0, 1, 2);
             SetFpga(0, 0x52C, 0xFF);
             Assert.Equal(0, Dps.Channels("2:3").Connect());
             Assert.Equal(0x06, Fpga(0, 0x500));
@@ -34,6 +33,7 @@ namespace Dps8.Tests
         [Fact]
         public void ConnectWithOpenSenseReportsBothSenseBitsAndOpensTheSense()
         {
+            SetAd5560(0, 0, 0x43, 0);
             Assert.Equal(3, Dps.Channels("1").Connect());
             Assert.Equal(0, Fpga(0, 0x500));
             Assert.Equal(1, Ad5560(0, 0, 3).ExtractBits(8, 8));
@@ -44,7 +44,6 @@ namespace Dps8.Tests
         [Fact]
         public void ConnectHighSenseLeavesTheSenseSwitchClosedAndTheCalibrationSwitchOpen()
         {
-            SenseOk(1, 0, 1);
             dps.SetMode("10", 1);
             dps.ConnectHighSense("9:10");
             Assert.Contains("Channel 1.6:1 failed to connect high sense. Checked channels: 1.6:0,1.6:1.", Log);
@@ -59,7 +58,6 @@ namespace Dps8.Tests
         [Fact]
         public void DisconnectOpensTheSwitches()
         {
-            SenseOk(0, 0, 1);
             dps.Connect("1:2");
             dps.Disconnect("1");
             Assert.Equal(0x02, Fpga(0, 0x500));
@@ -79,7 +77,6 @@ namespace Dps8.Tests
             Assert.Equal(code, Ad5560(1, 1, 8));
             Assert.Equal(0, Ad5560(0, 0, 8));
 
-            SetAd5560(0, 1, 80, code);
             Dictionary<string, double> voltage;
             dps.GetVoltage("2", out voltage);
             Assert.Equal(3.3, voltage["1.5:1"], 3);
@@ -184,7 +181,6 @@ namespace Dps8.Tests
         [Fact]
         public void ConnectAndHighImpedanceReportAConflictOfTheTwo()
         {
-            SenseOk(0, 0, 1);
             dps.SetMode("1", 0);
             dps.Connect("1:2");
             Assert.Contains("Channel 1.5:1 is connected while it is set to high impedance. Checked channels: 1.5:0,1.5:1.", Log);

@@ -3,7 +3,9 @@
 // with the hardware version of DPS8_SIM_HWVER (default 2), and keeps the cards it found until
 // Close. Each card is a register file with its identity and power preset; the AD5560 of each
 // channel, the EEPROM, the calibration BRAM and the MAX switch sit behind their command registers,
-// each with a read FIFO; DMA is a word memory by byte address.
+// each with a read FIFO; DMA is a word memory by byte address. A card powers up working: ADC
+// conversion done (0x228 = 1), the active-low alarm flags of AD5560 0x43 and 0x44 at "no alarm"
+// (0xFF00), and each write of AD5560 FIN (0x08) kept under 0x50 too, as the FPGA's virtual FIN.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +48,12 @@ namespace Ins.GtPhy
                     card.Registers[0x508] = 0xFF;
                     card.Registers[0x524] = 0x01;
                     card.Registers[0x724] = 0x01;
+                    card.Registers[0x228] = 0x01;
+                    for (uint channel = 0; channel < 8; channel++)
+                    {
+                        card.Devices[Ad5560Command].Cells[channel << 8 | 0x43] = 0xFF00;
+                        card.Devices[Ad5560Command].Cells[channel << 8 | 0x44] = 0xFF00;
+                    }
                     cards.Add((uint)cards.Count + 1, card);
                 }
             }
@@ -230,6 +238,7 @@ namespace Ins.GtPhy
                 else
                 {
                     device.Cells[cell] = value & 0xFFFF;
+                    if (offset == Ad5560Command && (cell & 0x7F) == 0x08) device.Cells[cell & ~0x7Fu | 0x50] = value & 0xFFFF;
                 }
             }
         }
