@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using ErrorHandler.Models;
 using RegisterTool;
@@ -96,7 +97,9 @@ namespace Dps8.Tests
             Assert.Contains("get trigger data, but the trigger mode is disable", Log);
 
             SetFpga(0, 0x600, 1);
-            Dps.Channels("4").GetResult(out results, 1, 0, 0.001);
+            Stopwatch busy = Stopwatch.StartNew();
+            Dps.Channels("4").GetResult(out results, 1, 0, 0.1);
+            Assert.True(busy.ElapsedMilliseconds >= 100);
             Assert.Contains("trigger capture is busy", Log);
 
             SetFpga(0, 0x230, 5001);
@@ -114,7 +117,7 @@ namespace Dps8.Tests
         [Fact]
         public void GetTemperatureByGpoReadsTheFlagOfEachChannel()
         {
-            SetAd5560(0, 1, 2, 1 << 11);
+            Dps.Channels("1").CurrentRange.Range25uA();
             SetAd5560(0, 1, 3, 1 << 11);
             Dictionary<string, double> flags;
             Dps.Channels("1:2").Meter.GetTemperatureByGPO(out flags);

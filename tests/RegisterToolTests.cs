@@ -59,7 +59,7 @@ namespace Dps8.Tests
             Assert.Equal(0x20200312, cards[0].FpgaVersion);
             Assert.Equal(0x40500000, cards[0].BusId);
 
-            int count = 0;
+            int count = -1;
             List<int> versions = new List<int>();
             List<string> modes = new List<string>(), slots = new List<string>(), power = new List<string>();
             List<uint> handles = new List<uint>();
@@ -67,6 +67,7 @@ namespace Dps8.Tests
             Assert.Equal(new[] { "ONLINE", "OFFLINE" }, modes);
             Assert.Equal(new[] { "1.5", "1.6" }, slots);
             Assert.Equal(2, handles.Count);
+            Assert.Equal(2, count);
         }
 
         [Fact]

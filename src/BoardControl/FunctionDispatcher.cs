@@ -375,7 +375,7 @@ namespace BoardControl
           case SmuCommand.MeterGetTemperatureByGPO:
             {
               //Read GPO temp
-              DpsChannelRegister.ReadBitRangeValues(2, 11, 11, out List<List<int>> temperaturebyteRead, BoardDevice.AD5560, true);
+              DpsChannelRegister.ReadBitRangeValues(3, 11, 11, out List<List<int>> temperaturebyteRead, BoardDevice.AD5560, true);
               //Clear GPO temp flag
               DpsChannelRegister.WriteBitRangeParallel(3, 11, 11, 0, true, 0, BoardDevice.AD5560, true);
               // DpsChannelMeter reads the flags by channel name.

@@ -181,7 +181,7 @@ namespace DpsTriggerValidation
             {
                 bool bIsQueueBusy = false;
                 List<string> listTriggerBusyChannel = new List<string>();
-                SiteTimer.TimerOut timerOut = new SiteTimer.TimerOut(timeout_s * 1000);
+                SiteTimer.TimerOut timerOut = new SiteTimer.TimerOut(timeout_s * 1000000);
                 // The busy list and flag are reset on each pass, so only channels still busy on
                 // the last read are reported. If the timeout expires, the most recent busy set is
                 // reported.
@@ -327,9 +327,8 @@ namespace DpsTriggerValidation
         {
             try
             {
-                // This timer is built with timeout_s * 1000000, but CheckTriggerCaptureBusy builds
-                // its timer with timeout_s * 1000. Both are then polled with IsTimeOut_us, so the
-                // two timeouts are on different scales for the same timeout_s.
+                // This timer and CheckTriggerCaptureBusy's are both built with timeout_s * 1000000
+                // and polled with IsTimeOut_us, so both wait timeout_s seconds.
                 SiteTimer.TimerOut stopWatch = new SiteTimer.TimerOut(timeout_s * 1000000);
                 stopWatch.Restart();
 

@@ -190,9 +190,10 @@ namespace RegisterTool
 				}
 				listSlotId.Clear();
 				listHandle.Clear();
-				// listPePowerStatus is cleared and never refilled, and cardCount is never set.
+				// listPePowerStatus is cleared and never refilled.
 				listPePowerStatus.Clear();
 				DpsCardInitialization.CardInitializer.DiscoverCards(cardId);
+				cardCount = DpsCardInitialization.CardInitializer.Cards.cardCout;
 				int num = 0;
 				for (int i = 0; i < DpsCardInitialization.CardInitializer.Cards.cardCout; i++)
 				{
