@@ -117,6 +117,16 @@ namespace Dps8.Tests
             DpsBrd.Slot("1.5").BRAM.Read(0x1208, out high);
             DpsBrd.Slot("1.5").BRAM.Read(0x120A, out low);
             Assert.Equal(new[] { 0x1234, 0x5678 }, new[] { high[0], low[0] });
+            new FileStream(Path.Combine(folder, "SN-5.csv"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+
+            DpsBrd.Slot("1.6").Eeprom.WriteSerialNumber("SN-6");
+            SITEException error = Assert.Throws<SITEException>(() => DpsBrd.Slot("1.5,1.6").Eeprom.WriteCsvCalibrationData(folder, false));
+            Assert.Contains("write calibration data supports one card at a time, but 2 cards are selected.", error.Message);
+            DpsBrd.Slot("1.5,1.6").BRAM.WriteCsvCalibrationData(folder);
+            Assert.Contains("write calibration data supports one card at a time", Log);
+            Assert.Equal(0, Eeprom("1.6", 0x1208)[0]);
+            DpsBrd.Slot("1.6").BRAM.Read(0x1208, out high);
+            Assert.Equal(0, high[0]);
         }
 
         [Fact]

@@ -2,13 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using ChannelConversion;
+using ChannelMeter;
+using Device.GainTables;
 using ErrorHandler.Models;
+using MeterAcquisition;
 using RegisterTool;
 using Teldetra;
 using Teldetra.Dps;
 using Teldetra.DpsBehaviors;
 using Teldetra.DpsDiag;
 using Utilities;
+using VoltageConversion;
 using Xunit;
 
 namespace Dps8.Tests
@@ -112,6 +117,23 @@ namespace Dps8.Tests
 
             Assert.Throws<SITEException>(() => Dps.Channels("3").GetResult(out results, 0));
             Assert.Throws<SITEException>(() => Dps.Channels("3").GetResult(out results, 262000, 145));
+        }
+
+        [Fact]
+        public void SamplesDecodeTheirEighteenBitFieldAsTwosComplementAndEachBandItsOwnFrames()
+        {
+            List<List<double>> volts;
+            SampleConverter.ConvertSignedSamples(new List<List<int>> { new List<int> { 0x3FFFF, 0x20000, 5 } }, new List<int> { 0 }, out volts);
+            Assert.Equal(new[] { 0x3FFFF, 0x20000, 5 }.Select(code => SampleConverter.DecodeRawValue((uint)code, GainTables2.SecondaryGains[0])), volts[0]);
+            Assert.Equal(VoltageCodeConverter.RawCodeToVolts(0x3FFFF), VoltageCodeConverter.RawCodeToVolts(-1));
+
+            ChannelMeterState.Initialize(new List<int> { Handle(0) }, new List<List<int>> { new List<int> { 1 } });
+            int[][] frames = { Enumerable.Range(0, 32).Select(i => 0x02000000 | i).ToArray() };
+            Dictionary<int, Dictionary<string, List<double>>> bands;
+            MeterDataLoader.ReadAllSampleSets(2, 2, new List<List<int>> { new List<int> { 0 } }, frames, new List<int> { 0 }, out bands);
+            Func<int, double> sample = code => SampleConverter.DecodeRawValue((uint)code, GainTables2.SecondaryGains[0]);
+            Assert.Equal(new[] { sample(1), sample(9) }, bands[0]["1.5:1"]);
+            Assert.Equal(new[] { sample(17), sample(25) }, bands[1]["1.5:1"]);
         }
 
         [Fact]

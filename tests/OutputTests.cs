@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using ErrorHandler.Models;
+using Smu.Commands;
+using Supply.Rails;
 using Teldetra;
 using Teldetra.Dps;
 using Teldetra.DpsBehaviors;
@@ -88,12 +91,16 @@ namespace Dps8.Tests
             dps.SetVoltage("1", 9.2);
             Assert.DoesNotContain("Dps8.SetVoltage", Log);
             dps.SetVoltage("1", -2.1);
-            Assert.Contains("The voltage -2.1V is out of range. The legal range is -2V to 9.2V.", Log);
+            Assert.Contains("The voltage -2.1V is out of range: the channel 1 legal range is -2V to 9.2V.", Log);
         }
 
         [Fact]
-        public void SetRangeMinus2VPlus7VSetsTheVoltageLimits()
+        public void SetVoltageChecksTheRailLimitsThatSetRangeMinus2VPlus7VSets()
         {
+            VoltageRangeLimiter.SetLimit(new ArrayList { SupplyRailSelect.N5V_P5V }, SmuCommand.SetVoltageRange, out string info);
+            dps.SetVoltage("1", 6);
+            Assert.Contains("The voltage 6V is out of range: the channel 1 legal range is -5.5V to 5.5V.", Log);
+
             Dps.Channels("1").VoltageRange.SetRangeMinus2VPlus7V();
             Assert.All(VoltageRangeLimiter.UpperLimits, card => Assert.All(card, limit => Assert.Equal(9.2, limit)));
             Assert.All(VoltageRangeLimiter.LowerLimits, card => Assert.All(card, limit => Assert.Equal(-2, limit)));

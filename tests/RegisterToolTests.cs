@@ -63,8 +63,10 @@ namespace Dps8.Tests
             List<int> versions = new List<int>();
             List<string> modes = new List<string>(), slots = new List<string>(), power = new List<string>();
             List<uint> handles = new List<uint>();
+            SetFpga(1, 0x508, 0);
             VerifyCode.InitializeGtPhy(0x10011701, ref count, ref versions, ref modes, ref slots, ref handles, ref power);
             Assert.Equal(new[] { "ONLINE", "OFFLINE" }, modes);
+            Assert.Equal(new[] { "ON", "OFF" }, power);
             Assert.Equal(new[] { "1.5", "1.6" }, slots);
             Assert.Equal(2, handles.Count);
             Assert.Equal(2, count);
@@ -117,6 +119,11 @@ namespace Dps8.Tests
             string file = Path.GetTempFileName();
             File.WriteAllBytes(file, new byte[12]);
             Assert.Equal(12L, VerifyCode.GetFileLength(file));
+            // A file that may only be read: another reader holds it open, sharing reading alone.
+            using (File.OpenRead(file))
+            {
+                Assert.Equal(12L, VerifyCode.GetFileLength(file));
+            }
             File.Delete(file);
             Assert.Equal(0L, VerifyCode.GetFileLength(file));
             Assert.Contains("FileNotFoundException", Log);
@@ -129,6 +136,13 @@ namespace Dps8.Tests
             List<uint> data = null;
             VerifyCode.DMARead(Handle(1), 0x1004, ref data, 3);
             Assert.Equal(new uint[] { 2, 0xFFFFFFFF, 0 }, data);
+
+            string file = Path.Combine(Path.GetTempPath(), "dps8-dma-" + Handle(1) + ".bin");
+            DmaTransfer.DmaHelper.DmaWrite((uint)Handle(1), 0x2000, new List<uint> { 1, 0x01020304 }, file);
+            Assert.Equal(new byte[] { 0, 0, 0, 1, 1, 2, 3, 4 }, File.ReadAllBytes(file));
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.ChangeExtension(file, null) + "RB.bin"));
+            File.Delete(file);
+            File.Delete(Path.ChangeExtension(file, null) + "RB.bin");
         }
     }
 }

@@ -138,9 +138,9 @@ namespace ChannelConversion
                 {
                     // Masks the caller's list in place, which changes Rtv.
                     Rtv[i][j] = Rtv[i][j] & 0x3FFFF;
-                    // Unlike DecodeRawValue, this test is strict and adds 1 for negative values. A
-                    // value of 0x3FFFF gives -2, and 2^17 itself stays positive.
-                    var lamda = (Rtv[i][j] & 0x3FFFF) > Math.Pow(2, 17) ? (int)-(Math.Pow(2, 18) - Rtv[i][j] + 1) : Rtv[i][j];
+                    // An 18-bit two's-complement field, as in DecodeRawValue: 0x3FFFF gives -1 and
+                    // 2^17 gives -131072.
+                    var lamda = (Rtv[i][j] & 0x3FFFF) >= Math.Pow(2, 17) ? (int)-(Math.Pow(2, 18) - Rtv[i][j]) : Rtv[i][j];
                     double actual = lamda * 2.5 * range / 327680;
                     U[i].Add(actual);
                 }

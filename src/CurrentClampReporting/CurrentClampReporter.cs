@@ -65,6 +65,7 @@ namespace CurrentClampReporting
                 }
                 if (flag1)
                     Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", str1);
+                flag1 = false;
                 Dictionary<string, List<string>> exceedHighClampSite = new Dictionary<string, List<string>>();
                 List<string> stringList1 = new List<string>();
                 Dictionary<string, List<string>> exceedLowClampSite = new Dictionary<string, List<string>>();
@@ -133,8 +134,6 @@ namespace CurrentClampReporting
                         }
                     }
                 }
-                // flag1 is also set by range lookup failures, so this report can be raised with
-                // empty text when no clamp limit was exceeded.
                 if (flag1)
                 {
                     string empty = string.Empty;
@@ -254,8 +253,8 @@ namespace CurrentClampReporting
         }
 
         /// <summary>
-        /// Only "uA" and "mA" are recognised. Any other text is reported and keeps a scale factor
-        /// of 1 with an empty label, so amp-level keys take this path.
+        /// "uA", "mA" and "A" are recognised. Any other text is reported and keeps a scale factor
+        /// of 1 with an empty label.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ParseCurrentRange(string key, out string unitText, out double unit)
@@ -272,6 +271,8 @@ namespace CurrentClampReporting
                 unitText = "mA";
                 unit = 1000.0;
             }
+            else if (key.Contains("A"))
+                unitText = "A";
             else
                 Diagnostics2.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format(Teldetra.Resources.ErrorMessages.UnSupportedCurrentUnit(), (object)key));
         }

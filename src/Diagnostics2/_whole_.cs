@@ -292,7 +292,7 @@ namespace Teldetra.Tools {
 			string pattern = "(?<=^|,)(\"(?:[^\"]|\"\")*\"|[^,]*)";
 			// Encoding.Default is the system ANSI code page, so the file must be saved in that
 			// code page for non-ASCII text to survive.
-			StreamReader streamReader = new StreamReader(filePath, Encoding.Default,false);
+			using (StreamReader streamReader = new StreamReader(filePath, Encoding.Default,false)) {
 			int k = 0;
 			int count = 0;
 			streamReader.Peek();
@@ -325,6 +325,7 @@ namespace Teldetra.Tools {
 					}
 					dt.Rows.Add(row);
 				}
+			}
 			}
 			}
 			return dt;

@@ -36,7 +36,7 @@ namespace DmaTransfer
             {
                 BitExtensions.SaveToFile(BitExtensions.ToBytes(data.ToArray(), true), filePath, false);
                 List<List<uint>> borDatas;
-                string ReadbackFilePath = Path.GetDirectoryName(filePath) + "\\" + Path.GetFileNameWithoutExtension(filePath) + "RB" + Path.GetExtension(filePath);
+                string ReadbackFilePath = Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath) + "RB" + Path.GetExtension(filePath));
                 RegisterBridge.ReadDmaBlock(task, count, target_addr, datas_length, out borDatas, ReadbackFilePath);
             }
             return 0;

@@ -324,9 +324,9 @@ namespace MeterAcquisition
                             List<double> values = new List<double>();
                             for (int l = 0; l < acquireEntryCount; l++)
                             {
-                                // Every band reads the same data array, so all bands get identical
-                                // values for a channel.
-                                int dataValue = data[j][ChannelMeterState.GetMeterValues()[j][k] + l * 8];
+                                // Band i holds its acquireEntryCount frames of 8 samples after
+                                // those of the bands before it.
+                                int dataValue = data[j][ChannelMeterState.GetMeterValues()[j][k] + (i * acquireEntryCount + l) * 8];
                                 values.Add(MeterResult(dataValue, dacOffsetList[j][k], adcRange));
                             }
                             chanResultDicWithBand[i].Add(parsedChanName, values);

@@ -177,9 +177,8 @@ namespace RegisterAccess
 			memoryData = new List<List<uint>>();
 			memoryData.Add(list);
 			GtPhyDriver.DMARead(handle, offset, memAddressList, intSizeList, ref memoryData);
-			// The read block is saved to a file only when ruId is empty, and that empty string is
-			// then passed on as the file name.
-			if (ruId == "")
+			// The read block is saved to the file that ruId names; an empty ruId saves nothing.
+			if (ruId != "")
 			{
 				Utilities.BitExtensions.SaveToFile(Utilities.BitExtensions.ToBytes(memoryData[0].ToArray<uint>(), true), ruId, false);
 			}

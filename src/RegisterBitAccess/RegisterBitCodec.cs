@@ -231,10 +231,13 @@ namespace RegisterBitAccess
 
                 return 0;
             }
-            catch (Exception)
+            catch (ErrorHandler.Models.SITEException)
             {
-                // Every exception, SITEException included, becomes -1 without logging, unlike the
-                // other readers.
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ReportStackTrace(ex);
                 return -1;
             }
         }

@@ -19,8 +19,6 @@ namespace RegisterTool
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public static void ReadPCIERegister(int handle, int PCIERegisterAddress, out int outPCIERegisterData)
 		{
-			// This wrapper swallows every exception, SITE ones included, so a failed read yields 0
-			// here, or -1 if the bridge had set it before failing.
 			outPCIERegisterData = 0;
 			try
 			{
@@ -28,8 +26,13 @@ namespace RegisterTool
 				RegisterAccess.RegisterBridge.ReadPcieRegister(handle, PCIERegisterAddress, out num);
 				outPCIERegisterData = num;
 			}
-			catch (Exception)
+			catch (SITEException)
 			{
+				throw;
+			}
+			catch (Exception ex)
+			{
+				Diagnostics2.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -182,15 +185,13 @@ namespace RegisterTool
 			try
 			{
 				listFpgaVersion.Clear();
-				// Only this list is null-checked before Clear, but Add below is still called on
-				// it, so a null list still ends in a logged exception.
+				// Only this list may be null; it is then left out.
 				if (listInsOnlinMode != null)
 				{
 					listInsOnlinMode.Clear();
 				}
 				listSlotId.Clear();
 				listHandle.Clear();
-				// listPePowerStatus is cleared and never refilled.
 				listPePowerStatus.Clear();
 				DpsCardInitialization.CardInitializer.DiscoverCards(cardId);
 				cardCount = DpsCardInitialization.CardInitializer.Cards.cardCout;
@@ -208,9 +209,12 @@ namespace RegisterTool
 					{
 						item = "ONLINE";
 					}
-					listInsOnlinMode.Add(item);
+					listInsOnlinMode?.Add(item);
 					listSlotId.Add(DpsCardInitialization.CardInitializer.Cards.slotNameList[i]);
 					listHandle.Add(DpsCardInitialization.CardInitializer.Cards.handleList[i]);
+					bool isPowerOn;
+					DpsCardInitialization.CardInitializer.IsPowerEnabled((int)DpsCardInitialization.CardInitializer.Cards.handleList[i], out isPowerOn);
+					listPePowerStatus.Add(isPowerOn ? "ON" : "OFF");
 				}
 			}
 			catch (SITEException)
@@ -260,7 +264,7 @@ namespace RegisterTool
 			{
 				// The file is opened for reading only to get its length; a missing file logs and
 				// returns 0, the same as an empty file.
-				BinaryReader binaryReader = new BinaryReader(new FileStream(file, FileMode.Open));
+				BinaryReader binaryReader = new BinaryReader(new FileStream(file, FileMode.Open, FileAccess.Read));
 				long length = binaryReader.BaseStream.Length;
 				binaryReader.Close();
 				return length;

@@ -75,12 +75,10 @@ namespace VoltageConversion
 
         internal static double RawCodeToVolts(int code)
         {
-            // Only the low 18 bits are tested; values at or above half scale are treated as
+            // Only the low 18 bits count; values at or above half scale are treated as
             // negative.
             int Is4Complement = (code & 262143);
-            // The subtraction uses the full code, not the masked value, so bits above 18 still
-            // affect the result.
-            long accumulate = Is4Complement >= CalibrationTables.HalfCurrentScale ? -(long)(CalibrationTables.CurrentScale - code) : code;
+            long accumulate = Is4Complement >= CalibrationTables.HalfCurrentScale ? -(long)(CalibrationTables.CurrentScale - Is4Complement) : Is4Complement;
             var voltage = ((double)accumulate) * CalibrationTables.CurrentLsb * 2.5 / 2.5;
             return voltage;
         }

@@ -38,16 +38,15 @@ namespace VoltageLimits
                 var ErrorMess = new List<string>();
                 Dictionary<string, List<string>> dicError = new Dictionary<string, List<string>>();
                 List<string> dicMessageShow = new List<string>();
-                // The range test does not depend on i or j, so one bad voltage flags every
-                // configured channel.
                 for (int i = 0; i < Dps.DpsCardContext.ChannelNoList.Count(); i++)
                 {
                     for (int j = 0; j < Dps.DpsCardContext.ChannelNoList[i].Count(); j++)
                     {
-                        CardInitializer.Cards.FindtheBoardIndexIntheTable((uint)Dps.DpsCardContext.HandleList[i]);
-                        // The bounds -2 V and 9.2 V match the N2V_P7V rail limits set in SetLimit,
-                        // not the per-channel UpperLimits table.
-                        if (voltage > 9.2 || voltage < -2)
+                        int board = CardInitializer.Cards.FindtheBoardIndexIntheTable((uint)Dps.DpsCardContext.HandleList[i]);
+                        int channel = Dps.DpsCardContext.ChannelNoList[i][j];
+                        // The bounds are the channel's rail limits in the tables that SetLimit
+                        // fills.
+                        if (voltage > UpperLimits[board][channel] || voltage < LowerLimits[board][channel])
                         {
                             Error = true;
                             ///Pass handle return the cardSlotName
@@ -57,9 +56,8 @@ namespace VoltageLimits
                             string ChannelName = Dps.DpsCardContext.DicHandleAndChannelNoLookupChannelNameTable[Dps.DpsCardContext.HandleList[i]][Dps.DpsCardContext.ChannelNoList[i][j]];
                             ErrorMess.Add(ChannelName);
 
-                            // All channels share one key, so dicError ends up with a single entry
-                            // listing every channel.
-                            string key = string.Format(ErrorMessages.Range(), -2d, "V", 9.2, "V");
+                            // Channels with the same limits share one key and one entry.
+                            string key = string.Format(ErrorMessages.Range(), LowerLimits[board][channel], "V", UpperLimits[board][channel], "V");
                             if (dicError.Count > 0 && dicError.ContainsKey(key))
                             {
                                 dicError[key].Add(ChannelName);
@@ -77,10 +75,9 @@ namespace VoltageLimits
                     List<string> ErrorMessageShow = new List<string>();
                     foreach (var item in dicError)
                     {
-                        // ErrorMessageShow is built but not passed to the log call below.
                         ErrorMessageShow.Add(string.Format("the channel {0} legal range is {1}", string.Join(",", item.Value), item.Key));
                     }
-                    ErrorLog.ReportStringPair("Dps8.SetVoltage", string.Format(ErrorMessages.OutOfVoltageRange(), voltage, "V",string.Join(",", dicMessageShow)));
+                    ErrorLog.ReportStringPair("Dps8.SetVoltage", string.Format(ErrorMessages.OutOfVoltageRange(), voltage, "V",string.Join("; ", ErrorMessageShow)));
                 }
             }
             catch (SITEException)
@@ -149,8 +146,8 @@ namespace VoltageLimits
         #endregion
         #region VIP
         /// <summary>
-        /// Replaces both tables with px rows of py zeros; call before SetLimit so the indices
-        /// exist.
+        /// Replaces both tables with px rows of py channels at the N2V_P7V rail limits, -2 V to
+        /// 9.2 V; call before SetLimit so the indices exist.
         /// </summary>
         public static void InitializeLimits(int px, int py)
         {
@@ -171,8 +168,8 @@ namespace VoltageLimits
                     innervtgHigList.Add(0);
                     innervtgLowList.Add(0);
 
-                    innerlistHigh.Add(0);
-                    innerlistLow.Add(0);
+                    innerlistHigh.Add(9.2);
+                    innerlistLow.Add(-2);
                 }
                 UpperLimits.Add(innerlistHigh);
                 LowerLimits.Add(innerlistLow);

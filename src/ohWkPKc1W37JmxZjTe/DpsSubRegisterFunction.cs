@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System.Windows.Forms;
 using Ins.GtPhy;
 using GtPhyDriver = Ins.GtPhy.GT;
 using Ins.Resources;
@@ -70,9 +69,7 @@ namespace ohWkPKc1W37JmxZjTe
             }
             else
             {
-                // MessageBox.Show blocks the calling thread until it is dismissed, so the retries
-                // below start only after the user closes the popup.
-                MessageBox.Show(string.Format("AD5560 send read command, FIFO is empty. SUB REGISTER ADDRESS : 0x{0:X}", subRegisterAddress)); // Error popup
+                LogManagement.LogHelper.WriteLog(string.Format("AD5560 send read command, FIFO is empty. SUB REGISTER ADDRESS : 0x{0:X}", subRegisterAddress));
 
                 //Dps8 : Send it to the register SUB_PACKET until it is no longer empty
                 for (int tryIndex = 0; tryIndex < 4; tryIndex++)

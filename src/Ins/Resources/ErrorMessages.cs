@@ -35,8 +35,8 @@ namespace Ins.Resources
         internal static string NotSupportDiffMeterModeOnce() { return "Channels in different meter modes cannot be read at once: {0}."; }
         /// <summary>{0}{1} value and unit, {2} name, {3}{4} low limit, {5}{6} high limit.</summary>
         internal static string OutOfRange() { return "The {2} {0}{1} is out of range. The legal range is {3}{4} to {5}{6}."; }
-        /// <summary>{0}{1} voltage and unit, {2} legal ranges.</summary>
-        internal static string OutOfVoltageRange() { return "The voltage {0}{1} is out of range. The legal range is {2}."; }
+        /// <summary>{0}{1} voltage and unit, {2} the legal range of each channel.</summary>
+        internal static string OutOfVoltageRange() { return "The voltage {0}{1} is out of range: {2}."; }
         /// <summary>{0}{1} low limit, {2}{3} high limit.</summary>
         internal static string Range() { return "{0}{1} to {2}{3}"; }
         /// <summary>{0} size.</summary>

@@ -85,11 +85,15 @@ namespace Teldetra.DpsBrd.Misc
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
                     Diagnostics2.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters SN"));
+                    return;
+                }
+                // The CSV file is the card's own, so the data goes to one card at a time.
+                if (DpsBrd.ChannelProperties.CardCount > 1)
+                {
+                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(Ins.Resources.ErrorMessages.JustSupportOneCart(), "write calibration data", DpsBrd.ChannelProperties.CardCount));
+                    return;
                 }
 
-                // Only the first serial number picks the file. When the list is empty the message
-                // above does not return, so this index throws and the error ends up in
-                // ReportStackTrace.
                 string filePath = calDirectory + DpsBrd.ChannelProperties.SerialNoList[0] + ".csv";
                 if (File.Exists(filePath) == false)
                 {
@@ -115,8 +119,6 @@ namespace Teldetra.DpsBrd.Misc
                     // a negative remainder, not its low bits.
                     int dataLow = (int)(Utilities.BitExtensions.ParseHexOrDecimal(calData.Rows[row][valueCol].ToString()) % Math.Pow(2, 16));
 
-                    // Every row goes to all slots in SlotNameList at once, as one comma-joined
-                    // slot name.
                     DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList.ToArray())).BRAM.Write(byteAddress, dataHigh, dataLow);
                 }
             }

@@ -88,8 +88,11 @@ namespace Teldetra.DpsBrd.Misc
                 {
                     Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameter board's SN"));
                 }
-                // Only the first serial number selects the CSV file, yet the data is written to
-                // every slot in the list.
+                // The CSV file is the card's own, so the data goes to one card at a time.
+                if (DpsBrd.ChannelProperties.CardCount > 1)
+                {
+                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.JustSupportOneCart(), "write calibration data", DpsBrd.ChannelProperties.CardCount));
+                }
                 string calfile = calDirectory + DpsBrd.ChannelProperties.SerialNoList[0] + ".csv"; 
                 if (File.Exists(calfile) != true)
                 {
