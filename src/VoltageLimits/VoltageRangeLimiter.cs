@@ -37,7 +37,6 @@ namespace VoltageLimits
                 var Error = false;
                 var ErrorMess = new List<string>();
                 Dictionary<string, List<string>> dicError = new Dictionary<string, List<string>>();
-                List<string> dicMessageShow = new List<string>();
                 for (int i = 0; i < Dps.DpsCardContext.ChannelNoList.Count(); i++)
                 {
                     for (int j = 0; j < Dps.DpsCardContext.ChannelNoList[i].Count(); j++)
@@ -65,7 +64,6 @@ namespace VoltageLimits
                             else
                             {
                                 dicError.Add(key, new List<string>() { ChannelName });
-                                dicMessageShow.Add(key);
                             }
                         }
                     }
