@@ -11,9 +11,8 @@ using Diagnostics2;
 using ErrorHandler.Models;
 using HardwareAccess;
 using Ins.Models;
-using ohWkPKc1W37JmxZjTe;
+using SubRegisterAccess;
 using GtPhyDriver = Ins.GtPhy.GT;
-using ChannelRegisterAccessor = ohWkPKc1W37JmxZjTe.DpsSubRegisterFunction;
 
 namespace DpsCardInitialization
 {
@@ -501,7 +500,7 @@ namespace DpsCardInitialization
                         {
                             for (int k = 0; k < RegisterDefaults2.TrimCodesAlternate.Count; k++)
                             {
-                                ChannelRegisterAccessor.WriteSubRegister(
+                                DpsSubRegisterFunction.WriteSubRegister(
                                     (int)Cards.handleList[i], j,
                                     (int)RegisterDefaults2.TrimCodesAlternate.ElementAt(k).Key,
                                     RegisterDefaults2.TrimCodesAlternate.ElementAt(k).Value, true);
@@ -511,7 +510,7 @@ namespace DpsCardInitialization
                         {
                             for (int k = 0; k < RegisterDefaults2.TrimCodesNominal.Count; k++)
                             {                                
-                                ChannelRegisterAccessor.WriteSubRegister(
+                                DpsSubRegisterFunction.WriteSubRegister(
                                     (int)Cards.handleList[i], j,
                                     (int)RegisterDefaults2.TrimCodesNominal.ElementAt(k).Key,
                                     RegisterDefaults2.TrimCodesNominal.ElementAt(k).Value, true);                                
@@ -520,7 +519,7 @@ namespace DpsCardInitialization
                         }
                         // This reads register 0x44 of each channel after its trim codes are
                         // written.
-                        ChannelRegisterAccessor.ReadSubRegister(
+                        DpsSubRegisterFunction.ReadSubRegister(
                            (int)Cards.handleList[i], j, 
                            0x44, out result, true);
                     }

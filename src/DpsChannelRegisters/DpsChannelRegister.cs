@@ -10,8 +10,7 @@ using Diagnostics2;
 using CardReadiness;
 using Device.Peripherals;
 using Ins.Resources;
-using ohWkPKc1W37JmxZjTe;
-using pwFXGUk85RV5Hnquar = ohWkPKc1W37JmxZjTe.DpsSubRegisterFunction;
+using SubRegisterAccess;
 
 
 namespace DpsChannelRegisters
@@ -38,7 +37,7 @@ namespace DpsChannelRegisters
                         {
                             // The current sub-register value is read first so bits outside
                             // startBit..endBit keep their state.
-                            pwFXGUk85RV5Hnquar.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
+                            DpsSubRegisterFunction.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
                                 ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, out dataMask, true);
                             readValue = dataMask;
                         }
@@ -74,7 +73,7 @@ namespace DpsChannelRegisters
                         // With hasReset the write is skipped when nothing changed, which saves a
                         // bus write.
                         if (!hasReset || dataMask != readValue)
-                            pwFXGUk85RV5Hnquar.WriteSubRegister(ChannelMeterState.GetHandles()[selcnt],
+                            DpsSubRegisterFunction.WriteSubRegister(ChannelMeterState.GetHandles()[selcnt],
                                 ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, dataMask, true);
 
                     }//for
@@ -106,7 +105,7 @@ namespace DpsChannelRegisters
                         int dataMask = 0;
                         if (hasReset)
                         {
-                            pwFXGUk85RV5Hnquar.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
+                            DpsSubRegisterFunction.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
                                 ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, out dataMask, true);
                         }
                         else
@@ -135,7 +134,7 @@ namespace DpsChannelRegisters
                             }
                         }
                         // This always writes, even when the merged value equals what was read.
-                        pwFXGUk85RV5Hnquar.WriteSubRegister(ChannelMeterState.GetHandles()[selcnt],
+                        DpsSubRegisterFunction.WriteSubRegister(ChannelMeterState.GetHandles()[selcnt],
                             ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, dataMask, true);
 
                     }//for
@@ -171,7 +170,7 @@ namespace DpsChannelRegisters
                         if (device == BoardDevice.AD5560)
                         {
                             int value = 0;
-                            pwFXGUk85RV5Hnquar.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
+                            DpsSubRegisterFunction.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
                                 ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, out value, true);
                             outBits[selcnt].Add(BitExtensions.ExtractBits(value, endBit, startBit));
                         }

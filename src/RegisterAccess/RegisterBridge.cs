@@ -151,7 +151,7 @@ namespace RegisterAccess
 			// Unlike the other methods here, this one has no try/catch, so every exception from
 			// the sub-register read reaches the caller.
 			int num = 0;
-			ohWkPKc1W37JmxZjTe.DpsSubRegisterFunction.ReadSubRegister(handle, channelNo, subRegisterAddress, out num, true);
+			SubRegisterAccess.DpsSubRegisterFunction.ReadSubRegister(handle, channelNo, subRegisterAddress, out num, true);
 			registerData = num;
 		}
 

@@ -10,7 +10,7 @@ using Device.Peripherals;
 using CardReadiness;
 using Diagnostics2;
 
-namespace ohWkPKc1W37JmxZjTe
+namespace SubRegisterAccess
 {
     /// <summary>
     /// Reads and writes AD5560 registers behind a card handle. Each access sends one word built by
