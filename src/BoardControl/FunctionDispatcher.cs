@@ -20,7 +20,6 @@ using ModeDefinitions;
 using Pin.Measurement;
 using ProbeDiagnostics;
 using RegisterBitAccess;
-using RegisterBitAccess2;
 using Smu.Commands;
 using SubRegisterAccess;
 using Supply.Rails;

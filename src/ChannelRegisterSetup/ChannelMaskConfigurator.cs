@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using HardwareAccess;
-using RegisterBitAccess2;
+using RegisterBitAccess;
 
 namespace ChannelRegisterSetup
 {

@@ -26,7 +26,7 @@ namespace DpsTriggerValidation
                 bool bHasAssignSameTriggerLaneToMuilChannel = false;
                 List<string> listErrorMessageCombine = new List<string>();
                 List<List<int>> listSubChannelList;
-                RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
+                RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
                 for (int i = 0; i < listSubChannelList.Count; i++)
                 {
                     string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
@@ -189,9 +189,9 @@ namespace DpsTriggerValidation
                 {
                     listTriggerBusyChannel = new List<string>();
                     List<List<int>> allChannelQueueCount;
-                    RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out allChannelQueueCount, true);
+                    RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out allChannelQueueCount, true);
                     List<List<int>> allChannelTriggerCount;
-                    RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1548, out allChannelTriggerCount, true);
+                    RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1548, out allChannelTriggerCount, true);
                     bIsQueueBusy = false;
                     for (int i = 0; i < handleList.Count; i++)
                     {
@@ -236,7 +236,7 @@ namespace DpsTriggerValidation
                 bool bIsTriggerModeError = false;
                 List<string> listErrorMessageCombine = new List<string>();
                 List<List<int>> listSubChannelList;
-                RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
+                RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
                 for (int i = 0; i < listSubChannelList.Count; i++)
                 {
                     string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
@@ -344,7 +344,7 @@ namespace DpsTriggerValidation
                 // The input trigger counts are read only once, before polling starts, so every
                 // pass compares against the same baseline. The last argument is false here, while
                 // the busy and mode reads pass true.
-                RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1592, out listInputTriggerCount, false);
+                RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1592, out listInputTriggerCount, false);
 
                 do
                 {
@@ -361,7 +361,7 @@ namespace DpsTriggerValidation
                     // its own error through that check.
                     CheckTriggerCaptureBusy(handleList, triggerLaneNumberList, dicChannelNameLookupTriggerLaneName, timeout_s);
                     List<List<int>> allChannelCapCount;
-                    RegisterBitAccess2.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1628, out allChannelCapCount, false);
+                    RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1628, out allChannelCapCount, false);
                     for (int i = 0; i < handleList.Count; i++)
                     {
                         string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
