@@ -21,23 +21,23 @@ namespace CardReadiness
         ///</summary>
         /// <param name="hindex">Hindex.</param>
         /// <param name="dpsType">Dps sub register type.</param>
-        /// <param name="ovt">Over time(unit is ms).</param>
+        /// <param name="timeoutMs">Over time(unit is ms).</param>
         /// <returns>true - Success, false - Failure</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool WaitReadFifoReady(int hindex, BoardDevice dpsType, int ovt = 200)
+        public static bool WaitReadFifoReady(int hindex, BoardDevice dpsType, int timeoutMs = 200)
         {
             try
             {
-                // The loop ends when toTime goes false or time runs out; other types leave toTime
-                // false and end after one pass, returning true.
-                bool toTime = false;
+                // The loop ends when keepWaiting goes false or time runs out; other types leave
+                // keepWaiting false and end after one pass, returning true.
+                bool keepWaiting = false;
                 int readData = 0xFFFF;
                 bool btimeout = false;
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
                 do
                 {
-                    if (sw.ElapsedMilliseconds > ovt)
+                    if (sw.ElapsedMilliseconds > timeoutMs)
                     {
                         btimeout = true;
                         break;
@@ -47,19 +47,19 @@ namespace CardReadiness
                         RegisterAccessor.ReadRegister(hindex, 0x3C, out readData);
                         // For AD5560 and EEPROM a low byte of 1 means keep waiting; ADCCNV uses
                         // the opposite sense.
-                        toTime = (readData & 0xFF) == 0x01;
+                        keepWaiting = (readData & 0xFF) == 0x01;
                     }
                     else if (dpsType == BoardDevice.ADCCNV)
                     {
                         RegisterAccessor.ReadRegister(hindex, 0x228, out readData);
-                        toTime = (readData & 0xFF) != 0x01;
+                        keepWaiting = (readData & 0xFF) != 0x01;
                     }
                     else if (dpsType == BoardDevice.EEPROM)
                     {
                         RegisterAccessor.ReadRegister(hindex, 0x71C, out readData);
-                        toTime = (readData & 0xFF) == 0x01;
+                        keepWaiting = (readData & 0xFF) == 0x01;
                     }
-                } while (toTime);
+                } while (keepWaiting);
                 sw.Stop();
                 // Returns false only on time-out or exception.
                 return btimeout ? false : true;
@@ -76,10 +76,10 @@ namespace CardReadiness
         ///</summary>
         /// <param name="hindex">Hindex.</param>
         /// <param name="dpsType">Dps sub register type.</param>
-        /// <param name="ovt">Over time(unit is ms).</param>
+        /// <param name="timeoutMs">Over time(unit is ms).</param>
         /// <returns>0 - Success, other - Failure</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int WaitWriteDataReady(uint hindex, BoardDevice dpsType = BoardDevice.AD5560, int ovt = 200)
+        internal static int WaitWriteDataReady(uint hindex, BoardDevice dpsType = BoardDevice.AD5560, int timeoutMs = 200)
         {
             try
             {
@@ -91,7 +91,7 @@ namespace CardReadiness
                 int readData = 0xFF;
                 do
                 {
-                    if (sw.ElapsedMilliseconds > ovt)
+                    if (sw.ElapsedMilliseconds > timeoutMs)
                     {
                         btimeout = true;
                         break;
@@ -121,10 +121,10 @@ namespace CardReadiness
         /// </summary>
         /// <param name="hindex">Hindex.</param>
         /// <param name="dpsType">Dps sub register type.</param>
-        /// <param name="ovt">Wait time(unit is ms).</param>
+        /// <param name="timeoutMs">Wait time(unit is ms).</param>
         /// <returns>0 - Success, other - Failure</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int ClearSubRegisterFifo(uint hindex, BoardDevice dpsType = BoardDevice.AD5560, int ovt = 200)
+        internal static int ClearSubRegisterFifo(uint hindex, BoardDevice dpsType = BoardDevice.AD5560, int timeoutMs = 200)
         {
             try
             {
@@ -149,7 +149,7 @@ namespace CardReadiness
                         RegisterAccessor.ReadRegister((int)hindex, 0x71C, out readData);
                     }
                     // The time check comes after the reads, so at least one pass always runs.
-                    if (sw.ElapsedMilliseconds > ovt)
+                    if (sw.ElapsedMilliseconds > timeoutMs)
                     {
                         btimeout = true;
                         break;

@@ -14,20 +14,20 @@ namespace DmaTransfer
     class DmaHelper
     {
         /// <summary>
-        /// Writes data as a single block at address. The driver takes parallel arrays, so task,
+        /// Writes data as a single block at address. The driver takes parallel arrays, so handles,
         /// count, address and length are all built for exactly one entry. The result is always 0;
         /// driver failures are not translated into a code here.
         /// </summary>
-        public static int DmaWrite(uint taskId, ulong address, List<uint> data, string filePath = "")
+        public static int DmaWrite(uint handle, ulong address, List<uint> data, string filePath = "")
         {
-            uint[] task = new uint[] { taskId };
+            uint[] handles = new uint[] { handle };
             uint count = 1;
-            ulong[] target_addr = new ulong[] { address };
-            uint[] datas_length = new uint[] { (uint)data.Count };
-            List<List<uint>> datas = new List<List<uint>>();
-            datas.Add(data);
+            ulong[] addresses = new ulong[] { address };
+            uint[] lengths = new uint[] { (uint)data.Count };
+            List<List<uint>> blocks = new List<List<uint>>();
+            blocks.Add(data);
 
-            GtPhyDriver.DMAWrite(task, count, target_addr, datas_length, datas);
+            GtPhyDriver.DMAWrite(handles, count, addresses, lengths, blocks);
 
             // An empty path skips both files. Otherwise the host-side buffer is saved first. The
             // block is then read back into a sibling file with "RB" before the extension, for
@@ -35,9 +35,9 @@ namespace DmaTransfer
             if (filePath != "")
             {
                 BitExtensions.SaveToFile(BitExtensions.ToBytes(data.ToArray(), true), filePath, false);
-                List<List<uint>> borDatas;
-                string ReadbackFilePath = Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath) + "RB" + Path.GetExtension(filePath));
-                RegisterBridge.ReadDmaBlock(task, count, target_addr, datas_length, out borDatas, ReadbackFilePath);
+                List<List<uint>> readBack;
+                string readbackFilePath = Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath) + "RB" + Path.GetExtension(filePath));
+                RegisterBridge.ReadDmaBlock(handles, count, addresses, lengths, out readBack, readbackFilePath);
             }
             return 0;
         }
@@ -46,27 +46,27 @@ namespace DmaTransfer
         /// Reads length words from address into a new list that replaces data. The result is always
         /// 0.
         /// </summary>
-        public static int DmaRead(int taskId, ulong address, ref List<uint> data, int length, string filePath = "")
+        public static int DmaRead(int handle, ulong address, ref List<uint> data, int length, string filePath = "")
         {
-            uint[] task = new uint[] { (uint)taskId };
+            uint[] handles = new uint[] { (uint)handle };
             uint count = 1;
-            ulong[] target_addr = new ulong[] { address };
-            uint[] datas_length = new uint[] { (uint)length };
+            ulong[] addresses = new ulong[] { address };
+            uint[] lengths = new uint[] { (uint)length };
             // Prefill with 0xFFFFFFFF so any word the driver leaves untouched shows as all ones. A
             // negative length throws here.
             data = Enumerable.Repeat<uint>(0xFFFFFFFF, length).ToList();
-            List<List<uint>> datas = new List<List<uint>>();
-            datas.Add(data);
+            List<List<uint>> blocks = new List<List<uint>>();
+            blocks.Add(data);
 
-            GtPhyDriver.DMARead(task, count, target_addr, datas_length, ref datas);
+            GtPhyDriver.DMARead(handles, count, addresses, lengths, ref blocks);
 
             // Takes the driver's list, since the driver receives the container by ref and may
             // return a different inner list.
-            data = datas[0];
+            data = blocks[0];
 
             if (filePath != "")
             {
-                BitExtensions.SaveToFile(BitExtensions.ToBytes(datas[0].ToArray(), true), filePath, false);
+                BitExtensions.SaveToFile(BitExtensions.ToBytes(blocks[0].ToArray(), true), filePath, false);
             }
             return 0;
         }

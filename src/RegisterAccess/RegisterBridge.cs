@@ -20,29 +20,28 @@ namespace RegisterAccess
 			{
 				// GtPhyDriver takes parallel arrays: card handles, addresses and word counts per
 				// card; here one card, one address, one word.
-				uint[] array = new uint[]
+				uint[] handles = new uint[]
 				{
 					(uint)handle
 				};
-				uint[] array2 = new uint[]
+				uint[] addresses = new uint[]
 				{
 					(uint)registerAddress
 				};
-				uint[] array3 = new uint[]
+				uint[] wordCounts = new uint[]
 				{
 					1u
 				};
 				// The result list must already hold one slot per word, because the driver fills
 				// the nested list passed by ref.
-				List<uint> list = new List<uint>();
-				list.Add(0u);
-				List<List<uint>> list2 = new List<List<uint>>();
-				list2.Add(list);
-				GtPhyDriver.RegisterRead(array, (uint)array.Count<uint>(), array2, array3, ref list2);
+				List<uint> words = new List<uint>();
+				words.Add(0u);
+				List<List<uint>> data = new List<List<uint>>();
+				data.Add(words);
+				GtPhyDriver.RegisterRead(handles, (uint)handles.Length, addresses, wordCounts, ref data);
 				// The unsigned word is cast back to int, so values with the top bit set come out
 				// negative.
-				int num = (int)list2[0][0];
-				registerData = num;
+				registerData = (int)data[0][0];
 			}
 			catch (SITEException)
 			{
@@ -60,23 +59,23 @@ namespace RegisterAccess
 		{
 			try
 			{
-				uint[] array = new uint[]
+				uint[] handles = new uint[]
 				{
 					(uint)handle
 				};
-				uint[] array2 = new uint[]
+				uint[] addresses = new uint[]
 				{
 					(uint)registerAddress
 				};
-				uint[] array3 = new uint[]
+				uint[] wordCounts = new uint[]
 				{
 					1u
 				};
-				List<uint> list = new List<uint>();
-				list.Add((uint)registerData);
-				List<List<uint>> list2 = new List<List<uint>>();
-				list2.Add(list);
-				GtPhyDriver.RegisterWrite(array, (uint)array.Count<uint>(), array2, array3, list2);
+				List<uint> words = new List<uint>();
+				words.Add((uint)registerData);
+				List<List<uint>> data = new List<List<uint>>();
+				data.Add(words);
+				GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, addresses, wordCounts, data);
 			}
 			catch (SITEException)
 			{
@@ -89,17 +88,17 @@ namespace RegisterAccess
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void WriteDpsRegister(int part1, int part2, int part3, int part4)
+		public static void WriteDpsRegister(int handle, int channelNo, int subRegisterAddress, int registerData)
 		{
 			try
 			{
 				// Only values above 8 are rejected, so negative channel numbers still go through
 				// to the register write.
-				if (part2 > 8)
+				if (channelNo > 8)
 				{
 					Diagnostics2.ErrorLog.ReportStringPair("Dps8.RegisterToolFunction.WriteDPSRegister", string.Format(Teldetra.Resources.ErrorMessages.OutOfRange(), new object[]
 					{
-						part2,
+						channelNo,
 						"",
 						"channel no",
 						0,
@@ -110,29 +109,29 @@ namespace RegisterAccess
 				}
 				else
 				{
-					int num;
-					// part3 and part4 are packed with the channel into one AD5560 command word
-					// before it is written.
-					RegisterAddressing.RegisterAddressCalculator.ComposeRegisterWord(TargetDefinitions.AccessDirection.Write, part3, part4, part2, out num, Device.Peripherals.BoardDevice.AD5560);
-					uint[] array = new uint[]
+					int command;
+					// The sub-register address and data are packed with the channel into one
+					// AD5560 command word before it is written.
+					RegisterAddressing.RegisterAddressCalculator.ComposeRegisterWord(TargetDefinitions.AccessDirection.Write, subRegisterAddress, registerData, channelNo, out command, Device.Peripherals.BoardDevice.AD5560);
+					uint[] handles = new uint[]
 					{
-						(uint)part1
+						(uint)handle
 					};
 					// Every DPS sub-register write goes through the single card register at
-					// address 48.
-					uint[] array2 = new uint[]
+					// address 0x30.
+					uint[] addresses = new uint[]
 					{
-						48u
+						0x30u
 					};
-					uint[] array3 = new uint[]
+					uint[] wordCounts = new uint[]
 					{
 						1u
 					};
-					List<uint> list = new List<uint>();
-					list.Add((uint)num);
-					List<List<uint>> in_list2 = new List<List<uint>>();
-					in_list2.Add(list);
-					GtPhyDriver.RegisterWrite(array, (uint)array.Count<uint>(), array2, array3, in_list2);
+					List<uint> words = new List<uint>();
+					words.Add((uint)command);
+					List<List<uint>> data = new List<List<uint>>();
+					data.Add(words);
+					GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, addresses, wordCounts, data);
 				}
 			}
 			catch (SITEException)
@@ -150,9 +149,7 @@ namespace RegisterAccess
 		{
 			// Unlike the other methods here, this one has no try/catch, so every exception from
 			// the sub-register read reaches the caller.
-			int num = 0;
-			SubRegisterAccess.DpsSubRegisterFunction.ReadSubRegister(handle, channelNo, subRegisterAddress, out num, true);
-			registerData = num;
+			SubRegisterAccess.DpsSubRegisterFunction.ReadSubRegister(handle, channelNo, subRegisterAddress, out registerData, true);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -162,9 +159,9 @@ namespace RegisterAccess
 			// Reads sub-registers 1 to 43 in order, so index 0 of the result holds sub-register 1.
 			for (int i = 1; i < 44; i++)
 			{
-				int num = 0;
-				RegisterBridge.ReadDpsRegister(handle, channelNo, i, out num);
-				outputDPSRegisterData.Add(num);
+				int registerData;
+				RegisterBridge.ReadDpsRegister(handle, channelNo, i, out registerData);
+				outputDPSRegisterData.Add(registerData);
 			}
 		}
 
@@ -173,14 +170,14 @@ namespace RegisterAccess
 		{
 			// The buffer is pre-filled with uint.MaxValue, so words the driver does not fill stay
 			// all ones; sized from the first entry of intSizeList only.
-			List<uint> list = Enumerable.ToList<uint>(Enumerable.Repeat<uint>(uint.MaxValue, (int)intSizeList[0]));
+			List<uint> words = Enumerable.Repeat(uint.MaxValue, (int)intSizeList[0]).ToList();
 			memoryData = new List<List<uint>>();
-			memoryData.Add(list);
+			memoryData.Add(words);
 			GtPhyDriver.DMARead(handle, offset, memAddressList, intSizeList, ref memoryData);
 			// The read block is saved to the file that ruId names; an empty ruId saves nothing.
 			if (ruId != "")
 			{
-				Utilities.BitExtensions.SaveToFile(Utilities.BitExtensions.ToBytes(memoryData[0].ToArray<uint>(), true), ruId, false);
+				Utilities.BitExtensions.SaveToFile(Utilities.BitExtensions.ToBytes(memoryData[0].ToArray(), true), ruId, false);
 			}
 		}
 	}

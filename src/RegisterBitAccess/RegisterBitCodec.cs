@@ -33,10 +33,10 @@ namespace RegisterBitAccess
                 {
                     // Each group is addressed through its own handle, so every read and write
                     // below touches one card's register only.
-                    UInt32[] Handle = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
-                    UInt32[] nCount = new UInt32[1] { 1 };
-                    UInt32[] Count = new UInt32[1] { regAddress };
-                    int WData = 0;
+                    UInt32[] handles = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
+                    UInt32[] wordCounts = new UInt32[1] { 1 };
+                    UInt32[] addresses = new UInt32[1] { regAddress };
+                    int registerValue = 0;
                     if (!parallel)
                     {
                         // With hasReset the current register value is read back first, so bits
@@ -45,16 +45,16 @@ namespace RegisterBitAccess
                         // value.
                         if (hasReset)
                         {
-                            List<UInt32> hash1 = new List<UInt32>();
-                            List<List<UInt32>> hash = new List<List<UInt32>>();
-                            hash1.Add(0);
-                            hash.Add(hash1);
-                            GtPhyDriver.RegisterRead(Handle, 1, Count, nCount, ref hash);
-                            originalValue = (int)hash[0][0];
+                            List<UInt32> words = new List<UInt32>();
+                            List<List<UInt32>> readBack = new List<List<UInt32>>();
+                            words.Add(0);
+                            readBack.Add(words);
+                            GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref readBack);
+                            originalValue = (int)readBack[0][0];
                         }
                         // Read-modify-write: each selected channel number is a bit index in the
                         // same register word, so channel 3 changes only bit 3.
-                        WData = originalValue;
+                        registerValue = originalValue;
                         for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count(); ++i)
                         {
                             List<int> bit = new List<int> { ChannelMeterState.GetMeterValues()[selcnt][i] };
@@ -65,10 +65,10 @@ namespace RegisterBitAccess
                             switch (bWrite)
                             {
                                 case 0:
-                                    WData = BitExtensions.ClearBits(WData, bit);
+                                    registerValue = BitExtensions.ClearBits(registerValue, bit);
                                     break;
                                 default:
-                                    WData = BitExtensions.SetBits(WData, bit);
+                                    registerValue = BitExtensions.SetBits(registerValue, bit);
                                     break;
                             } //switch
                         }
@@ -77,15 +77,15 @@ namespace RegisterBitAccess
                     {
                         // Parallel mode writes data as the whole register word and ignores channel
                         // selection, originalValue and bits.
-                        WData = data;
+                        registerValue = data;
                     }
                     List<UInt32> writeValue = new List<UInt32>();
                     List<List<UInt32>> writeList = new List<List<UInt32>>();
-                    writeValue.Add((uint)WData);
+                    writeValue.Add((uint)registerValue);
                     writeList.Add(writeValue);
                     // One write per group after all bits are merged, so the register never shows a
                     // half-updated channel set.
-                    GtPhyDriver.RegisterWrite(Handle, 1, Count, nCount, writeList);
+                    GtPhyDriver.RegisterWrite(handles, 1, addresses, wordCounts, writeList);
                 }
                 return 0;
             }
@@ -130,37 +130,37 @@ namespace RegisterBitAccess
                         for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count(); ++i)
                         {
                             int bit = ChannelMeterState.GetMeterValues()[selcnt][i];
-                            uint regMask = 0;
+                            uint address = 0;
                             if (mode == AccessMode.PerChannel)
                             {
                                 // PerChannel: each channel has its own register at a 4-byte
                                 // stride, e.g. base 256 and channel 3 read address 268.
-                                regMask = regAddress + (uint)(4 * bit);
+                                address = regAddress + (uint)(4 * bit);
                             }
                             else if (mode == AccessMode.PerChannelPair)
                             {
                                 // Register 768 is looked up per channel in PinRouting: entry [0]
                                 // is the address and entry [1] the shift of a 16-bit field.
                                 if (regAddress == 768)
-                                    regMask = (uint)PinMappings.PinRouting[bit][0];
+                                    address = (uint)PinMappings.PinRouting[bit][0];
                                 else
-                                    regMask = regAddress + 4u * ((uint)bit / 2u);
+                                    address = regAddress + 4u * ((uint)bit / 2u);
                             }
                             else
                             {
                                 // Any other non-parallel mode reads the base register once per
                                 // channel and returns the whole word each time.
-                                regMask = regAddress;
+                                address = regAddress;
                             }
-                            UInt32[] Handle = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
-                            UInt32[] nCount = new UInt32[1] { 1 };
-                            UInt32[] Count = new UInt32[1] { regMask };
-                            List<UInt32> hash1 = new List<UInt32>();
-                            List<List<UInt32>> hash = new List<List<UInt32>>();
-                            hash1.Add(0);
-                            hash.Add(hash1);
-                            GtPhyDriver.RegisterRead(Handle, 1, Count, nCount, ref hash);
-                            int value = (int)hash[0][0];
+                            UInt32[] handles = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
+                            UInt32[] wordCounts = new UInt32[1] { 1 };
+                            UInt32[] addresses = new UInt32[1] { address };
+                            List<UInt32> words = new List<UInt32>();
+                            List<List<UInt32>> data = new List<List<UInt32>>();
+                            words.Add(0);
+                            data.Add(words);
+                            GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref data);
+                            int value = (int)data[0][0];
                             if (regAddress == 768)
                             {
                                 // Shift binds tighter than &, so this is (value >> shift) &
@@ -172,21 +172,21 @@ namespace RegisterBitAccess
                     }
                     else
                     {
-                        UInt32[] Handle_a = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
-                        UInt32[] nCount_a = new UInt32[1] { 1 };
-                        UInt32[] Count_a = new UInt32[1] { regAddress };
-                        List<UInt32> hash_a1 = new List<UInt32>();
-                        List<List<UInt32>> hash_a = new List<List<UInt32>>();
-                        hash_a1.Add(0);
-                        hash_a.Add(hash_a1);
+                        UInt32[] handles = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
+                        UInt32[] wordCounts = new UInt32[1] { 1 };
+                        UInt32[] addresses = new UInt32[1] { regAddress };
+                        List<UInt32> words = new List<UInt32>();
+                        List<List<UInt32>> data = new List<List<UInt32>>();
+                        words.Add(0);
+                        data.Add(words);
                         // Parallel mode reads the register once per group and splits it into one
                         // 0/1 entry per selected channel bit.
-                        GtPhyDriver.RegisterRead(Handle_a, 1, Count_a, nCount_a, ref hash_a);
-                        int value_a = (int)hash_a[0][0];
+                        GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref data);
+                        int registerValue = (int)data[0][0];
 
                         for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count(); ++i)
                         {
-                            outBits[selcnt].Add(value_a >> ChannelMeterState.GetMeterValues()[selcnt][i] & 1);
+                            outBits[selcnt].Add(registerValue >> ChannelMeterState.GetMeterValues()[selcnt][i] & 1);
                         }
                     }
                 } //for (int selcnt = 0; selcnt < ChannelMeterState.GetGroupCount(); ++selcnt)
@@ -215,18 +215,18 @@ namespace RegisterBitAccess
             {
                 for (int selcnt = 0; selcnt < ChannelMeterState.GetGroupCount(); ++selcnt)
                 {
-                    UInt32[] Handle = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
-                    UInt32[] nCount = new UInt32[1] { 1 };
-                    UInt32[] Count = new UInt32[1] { (uint)regAddress };
-                    List<UInt32> hash1 = new List<UInt32>();
-                    List<List<UInt32>> hash = new List<List<UInt32>>();
-                    hash1.Add(0);
-                    hash.Add(hash1);
-                    GtPhyDriver.RegisterRead(Handle, 1, Count, nCount, ref hash);
+                    UInt32[] handles = new UInt32[1] { (UInt32)ChannelMeterState.GetHandles()[selcnt] };
+                    UInt32[] wordCounts = new UInt32[1] { 1 };
+                    UInt32[] addresses = new UInt32[1] { (uint)regAddress };
+                    List<UInt32> words = new List<UInt32>();
+                    List<List<UInt32>> data = new List<List<UInt32>>();
+                    words.Add(0);
+                    data.Add(words);
+                    GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref data);
 
                     // One whole 32-bit word per group, stored in group order; the uint is cast to
                     // int, so a word with bit 31 set comes back negative.
-                    outBits.Add((int)hash[0][0]);
+                    outBits.Add((int)data[0][0]);
                 }
 
                 return 0;
@@ -255,12 +255,12 @@ namespace RegisterBitAccess
                 // the same for GetMeterValues()[selcnt].
                 for (int selcnt = 0; selcnt < ChannelMeterState.GetHandles().Count; ++selcnt)
                 {
-                    int[] Handle = new int[1] { ChannelMeterState.GetHandles()[selcnt] };
-                    int nHandle = Handle.Length;
-                    int[] nCount = new int[1] { regAddress };
-                    int[] Count = new int[1] { 1 };
-                    int[][] Result = new int[nHandle][];
-                    int[][] value = new int[nHandle][];
+                    int[] handles = new int[1] { ChannelMeterState.GetHandles()[selcnt] };
+                    int handleCount = handles.Length;
+                    int[] addresses = new int[1] { regAddress };
+                    int[] wordCounts = new int[1] { 1 };
+                    int[][] writeData = new int[handleCount][];
+                    int[][] readData = new int[handleCount][];
 
                     // Without reset, data is written whole to each selected channel's own register
                     // at base + 4 × channel.
@@ -268,23 +268,22 @@ namespace RegisterBitAccess
                     {
                         for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count; ++i)
                         {
-                            nCount = new int[1] { regAddress + (ChannelMeterState.GetMeterValues()[selcnt][i] * 4) };
-                            Result[0] = new int[] { data };
-                            GtPhyDriver.RegisterWrite(Handle, nHandle, nCount, Count, Result);
+                            addresses = new int[1] { regAddress + (ChannelMeterState.GetMeterValues()[selcnt][i] * 4) };
+                            writeData[0] = new int[] { data };
+                            GtPhyDriver.RegisterWrite(handles, handleCount, addresses, wordCounts, writeData);
                         }
                     }
                     else
                     {
-                        int nOffset = 0;
+                        int registerValue = 0;
                         // In reset mode one shared register is changed bit by bit; the read-back
                         // base keeps unselected bits unless hasReset is false, in which case the
                         // base starts at 0.
                         if (hasReset)
                         {
-                            value[0] = new int[1];
-                            int[] pBuffer = Count;
-                            GtPhyDriver.RegisterRead(Handle, nHandle, nCount, pBuffer, ref value);
-                            nOffset = value[0][0];
+                            readData[0] = new int[1];
+                            GtPhyDriver.RegisterRead(handles, handleCount, addresses, wordCounts, ref readData);
+                            registerValue = readData[0][0];
                         }
                         for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count; ++i)
                         {
@@ -292,13 +291,13 @@ namespace RegisterBitAccess
                             // Only 1 sets and 0 clears; any other data value rewrites the word
                             // unchanged.
                             if (1 == data)
-                                nOffset = BitExtensions.SetBits(nOffset, bit);
+                                registerValue = BitExtensions.SetBits(registerValue, bit);
                             else if (data == 0)
-                                nOffset = BitExtensions.ClearBits(nOffset, bit);
-                            Result[0] = new int[] { nOffset };
+                                registerValue = BitExtensions.ClearBits(registerValue, bit);
+                            writeData[0] = new int[] { registerValue };
                             // The register is written once per channel, so bits build up one
                             // channel at a time.
-                            GtPhyDriver.RegisterWrite(Handle, nHandle, nCount, Count, Result);
+                            GtPhyDriver.RegisterWrite(handles, handleCount, addresses, wordCounts, writeData);
                         }//for
                     }
                 }//for

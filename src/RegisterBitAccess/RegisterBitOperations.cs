@@ -25,11 +25,11 @@ namespace RegisterBitAccess
                     // The inner list is added before any read, so a failing read leaves a partial
                     // list for this handle.
                     ldata.Add(new List<int>());
-                    int[] fromDutList = new int[1] {hindexlist[i]};
-                    int fromdutCount = fromDutList.Length;
+                    int[] handles = new int[1] {hindexlist[i]};
+                    int handleCount = handles.Length;
                     int[] offset = new int[] { register };
                     int[] length = new int[1] { 1 };
-                    int[][] rxdata = new int[fromdutCount][];
+                    int[][] rxdata = new int[handleCount][];
                     rxdata[0] = new int[length[0]];
                     if (btoggle == false)
                     {
@@ -38,7 +38,7 @@ namespace RegisterBitAccess
                             // Per-lane mode reads one register per lane: the registers sit 4 bytes
                             // apart, so lane 3 of register 0x100 is read at 0x10C.
                             offset = new int[] { register + j * 4 };
-                            GtPhyDriver.RegisterRead(fromDutList, fromdutCount, offset, length, ref rxdata);
+                            GtPhyDriver.RegisterRead(handles, handleCount, offset, length, ref rxdata);
                             ldata[i].Add(rxdata[0][0]);
                         }
                     }
@@ -46,7 +46,7 @@ namespace RegisterBitAccess
                     {
                         // Toggle mode reads the shared register once and returns bit j for each
                         // lane j, each as 0 or 1.
-                        GtPhyDriver.RegisterRead(fromDutList, fromdutCount, offset, length, ref rxdata);
+                        GtPhyDriver.RegisterRead(handles, handleCount, offset, length, ref rxdata);
                         foreach (int j in lanelist[i])
                         { ldata[i].Add((rxdata[0][0] >> j) & 1); }
                     }
@@ -66,12 +66,12 @@ namespace RegisterBitAccess
             {
                 for (int i = 0; i < hindexlist.Count; i++)
                 {
-                    int[] fromDutList = new int[1] { hindexlist[i] };
-                    int fromdutCount = fromDutList.Length;
+                    int[] handles = new int[1] { hindexlist[i] };
+                    int handleCount = handles.Length;
                     int[] offset = new int[] { register };
                     int[] length = new int[1] { 1 };
-                    int[][] writedata = new int[fromdutCount][];
-                    int[][] readdata = new int[fromdutCount][];
+                    int[][] writedata = new int[handleCount][];
+                    int[][] readdata = new int[handleCount][];
                     if (btoggle == false)
                     {
 
@@ -81,7 +81,7 @@ namespace RegisterBitAccess
                             // register + lane * 4.
                             offset = new int[] { register + j * 4 };
                             writedata[0] = new int[] { data };
-                            GtPhyDriver.RegisterWrite(fromDutList, fromdutCount, offset, length, writedata);
+                            GtPhyDriver.RegisterWrite(handles, handleCount, offset, length, writedata);
                         }
                     }
                     else
@@ -90,7 +90,7 @@ namespace RegisterBitAccess
                         readdata[0] = new int[1];
                         // Toggle mode is a read-modify-write of one shared register so that bits
                         // of lanes not listed keep their values.
-                        GtPhyDriver.RegisterRead(fromDutList, fromdutCount, offset, length, ref readdata);
+                        GtPhyDriver.RegisterRead(handles, handleCount, offset, length, ref readdata);
                         readdata0 = readdata[0][0];
                         foreach (int j in lanelist[i])
                         {
@@ -103,7 +103,7 @@ namespace RegisterBitAccess
                         }
                         writedata[0] = new int[] { readdata0 };
                         // One write per handle, after all lane bits are changed.
-                        GtPhyDriver.RegisterWrite(fromDutList, fromdutCount, offset, length, writedata);
+                        GtPhyDriver.RegisterWrite(handles, handleCount, offset, length, writedata);
                     }
                 }
             }

@@ -25,44 +25,44 @@ namespace SubRegisterAccess
         public static void ReadSubRegister(int handle, int port, int subRegisterAddress, out int readBytes, bool isLog = true)
         {
             //Type of variable to send address convert
-            int sendAddressConvert;
+            int command;
 
             //Create the packet to send to the board : Send the value of the subRegisterAddress and port. 
-            RegisterAddressCalculator.ComposeRegisterWord(AccessDirection.Read, subRegisterAddress, 0, port, out sendAddressConvert, BoardDevice.AD5560);
+            RegisterAddressCalculator.ComposeRegisterWord(AccessDirection.Read, subRegisterAddress, 0, port, out command, BoardDevice.AD5560);
 
             // Clears the sub-register FIFO before the read command is sent, so the word read
             // afterwards answers this command and not an earlier one.
             FifoWaiter.ClearSubRegisterFifo((uint)handle, BoardDevice.AD5560, 200);
 
-            //Address for the register of the board - Dps8 : Direct AD5560 reigster address.
-            uint[] sAddress = { (uint)handle };
+            //The card to send to
+            uint[] handles = { (uint)handle };
 
-            //Number for the addresses of the board
-            uint[] lenAddress = { 48 };
+            //Dps8 : Direct AD5560 register access address.
+            uint[] commandAddresses = { 0x30 };
 
-            //Number of register reads of the board - Dps8 : Reads as much as the SUB PACKET for each
-            uint[] lenRegister = { 1 };
+            //Number of register words of the board - Dps8 : Reads as much as the SUB PACKET for each
+            uint[] wordCounts = { 1 };
 
             //Memory for data to send
             // - Dps8 : Send AD5560 register address(2byte : SUB_RPACKET convert value)
-            List<List<uint>> sendData = new List<List<uint>> { new List<uint> { (uint)sendAddressConvert } };
+            List<List<uint>> sendData = new List<List<uint>> { new List<uint> { (uint)command } };
 
             //Send to the board
-            GtPhyDriver.RegisterWrite(sAddress, (uint)sAddress.Length, lenAddress, lenRegister, sendData);
+            GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, commandAddresses, wordCounts, sendData);
 
-            //Address for the register of the board - Dps8 : Direct AD5560 reigster address.
-            uint[] rAddress = { 52 };
+            //Dps8 : AD5560 read data register address.
+            uint[] resultAddresses = { 0x34 };
 
             //Memory for reads - Dps8 : Read AD5560 SPI Port register
             List<List<uint>> readData = new List<List<uint>> { new List<uint> { 0 } };
 
             //Determine whether data has been recieved and been placed in to the FIFO
-            bool sendPacketFIFO = FifoWaiter.WaitReadFifoReady(handle, BoardDevice.AD5560, 10); //Repetitive reading of value - Check for Empty status
+            bool isFifoReady = FifoWaiter.WaitReadFifoReady(handle, BoardDevice.AD5560, 10); //Repetitive reading of value - Check for Empty status
 
             //Only when data exists for receiving
-            if (sendPacketFIFO)
+            if (isFifoReady)
             {
-                GtPhyDriver.RegisterRead(sAddress, (uint)sAddress.Length, rAddress, lenRegister, ref readData);
+                GtPhyDriver.RegisterRead(handles, (uint)handles.Length, resultAddresses, wordCounts, ref readData);
                 // Only the low 16 bits are kept, so a raw word of 0x0001ABCD yields 0xABCD
                 // (43981).
                 readBytes = (int)readData[0][0] & 0xFFFF;
@@ -76,18 +76,18 @@ namespace SubRegisterAccess
                 {
                     // Resends the same read command up to 4 times, with a wait argument of 1
                     // instead of 10, and stops at the first attempt whose FIFO reports ready.
-                    GtPhyDriver.RegisterWrite(sAddress, (uint)sAddress.Length, lenAddress, lenRegister, sendData);
-                    sendPacketFIFO = FifoWaiter.WaitReadFifoReady(handle, BoardDevice.AD5560, 1);
-                    if (sendPacketFIFO == true)
+                    GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, commandAddresses, wordCounts, sendData);
+                    isFifoReady = FifoWaiter.WaitReadFifoReady(handle, BoardDevice.AD5560, 1);
+                    if (isFifoReady == true)
                     {
                         break;
                     }
                 }
 
                 //Dps8 : if it is no longer empty
-                if (sendPacketFIFO == true)
+                if (isFifoReady == true)
                 {
-                    GtPhyDriver.RegisterRead(sAddress, (uint)sAddress.Length, rAddress, lenRegister, ref readData);
+                    GtPhyDriver.RegisterRead(handles, (uint)handles.Length, resultAddresses, wordCounts, ref readData);
                     readBytes = (int)readData[0][0] & 0xFFFF;
                 }
                 else
@@ -105,33 +105,33 @@ namespace SubRegisterAccess
         /// The Method for writing sub device register
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void WriteSubRegister(int handle, int port, int subRegisterAddress, int para, bool isLog = true)
+        public static void WriteSubRegister(int handle, int port, int subRegisterAddress, int data, bool isLog = true)
         {
             //Type of variable to send address convert
-                int sendAddressConvert;
+                int command;
                 
-                //Create the packet to send to the board : Send the value of the subRegisterAddress and para. 
+                //Create the packet to send to the board : Send the value of the subRegisterAddress and data. 
                 //Define about variables of the SUB packets.
-                RegisterAddressCalculator.ComposeRegisterWord(AccessDirection.Write, subRegisterAddress, para, port, out sendAddressConvert, BoardDevice.AD5560);
+                RegisterAddressCalculator.ComposeRegisterWord(AccessDirection.Write, subRegisterAddress, data, port, out command, BoardDevice.AD5560);
 
                 // Waits for write readiness before sending. Nothing is read back here, so the
                 // write is not confirmed.
                 FifoWaiter.WaitWriteDataReady((uint)handle, BoardDevice.AD5560, 200);
 
-                //Dps8 : Direct AD5560 reigster address.
-                uint[] sAddress = { (uint)handle };
+                //The card to send to
+                uint[] handles = { (uint)handle };
                 
-                //Number for the addresses of the board
-                uint[] lenAddress = { 48 };
+                //Dps8 : Direct AD5560 register access address.
+                uint[] commandAddresses = { 0x30 };
                 
-                //Number of register reads of the board
-                uint[] lenRegister = { 1 };
+                //Number of register words of the board
+                uint[] wordCounts = { 1 };
 
                 //Memory for data to send
-                List<List<uint>> sendData = new List<List<uint>> { new List<uint> { (uint)sendAddressConvert } };
+                List<List<uint>> sendData = new List<List<uint>> { new List<uint> { (uint)command } };
 
                 //Send to the board
-                GtPhyDriver.RegisterWrite(sAddress, 1, lenAddress, lenRegister, sendData);
+                GtPhyDriver.RegisterWrite(handles, 1, commandAddresses, wordCounts, sendData);
         }
     }
 }

@@ -173,9 +173,8 @@ namespace SubRegisterAccess
                 else if (regType == BoardDevice.MAXSwitch)
                 { offset.Add(0x424u); }
                 GtPhyDriver.RegisterRead(hindexlist, (uint)hindexlist.Length, offset.ToArray(), length, ref writedata);
-                int tmp = (int)writedata[0][0];
                 // Only the low 16 bits are kept, matching the 0x0..0xFFFF data range.
-                data = tmp & 0xFFFF;
+                data = (int)writedata[0][0] & 0xFFFF;
                 return 0;
             }
             catch (SITEException)
