@@ -17,16 +17,16 @@ namespace CardSerialChecks
         /// </summary>
         public static void CheckSerialNumbers(InitializedCardCollection cardCollection)
         {
-            var flag = new List<string>();
+            var emptySlots = new List<string>();
             try
             {
                 for (int i = 0; i < cardCollection.cardCout; i++)
                 {
-                    if(cardCollection.serialNoList[i]=="") flag.Add(cardCollection.slotNameList[i]);
+                    if(cardCollection.serialNoList[i]=="") emptySlots.Add(cardCollection.slotNameList[i]);
                 }
-                if(flag.Count>0)
+                if(emptySlots.Count>0)
                 {
-                    ErrorLog.ReportStringPair("Dps8.CheckCardSerialNo", string.Format(ErrorMessages.CardSerialNumberNotEmpty(),string.Join(",",flag)));
+                    ErrorLog.ReportStringPair("Dps8.CheckCardSerialNo", string.Format(ErrorMessages.CardSerialNumberNotEmpty(),string.Join(",",emptySlots)));
                 }
             }
             catch (SITEException)

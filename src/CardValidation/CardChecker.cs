@@ -24,29 +24,25 @@ namespace CardValidation
                 errorMessage = "no card to check.";
                 return false;
             }
-            var flag = true;
-
-            // foundSlot is filled but never read.
-            var foundSlot = new List<string>();
-            var notFoundSlot = new List<string>();
-            Dictionary<string, bool> dic;
-            CardInitializer.GetPowerStatus(handleList, out dic);
-            foreach (var each in dic)
+            var allPowered = true;
+            var unpoweredSlots = new List<string>();
+            Dictionary<string, bool> powerStatus;
+            CardInitializer.GetPowerStatus(handleList, out powerStatus);
+            foreach (var each in powerStatus)
             {
-                foundSlot.Add(each.Key);
                 if (!each.Value)
                 {
-                    flag = false;
-                    notFoundSlot.Add(each.Key);
+                    allPowered = false;
+                    unpoweredSlots.Add(each.Key);
                 }
             }
             // The message is built only on failure, so errorMessage stays empty when every card
             // passes.
-            if (!flag)
+            if (!allPowered)
             {
-                errorMessage = string.Format(ErrorMessages.CheckCardInitialized(), string.Join(",", notFoundSlot));
+                errorMessage = string.Format(ErrorMessages.CheckCardInitialized(), string.Join(",", unpoweredSlots));
             }
-            return flag;
+            return allPowered;
         }
         #endregion
 

@@ -40,8 +40,9 @@ namespace ChannelRegisterSetup
 					}
 				}
 
-				// The three writes run in this order on every card: register 1536 bit 0 set, 1544
-				// bit 1 set, 1592 bit 0 cleared.
+				// The three writes run in this order on every card: the free values' bits of
+				// register 1536 cleared, their bits of 1544 set, then 0 written to each free
+				// value's own register from 1592.
 				RegisterBitOperations.WriteBitFields(handleList, checkedChannelSet, 1536, 0, true);
 				RegisterBitOperations.WriteBitFields(handleList, checkedChannelSet, 1544, 1, true);
 				RegisterBitOperations.WriteBitFields(handleList, checkedChannelSet, 1592, 0, false);

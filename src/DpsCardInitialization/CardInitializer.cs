@@ -551,16 +551,16 @@ namespace DpsCardInitialization
                 for (int i = 0; i < Cards.handleList.Count; i++)
                 {
                     #region Get Serial No.
-                    List<string> ret;
+                    List<string> serialNumbers;
                     Teldetra.DpsBrd.Misc.DpsBrd.Slot(
-                        Cards.slotNameList[i]).Eeprom.ReadSerialNumber(out ret);
+                        Cards.slotNameList[i]).Eeprom.ReadSerialNumber(out serialNumbers);
                     // A null or empty result, or an empty first entry, leaves the serial number as
                     // an empty string.
-                    if (null != ret && 0 < ret.Count)
+                    if (null != serialNumbers && 0 < serialNumbers.Count)
                     {
-                        if ("" != ret[0])
+                        if ("" != serialNumbers[0])
                         {
-                            Cards.serialNoList[i] = ret[0];
+                            Cards.serialNoList[i] = serialNumbers[0];
                         }
                         else
                         {
@@ -576,15 +576,15 @@ namespace DpsCardInitialization
                         " serial no is " + Cards.serialNoList[i]);
                     #endregion
                     #region Get Calibration Flag
-                    List<bool> ret2;
+                    List<bool> calibrationFlags;
                     Teldetra.DpsBrd.Misc.DpsBrd.Slot(
                         Cards.slotNameList[i]).
-                        Eeprom.GetCalibrationFlag(out ret2);
+                        Eeprom.GetCalibrationFlag(out calibrationFlags);
                     // If no flag is returned, the card is treated as uncalibrated, and 0x03 is
                     // written below.
-                    if (null != ret2 && 0 < ret2.Count)
+                    if (null != calibrationFlags && 0 < calibrationFlags.Count)
                     {
-                        Cards.calibrationFlagList[i] = ret2[0];                        
+                        Cards.calibrationFlagList[i] = calibrationFlags[0];                        
                     }
                     else
                     {
@@ -680,26 +680,26 @@ namespace DpsCardInitialization
         {
             isPowerOn = false; //True->All channels of I/O module are power enabled.
                                //False->At least one channel of I/O module is not power enabled.
-            int value;
+            int dpsEnable;
             RegisterAccessor.ReadRegister(
                 intHandle,
                 0x524, 
-                out value);
+                out dpsEnable);
             
-            int value2;
+            int powerEnable;
             RegisterAccessor.ReadRegister(
                 intHandle, 
                 0x508,
-                out value2);
+                out powerEnable);
 
-            if ((value == 0x01 ) && ( value2 == 0xFF))
+            if ((dpsEnable == 0x01 ) && ( powerEnable == 0xFF))
             {
                 isPowerOn = true;
             }
             else
             {
                 LogManagement.LogHelper.WriteLog(
-                    string.Format("Register data : power enable = {0},{1}", value, value2));
+                    string.Format("Register data : power enable = {0},{1}", dpsEnable, powerEnable));
                 isPowerOn = false;
             }            
 

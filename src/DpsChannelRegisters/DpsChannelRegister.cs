@@ -31,19 +31,19 @@ namespace DpsChannelRegisters
                 {
                     for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count(); ++i)
                     {
-                        int dataMask = 0;
+                        int registerValue = 0;
                         int readValue = 0;
                         if (hasReset)
                         {
                             // The current sub-register value is read first so bits outside
                             // startBit..endBit keep their state.
                             DpsSubRegisterFunction.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
-                                ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, out dataMask, true);
-                            readValue = dataMask;
+                                ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, out registerValue, true);
+                            readValue = registerValue;
                         }
                         else
                         {
-                            dataMask = originalValue;
+                            registerValue = originalValue;
                         }
                         // Inclusive bit range: endBit 7 and startBit 4 gives 4 bits, and the low 4
                         // bits of value go into bits 4 to 7.
@@ -59,22 +59,22 @@ namespace DpsChannelRegisters
                         {
                             // A 16-bit range replaces the whole sub-register with value, whatever
                             // startBit is.
-                            dataMask = value;
+                            registerValue = value;
                         }
                         else
                         {
                             for (int j = 0; j < bitNum; ++j)
                             {
-                                dataMask = ((value >> j) & 1) == 0 ? BitExtensions.ClearBits(dataMask,
-                                    new List<int> { (startBit + j) }) : BitExtensions.SetBits(dataMask,
+                                registerValue = ((value >> j) & 1) == 0 ? BitExtensions.ClearBits(registerValue,
+                                    new List<int> { (startBit + j) }) : BitExtensions.SetBits(registerValue,
                                     new List<int> { (startBit + j) });
                             }//for
                         }//else
                         // With hasReset the write is skipped when nothing changed, which saves a
                         // bus write.
-                        if (!hasReset || dataMask != readValue)
+                        if (!hasReset || registerValue != readValue)
                             DpsSubRegisterFunction.WriteSubRegister(ChannelMeterState.GetHandles()[selcnt],
-                                ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, dataMask, true);
+                                ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, registerValue, true);
 
                     }//for
                 }//for
@@ -102,40 +102,40 @@ namespace DpsChannelRegisters
                 {
                     for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count(); ++i)
                     {
-                        int dataMask = 0;
+                        int registerValue = 0;
                         if (hasReset)
                         {
                             DpsSubRegisterFunction.ReadSubRegister(ChannelMeterState.GetHandles()[selcnt],
-                                ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, out dataMask, true);
+                                ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, out registerValue, true);
                         }
                         else
                         {
-                            dataMask = originalValue;
+                            registerValue = originalValue;
                         }
-                        int len1 = endBit - startBit + 1;
-                        if (len1 < 1)
+                        int bitNum = endBit - startBit + 1;
+                        if (bitNum < 1)
                         {
                             ErrorLog.ReportStringPair("Dps8.DpsChannelSubRegister.Write",
-                                string.Format(ErrorMessages.OutOfRange(), len1, "", "bit length", 1, "", 16, ""));
+                                string.Format(ErrorMessages.OutOfRange(), bitNum, "", "bit length", 1, "", 16, ""));
                         }
-                        else if (len1 == 16)
+                        else if (bitNum == 16)
                         {
                             // Each channel takes its own value from values[selcnt][i], so the
                             // table must match the group and channel layout.
-                            dataMask = values[selcnt][i];
+                            registerValue = values[selcnt][i];
                         }
                         else
                         {
-                            for (int j = 0; j < len1; ++j)
+                            for (int j = 0; j < bitNum; ++j)
                             {
-                                dataMask = ((values[selcnt][i] >> j) & 1) == 0 ? BitExtensions.ClearBits(dataMask,
-                                    new List<int> { (startBit + j) }) : BitExtensions.SetBits(dataMask,
+                                registerValue = ((values[selcnt][i] >> j) & 1) == 0 ? BitExtensions.ClearBits(registerValue,
+                                    new List<int> { (startBit + j) }) : BitExtensions.SetBits(registerValue,
                                     new List<int> { (startBit + j) });
                             }
                         }
                         // This always writes, even when the merged value equals what was read.
                         DpsSubRegisterFunction.WriteSubRegister(ChannelMeterState.GetHandles()[selcnt],
-                            ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, dataMask, true);
+                            ChannelMeterState.GetMeterValues()[selcnt][i], (int)regAddress, registerValue, true);
 
                     }//for
                 }//for
@@ -190,26 +190,26 @@ namespace DpsChannelRegisters
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static bool CheckReadReady(BoardDevice reg, int tgroup_no, out string reason)
+        public static bool CheckReadReady(BoardDevice reg, int timeoutMs, out string reason)
         {
             reason = "";
-            bool ret = true;
-            List<string> chs = new List<string>();
+            bool isReady = true;
+            List<string> reasons = new List<string>();
             for (int selcnt = 0; selcnt < ChannelMeterState.GetGroupCount(); ++selcnt)
             {
                 // Every group is checked, even after one fails, so the reason lists every card
                 // that timed out.
-                if (!FifoWaiter.WaitReadFifoReady(ChannelMeterState.GetHandles()[selcnt], reg, tgroup_no))
+                if (!FifoWaiter.WaitReadFifoReady(ChannelMeterState.GetHandles()[selcnt], reg, timeoutMs))
                 {
-                    ret = false;
-                    chs.Add("Card " + CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[selcnt]) +
+                    isReady = false;
+                    reasons.Add("Card " + CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[selcnt]) +
                         " check read ready timout.");
                 }
             }
             // Reason stays empty when every card is ready; otherwise it holds one line per failing
             // card.
-            if (!ret) reason = string.Join("\n", chs);
-            return ret;
+            if (!isReady) reason = string.Join("\n", reasons);
+            return isReady;
         }
         #endregion
     } //class DpsChannelRegister

@@ -14,25 +14,25 @@ namespace Extensions
           this List<List<int>> list,
           int identicalElement)
         {
-            bool flag = true;
-            int num1 = 0;
-            foreach (List<int> list1 in list)
+            bool allEqual = true;
+            int elementCount = 0;
+            foreach (List<int> row in list)
             {
-                foreach (int num2 in list1)
+                foreach (int element in row)
                 {
                     // The element count only shows that something was checked. Scanning stops at
                     // the first mismatch.
-                    ++num1;
-                    if (num2 != identicalElement)
+                    ++elementCount;
+                    if (element != identicalElement)
                     {
-                        flag = false;
+                        allEqual = false;
                         break;
                     }
                 }
-                if (!flag)
+                if (!allEqual)
                     break;
             }
-            return num1 > 0 && flag;
+            return elementCount > 0 && allEqual;
         }
     }
 }

@@ -93,11 +93,11 @@ namespace HardwareVersionGrouping
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GroupPairsByHardwareVersion(List<int> handleList, List<List<int>> pinList, List<List<int>> valueList,
-            out Dictionary<int, List<List<int>>> outHandleList, out Dictionary<int, List<List<int>>> outpinList)
+            out Dictionary<int, List<List<int>>> outPinList, out Dictionary<int, List<List<int>>> outValueList)
         {
             // Initialize variables.
-            outHandleList = new Dictionary<int, List<List<int>>>();
-            outpinList = new Dictionary<int, List<List<int>>>();
+            outPinList = new Dictionary<int, List<List<int>>>();
+            outValueList = new Dictionary<int, List<List<int>>>();
 
             try
             {
@@ -120,14 +120,14 @@ namespace HardwareVersionGrouping
 
                     // Adding each key to both dictionaries at once keeps every pin entry at the
                     // same position as its value entry.
-                    if (!outHandleList.ContainsKey(boardVersion))
+                    if (!outPinList.ContainsKey(boardVersion))
                     {
-                        outHandleList.Add(boardVersion, new List<List<int>>());
-                        outpinList.Add(boardVersion, new List<List<int>>());
+                        outPinList.Add(boardVersion, new List<List<int>>());
+                        outValueList.Add(boardVersion, new List<List<int>>());
                     }
 
-                    outHandleList[boardVersion].Add(pinList[index]);
-                    outpinList[boardVersion].Add(valueList[index]);
+                    outPinList[boardVersion].Add(pinList[index]);
+                    outValueList[boardVersion].Add(valueList[index]);
                 }
             }
             catch (SITEException)

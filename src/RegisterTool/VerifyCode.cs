@@ -22,9 +22,7 @@ namespace RegisterTool
 			outPCIERegisterData = 0;
 			try
 			{
-				int num = 0;
-				RegisterAccess.RegisterBridge.ReadPcieRegister(handle, PCIERegisterAddress, out num);
-				outPCIERegisterData = num;
+				RegisterAccess.RegisterBridge.ReadPcieRegister(handle, PCIERegisterAddress, out outPCIERegisterData);
 			}
 			catch (SITEException)
 			{
@@ -141,15 +139,15 @@ namespace RegisterTool
 				for (int i = 0; i < DpsCardInitialization.CardInitializer.Cards.cardCout; i++)
 				{
 					CardInitialInfo cardInitialInfo = new CardInitialInfo();
-					int num;
+					int fpgaVersion;
 					// Register 0 is read as the FPGA version, and that value decides whether the
 					// card is reported OFFLINE or ONLINE.
-					VerifyCode.ReadPCIERegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[i], 0, out num);
-					cardInitialInfo.FpgaVersion = num;
+					VerifyCode.ReadPCIERegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[i], 0, out fpgaVersion);
+					cardInitialInfo.FpgaVersion = fpgaVersion;
 					string mode;
 					// Only this exact value means OFFLINE; anything else, a failed read (0)
 					// included, counts as ONLINE.
-					if (num == -1437226411)
+					if (fpgaVersion == unchecked((int)0xAA55AA55))
 					{
 						mode = "OFFLINE";
 					}
@@ -195,13 +193,13 @@ namespace RegisterTool
 				listPePowerStatus.Clear();
 				DpsCardInitialization.CardInitializer.DiscoverCards(cardId);
 				cardCount = DpsCardInitialization.CardInitializer.Cards.cardCout;
-				int num = 0;
+				int fpgaVersion = 0;
 				for (int i = 0; i < DpsCardInitialization.CardInitializer.Cards.cardCout; i++)
 				{
-					VerifyCode.ReadPCIERegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[i], 0, out num);
-					listFpgaVersion.Add(num);
+					VerifyCode.ReadPCIERegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[i], 0, out fpgaVersion);
+					listFpgaVersion.Add(fpgaVersion);
 					string item;
-					if (num == -1437226411)
+					if (fpgaVersion == unchecked((int)0xAA55AA55))
 					{
 						item = "OFFLINE";
 					}
