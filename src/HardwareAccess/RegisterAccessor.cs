@@ -12,22 +12,22 @@ namespace HardwareAccess
     internal class RegisterAccessor
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void ReadRegister(int site, int address, out int value)
+        public static void ReadRegister(int handle, int address, out int value)
         {
-            // -1 is what the caller sees when a non-site exception is reported, but a register can
+            // -1 is what the caller sees when a non-SITE exception is reported, but a register can
             // also legitimately hold -1.
             value = -1;
             try
             {
                 //单寄存器读，返回结果。注释:ReadSingleReg
-                uint[] sites = { (uint)site };
+                uint[] handles = { (uint)handle };
                 uint[] counts = { 1 };
                 uint[] addresses = { (uint)address };
                 // The driver fills results by ref, so one slot must already exist for the single
                 // value.
                 List<uint> values = new List<uint>() { 0 };
                 List<List<uint>> results = new List<List<uint>>() { values };
-                GtPhyDriver.RegisterRead(sites, 1, addresses, counts, ref results);
+                GtPhyDriver.RegisterRead(handles, 1, addresses, counts, ref results);
                 // The unsigned register value is cast to int, so values of 0x80000000 and above
                 // come back negative.
                 value = (int)results[0][0];
@@ -43,20 +43,20 @@ namespace HardwareAccess
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void WriteRegister(int site, int address, int value)
+        internal static void WriteRegister(int handle, int address, int value)
         {
             try
             {
                 //单寄存器写。注释:WriteSingleReg
-                uint[] sites = { (uint)site };
+                uint[] handles = { (uint)handle };
                 uint[] addresses = { (uint)address };
                 uint[] counts = { 1 };
                 List<uint> values = new List<uint>() { (uint)value };
                 List<List<uint>> data = new List<List<uint>>() { values };
 
-                // The site count matches the one-element arrays, so exactly one register on one
-                // site is written.
-                GtPhyDriver.RegisterWrite(sites, (uint)sites.Count(), addresses, counts, data);
+                // The handle count matches the one-element arrays, so exactly one register on one
+                // handle is written.
+                GtPhyDriver.RegisterWrite(handles, (uint)handles.Count(), addresses, counts, data);
             }
             catch (SITEException)
             {
@@ -69,29 +69,29 @@ namespace HardwareAccess
         }
 
         /// <summary>
-        /// Writes the same value to the same address on each listed site, one driver call per site.
+        /// Writes the same value to the same address on each listed card, one driver call per card.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static void WriteRegisters(List<uint> sites, uint address, int value)
+        public static void WriteRegisters(List<uint> handles, uint address, int value)
         {
             try
             {
                 //单寄存器写。注释:WriteSingleReg
-                for (int i = 0; i < sites.Count; i++)
+                for (int i = 0; i < handles.Count; i++)
                 {
-                    uint[] siteList = { sites[i] };
+                    uint[] handleList = { handles[i] };
                     uint[] counts = { 1 };
                     uint[] addresses = { address };
                     // Negative values are cast to their unsigned bit pattern. For example, -1 is
                     // written as 0xFFFFFFFF.
                     List<uint> values = new List<uint>() { (uint)value };
                     List<List<uint>> data = new List<List<uint>>() { values };
-                    GtPhyDriver.RegisterWrite(siteList, 1, addresses, counts, data);
+                    GtPhyDriver.RegisterWrite(handleList, 1, addresses, counts, data);
                 }
             }
             catch (SITEException)
             {
-                // A SITEException stops the loop, so sites after the failing one are not written.
+                // A SITEException stops the loop, so handles after the failing one are not written.
                 throw;
             }
             catch (Exception ex)
