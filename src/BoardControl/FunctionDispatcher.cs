@@ -7,7 +7,7 @@ using ChannelCalibration;
 using CommandCode;
 using Device.Lookup;
 using Device.Peripherals;
-using Diagnostics2;
+using Diagnostics;
 using DmaAccess;
 using DpsCardInitialization;
 using DpsChannelRegisters;

@@ -4,7 +4,7 @@ using System.Linq;
 using ErrorHandler.Models;
 using ErrorHandler;
 using Ins.Models;
-using Diagnostics2;
+using Diagnostics;
 using Ins.Resources;
 
 namespace CardSerialChecks

@@ -7,7 +7,7 @@ using ChannelConversion;
 using ChannelMeter;
 using Pin.Measurement;
 using DpsCardInitialization;
-using Diagnostics2;
+using Diagnostics;
 using Ins.Resources;
 
 namespace ChannelMeter

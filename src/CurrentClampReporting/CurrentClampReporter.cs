@@ -28,7 +28,7 @@ namespace CurrentClampReporting
                 // An inverted pair is reported but not rejected. Checking continues with the same
                 // values.
                 if (highClampValue < lowClampValue)
-                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", Teldetra.Resources.ErrorMessages.CurrentClampHighLessThanLow());
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", Teldetra.Resources.ErrorMessages.CurrentClampHighLessThanLow());
                 Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
                 foreach (KeyValuePair<string, int> keyValuePair in eachLineInfo)
                 {
@@ -64,7 +64,7 @@ namespace CurrentClampReporting
                     }
                 }
                 if (flag1)
-                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", str1);
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", str1);
                 flag1 = false;
                 Dictionary<string, List<string>> exceedHighClampSite = new Dictionary<string, List<string>>();
                 List<string> stringList1 = new List<string>();
@@ -173,7 +173,7 @@ namespace CurrentClampReporting
                             }) + System.Environment.NewLine;
                         }
                     }
-                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", empty);
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", empty);
                 }
             }
             catch (SITEException ex)
@@ -182,7 +182,7 @@ namespace CurrentClampReporting
             }
             catch (System.Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -249,7 +249,7 @@ namespace CurrentClampReporting
                 }
             }
             else
-                Diagnostics2.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format("Can't find current range name of {0}.", (object)currentValue));
+                Diagnostics.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format("Can't find current range name of {0}.", (object)currentValue));
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace CurrentClampReporting
             else if (key.Contains("A"))
                 unitText = "A";
             else
-                Diagnostics2.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format(Teldetra.Resources.ErrorMessages.UnSupportedCurrentUnit(), (object)key));
+                Diagnostics.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format(Teldetra.Resources.ErrorMessages.UnSupportedCurrentUnit(), (object)key));
         }
     }
 }

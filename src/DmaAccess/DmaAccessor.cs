@@ -5,7 +5,7 @@ using System.Linq;
 using GtPhyDriver = Ins.GtPhy.GT;
 
 using ErrorHandler.Models;
-using Diagnostics2;
+using Diagnostics;
 
 namespace DmaAccess {
     /// <summary>

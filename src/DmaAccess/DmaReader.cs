@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using GtPhyDriver = Ins.GtPhy.GT;
 using ErrorHandler.Models;
-using Diagnostics2;
+using Diagnostics;
 
 namespace DmaAccess
 {

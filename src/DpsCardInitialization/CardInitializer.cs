@@ -7,7 +7,7 @@ using CardReadiness;
 using CardSerialChecks;
 using Device.Peripherals;
 using Device.RegisterDefaults;
-using Diagnostics2;
+using Diagnostics;
 using ErrorHandler.Models;
 using HardwareAccess;
 using Ins.Models;

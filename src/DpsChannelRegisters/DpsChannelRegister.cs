@@ -6,7 +6,7 @@ using Ins.Models;
 using DpsCardInitialization;
 using ChannelMeter;
 using Utilities;
-using Diagnostics2;
+using Diagnostics;
 using CardReadiness;
 using Device.Peripherals;
 using Ins.Resources;

@@ -53,7 +53,7 @@ namespace DpsTriggerValidation
                     string strJustForError = String.Join("", listErrorMessageCombine) + " need to set to the disable mode first.";
                     // The error is attributed to the caller's method name, taken from stack frame
                     // 1, not to this checker.
-                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
+                    Diagnostics.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
                 }
             }
             catch (SITEException)
@@ -62,7 +62,7 @@ namespace DpsTriggerValidation
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -114,7 +114,7 @@ namespace DpsTriggerValidation
                         listChnnelList.Add(String.Format("Channel list {0} asssigned to trigger lane {1}.", String.Join(",", item.Value), item.Key));
                     }
                     string strMessage = string.Format("Trigger lane {0}  must be in the disable state.The corresponding relationship between trigger lane and channel is as follows: {1}", String.Join(",", listSlotAndCh), String.Join(",", listChnnelList));
-                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
+                    Diagnostics.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
                 }
             }
             catch (SITEException)
@@ -123,7 +123,7 @@ namespace DpsTriggerValidation
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -157,7 +157,7 @@ namespace DpsTriggerValidation
                     // Channel names are joined with no separator, while the values are
                     // comma-separated.
                     string strMessage = string.Format("The sample size of the channels are out of range. The legal range is from 1 to {0}. Reference out of range channels and values : channels {1} corresponding sampe values are {2}", TriggerCaptureCountMax, String.Join("", listOutOfRangeChannel), String.Join(",", listOutOfRangeSample));
-                    Diagnostics2.ErrorLog.ReportStringPair("Check DPS Trigger Sample Size", strMessage);
+                    Diagnostics.ErrorLog.ReportStringPair("Check DPS Trigger Sample Size", strMessage);
                 }
             }
             catch (SITEException)
@@ -166,7 +166,7 @@ namespace DpsTriggerValidation
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -216,7 +216,7 @@ namespace DpsTriggerValidation
                 if (bIsQueueBusy)
                 {
                     string strMessage = String.Join("", listTriggerBusyChannel) + " trigger capture is busy.";
-                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
+                    Diagnostics.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strMessage);
                 }
             }
             catch (SITEException)
@@ -225,7 +225,7 @@ namespace DpsTriggerValidation
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -257,7 +257,7 @@ namespace DpsTriggerValidation
                 if (bIsTriggerModeError)
                 {
                     string strJustForError = "Channel " + String.Join("", listErrorMessageCombine) + " get trigger data, but the trigger mode is disable.Please use the Dps.Pins(PinList).HWn() or Dps.Pins(PinList).SW() to select the trigger source and at the same time to enable the Dps8 trigger function.";
-                    Diagnostics2.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
+                    Diagnostics.ErrorLog.ReportStringPair(new StackTrace(true).GetFrame(1).GetMethod().Name, strJustForError);
                 }
             }
             catch (SITEException)
@@ -266,7 +266,7 @@ namespace DpsTriggerValidation
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -304,7 +304,7 @@ namespace DpsTriggerValidation
                 }
                 if (bIsTriggerCountError)
                 {
-                    Diagnostics2.ErrorLog.ReportStringPair("GetResultOfTheTriggerMode", string.Format(ErrorMessages.GetResultSampleSizeOutOfRange(), String.Join(",", listTriggerCount)));
+                    Diagnostics.ErrorLog.ReportStringPair("GetResultOfTheTriggerMode", string.Format(ErrorMessages.GetResultSampleSizeOutOfRange(), String.Join(",", listTriggerCount)));
                 }
             }
             catch (SITEException)
@@ -313,7 +313,7 @@ namespace DpsTriggerValidation
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -410,13 +410,13 @@ namespace DpsTriggerValidation
                 if (bIsCapExceessExpect)
                 {
                     string strMessage = string.Format("Trigger count is out of except trigger count.");
-                    Diagnostics2.ErrorLog.ReportStringPair("WaitForCaptureDone", strMessage);
+                    Diagnostics.ErrorLog.ReportStringPair("WaitForCaptureDone", strMessage);
                 }
 
                 if (bIsTimeOut)
                 {
                     string strMessage = string.Format("Trigger capture is time out.");
-                    Diagnostics2.ErrorLog.ReportStringPair("WaitForCaptureDone", strMessage);
+                    Diagnostics.ErrorLog.ReportStringPair("WaitForCaptureDone", strMessage);
                 }
             }
             catch (SITEException)
@@ -425,7 +425,7 @@ namespace DpsTriggerValidation
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
 
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ErrorHandler.Models;
-using Diagnostics2;
+using Diagnostics;
 using GtPhyDriver = Ins.GtPhy.GT;
 
 

@@ -10,7 +10,7 @@ using LogManagement;
 using ErrorHandler.Models;
 
 using DpsCardInitialization;
-using Diagnostics2;
+using Diagnostics;
 
 namespace HardwareVersionGrouping
 {

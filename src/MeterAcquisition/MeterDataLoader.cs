@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-using Diagnostics2;
+using Diagnostics;
 using VoltageConversion;
 using Pin.Measurement;
 using ChannelConversion;

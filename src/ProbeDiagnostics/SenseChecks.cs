@@ -196,7 +196,7 @@ namespace ProbeDiagnostics
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
                 return isThermalShutDown;
             }
         }
@@ -250,7 +250,7 @@ namespace ProbeDiagnostics
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
                 return isThermalShutDown;
             }
         }

@@ -50,7 +50,7 @@ namespace RegisterAccess
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -83,7 +83,7 @@ namespace RegisterAccess
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace RegisterAccess
 				// to the register write.
 				if (channelNo > 8)
 				{
-					Diagnostics2.ErrorLog.ReportStringPair("Dps8.RegisterToolFunction.WriteDPSRegister", string.Format(Teldetra.Resources.ErrorMessages.OutOfRange(), new object[]
+					Diagnostics.ErrorLog.ReportStringPair("Dps8.RegisterToolFunction.WriteDPSRegister", string.Format(Teldetra.Resources.ErrorMessages.OutOfRange(), new object[]
 					{
 						channelNo,
 						"",
@@ -140,7 +140,7 @@ namespace RegisterAccess
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 

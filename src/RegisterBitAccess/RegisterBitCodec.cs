@@ -7,7 +7,7 @@ using Ins.GtPhy;
 using GtPhyDriver = Ins.GtPhy.GT;
 using ChannelMeter;
 using Utilities;
-using Diagnostics2;
+using Diagnostics;
 using CardReadiness;
 using Device.Peripherals;
 using Device.PinRouting;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using GtPhyDriver = Ins.GtPhy.GT;
 using ErrorHandler.Models;
-using Diagnostics2;
+using Diagnostics;
 
 namespace RegisterBitAccess
 {

@@ -30,7 +30,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -64,7 +64,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -104,7 +104,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -123,7 +123,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 			return -1;
 		}
@@ -221,7 +221,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -273,7 +273,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 			return 0L;
 		}
@@ -292,7 +292,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 
@@ -309,7 +309,7 @@ namespace RegisterTool
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLog.ReportStackTrace(ex);
+				Diagnostics.ErrorLog.ReportStackTrace(ex);
 			}
 		}
 	}

@@ -8,7 +8,7 @@ using RegisterAddressing;
 using TargetDefinitions;
 using Device.Peripherals;
 using CardReadiness;
-using Diagnostics2;
+using Diagnostics;
 
 namespace SubRegisterAccess
 {

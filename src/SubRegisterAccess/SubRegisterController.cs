@@ -6,7 +6,7 @@ using ErrorHandler.Models;
 using TargetDefinitions;
 using Device.Peripherals;
 using Ins.Resources;
-using Diagnostics2;
+using Diagnostics;
 
 namespace SubRegisterAccess
 {

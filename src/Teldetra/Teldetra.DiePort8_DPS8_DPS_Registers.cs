@@ -64,7 +64,7 @@ namespace Teldetra
 					Dps.Dps.Channels(channelList).Mode.HighImpedance();
 					return;
 				default:
-					Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetMode", string.Format(Resources.ErrorMessages.ModeNotExist(), mode));
+					Diagnostics.ErrorLog.ReportStringPair("Dps8.SetMode", string.Format(Resources.ErrorMessages.ModeNotExist(), mode));
 					return;
 			}
 		}
@@ -95,7 +95,7 @@ namespace Teldetra
 					Dps.Dps.Channels(channelList).Gate.On();
 					return;
 				default:
-					Diagnostics2.ErrorLog.ReportStringPair("Dps8.SetGate", "Gate code " + gateStatus + " don't support. Refer to support gate status and gate code relative : 0 - Gate.Off, 1 - Gate.On");
+					Diagnostics.ErrorLog.ReportStringPair("Dps8.SetGate", "Gate code " + gateStatus + " don't support. Refer to support gate status and gate code relative : 0 - Gate.Off, 1 - Gate.On");
 					return;
 			}
 		}

@@ -4,7 +4,7 @@ using System.Linq;
 using ErrorHandler.Models;
 using ErrorHandler;
 using Teldetra.Dps;
-using Diagnostics2;
+using Diagnostics;
 using DpsCardInitialization;
 using Ins.Resources;
 using Smu.Commands;

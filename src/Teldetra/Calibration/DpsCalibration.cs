@@ -10,7 +10,7 @@ using Teldetra.Dps;
 using System.Runtime.CompilerServices;
 using BoardControl;
 using Smu.Commands;
-using Diagnostics2;
+using Diagnostics;
 using DpsCardInitialization;
 using CardValidation;
 

@@ -9,7 +9,7 @@ using Teldetra.Dps;
 using System.Runtime.CompilerServices;
 using BoardControl;
 using Smu.Commands;
-using Diagnostics2;
+using Diagnostics;
 
 namespace Teldetra.Calibration
 {

@@ -183,7 +183,7 @@ namespace Teldetra.ChannelParse
         {
             Fill(Enumerable.Empty<int>(), null, ref props);
             errMsg = message;
-            if (report) Diagnostics2.ErrorLog.ReportStringPair("Dps8.ChannelParse", message);
+            if (report) Diagnostics.ErrorLog.ReportStringPair("Dps8.ChannelParse", message);
             return false;
         }
     }

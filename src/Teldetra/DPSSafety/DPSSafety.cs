@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using BoardControl;
 using CardValidation;
 using ChannelMeter;
-using Diagnostics2;
+using Diagnostics;
 using DpsCardInitialization;
 using ErrorHandler.Models;
 using Teldetra.ChannelParse;

@@ -7,7 +7,7 @@ using Ins.GtPhy;
 using GtPhyDriver = Ins.GtPhy.GT;
 using System.Runtime.CompilerServices;
 using ErrorHandler.Models;
-using Diagnostics2;
+using Diagnostics;
 using DpsCardInitialization;
 
 namespace Teldetra.Dps

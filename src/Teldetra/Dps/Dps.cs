@@ -103,7 +103,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -185,7 +185,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -274,7 +274,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -330,7 +330,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -362,7 +362,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -411,7 +411,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
                 // A general exception is logged, and the caller still gets a usable object rather
                 // than null.
                 return new Dps();
@@ -522,7 +522,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
                 // -1 marks a logged, non-SITEException failure. It is separate from any status
                 // returned by the hardware path.
                 return -1;
@@ -557,7 +557,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -611,7 +611,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
                 return -1;
             }
         }
@@ -665,7 +665,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -730,7 +730,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -793,7 +793,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
                 return -1;
             }
         }
@@ -821,14 +821,14 @@ namespace Teldetra.Dps
                 // ShowError itself throws.
                 if (((readSize + offset) <= 0) | ((readSize + offset) > 262144))
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
                         readSize + offset, "", "sample", 1, "", 262143, ""));
                 }
                 // Checked separately because a positive span can still hide a non-positive
                 // readSize, for example readSize -10 with offset 100.
                 if (readSize <= 0)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
                         readSize, "", "read size", 1, "", 262143, ""));
                 }
 
@@ -964,7 +964,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
                 return -1;
             }
         }
@@ -1024,7 +1024,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
 
@@ -1090,7 +1090,7 @@ namespace Teldetra.Dps
             }
             catch (Exception exp)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exp);
+                Diagnostics.ErrorLog.ReportStackTrace(exp);
             }
         }
         #endregion

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 using ErrorHandler.Models;
 using BoardControl;
 using Smu.Commands;
-using Diagnostics2;
+using Diagnostics;
 using Transistor.Testing;
 
 namespace Teldetra.Dps

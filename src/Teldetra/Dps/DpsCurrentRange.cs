@@ -9,7 +9,7 @@ using Ins.Resources;
 using System.Runtime.CompilerServices;
 using BoardControl;
 using Smu.Commands;
-using Diagnostics2;
+using Diagnostics;
 using ChannelMeter;
 using HardwareVersionGrouping;
 using ChannelCalibration;

@@ -7,7 +7,7 @@ using Ins.ChannelParse;
 using System.Runtime.CompilerServices;
 using BoardControl;
 using Smu.Commands;
-using Diagnostics2;
+using Diagnostics;
 using CommandCode;
 using DpsStateChecks;
 

@@ -6,7 +6,7 @@ using Ins.ChannelParse;
 using System.Runtime.CompilerServices;
 using BoardControl;
 using Smu.Commands;
-using Diagnostics2;
+using Diagnostics;
 using GateControl;
 
 namespace Teldetra.Dps

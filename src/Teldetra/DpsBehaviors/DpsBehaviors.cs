@@ -87,7 +87,7 @@ namespace Teldetra.DpsBehaviors
             {
                 // Any other exception is logged and not rethrown. The caller continues with
                 // whatever the output dictionary held when it was raised.
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion
@@ -125,7 +125,7 @@ namespace Teldetra.DpsBehaviors
             }
             catch (Exception ex)                                                                            //그 외 오류는 오류 발생 처리
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion
@@ -161,7 +161,7 @@ namespace Teldetra.DpsBehaviors
             }
             catch (Exception ex)                                                                            //그 외 오류는 오류 발생 처리
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion
@@ -195,7 +195,7 @@ namespace Teldetra.DpsBehaviors
             }
             catch (Exception ex)                                                                            //그 외 오류는 오류 발생 처리
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion
@@ -229,7 +229,7 @@ namespace Teldetra.DpsBehaviors
             }
             catch (Exception ex)                                                                            //그 외 오류는 오류 발생 처리
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion
@@ -263,7 +263,7 @@ namespace Teldetra.DpsBehaviors
             }
             catch (Exception ex)                                                                            //그 외 오류는 오류 발생 처리
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion
@@ -328,7 +328,7 @@ namespace Teldetra.DpsBehaviors
             }
             catch (Exception ex)                                                                            //그 외 오류는 오류 발생 처리
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion
@@ -361,7 +361,7 @@ namespace Teldetra.DpsBehaviors
             }
             catch (Exception ex)                                                                            //그 외 오류는 오류 발생 처리
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);           //에러 발생
+                Diagnostics.ErrorLog.ReportStackTrace(ex);           //에러 발생
             }
         }
         #endregion

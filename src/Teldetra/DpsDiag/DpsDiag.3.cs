@@ -92,7 +92,7 @@ namespace Teldetra.DpsDiag
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -143,7 +143,7 @@ namespace Teldetra.DpsDiag
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -203,7 +203,7 @@ namespace Teldetra.DpsDiag
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -259,7 +259,7 @@ namespace Teldetra.DpsDiag
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -314,7 +314,7 @@ namespace Teldetra.DpsDiag
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -368,7 +368,7 @@ namespace Teldetra.DpsDiag
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 

@@ -44,7 +44,7 @@ namespace Teldetra.DpsDiag
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
                 return null;
             }
         }

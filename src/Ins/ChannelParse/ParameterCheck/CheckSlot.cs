@@ -16,7 +16,7 @@ namespace Ins.ChannelParse.ParameterCheck
                 .Where(slot => slot == "" || !cards.slotNameList.Contains(slot)).ToList();
             if (missing.Count > 0)
             {
-                Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.Init", string.Format(Resources.ErrorMessages.NotExist(), "Card in slot " + string.Join(",", missing)));
+                Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.Init", string.Format(Resources.ErrorMessages.NotExist(), "Card in slot " + string.Join(",", missing)));
             }
         }
     }

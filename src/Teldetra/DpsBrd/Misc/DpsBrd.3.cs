@@ -33,7 +33,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -56,7 +56,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
             }
         }
     }

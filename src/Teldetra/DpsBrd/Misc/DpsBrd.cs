@@ -34,7 +34,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
                 return null;
             }
         }
@@ -49,7 +49,7 @@ namespace Teldetra.DpsBrd.Misc
                 // continues depends on CreateErrorMessage, which may throw.
                 if (serialNo.Contains(","))
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("DpsBrd.SerialNo", string.Format(Teldetra.Resources.ErrorMessages.JustSupportOneSerialNo(), serialNo));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("DpsBrd.SerialNo", string.Format(Teldetra.Resources.ErrorMessages.JustSupportOneSerialNo(), serialNo));
                 }
 
                 string strErrMsg = "";
@@ -66,7 +66,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(ex);
+                Diagnostics.ErrorLog.ReportStackTrace(ex);
                 return null;
             }
         }

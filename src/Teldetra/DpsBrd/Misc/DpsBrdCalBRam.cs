@@ -39,7 +39,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception exception)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exception);
+                Diagnostics.ErrorLog.ReportStackTrace(exception);
             }
         }
 
@@ -64,7 +64,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception exception)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exception);
+                Diagnostics.ErrorLog.ReportStackTrace(exception);
             }
         }
 
@@ -84,20 +84,20 @@ namespace Teldetra.DpsBrd.Misc
 
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters SN"));
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters SN"));
                     return;
                 }
                 // The CSV file is the card's own, so the data goes to one card at a time.
                 if (DpsBrd.ChannelProperties.CardCount > 1)
                 {
-                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(Ins.Resources.ErrorMessages.JustSupportOneCart(), "write calibration data", DpsBrd.ChannelProperties.CardCount));
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(Ins.Resources.ErrorMessages.JustSupportOneCart(), "write calibration data", DpsBrd.ChannelProperties.CardCount));
                     return;
                 }
 
                 string filePath = calDirectory + DpsBrd.ChannelProperties.SerialNoList[0] + ".csv";
                 if (File.Exists(filePath) == false)
                 {
-                    Diagnostics2.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + filePath));
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + filePath));
                     return;
                 }
 
@@ -128,7 +128,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception exception)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(exception);
+                Diagnostics.ErrorLog.ReportStackTrace(exception);
             }
         }
         #endregion

@@ -38,7 +38,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -62,7 +62,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -86,17 +86,17 @@ namespace Teldetra.DpsBrd.Misc
                 }
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameter board's SN"));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameter board's SN"));
                 }
                 // The CSV file is the card's own, so the data goes to one card at a time.
                 if (DpsBrd.ChannelProperties.CardCount > 1)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.JustSupportOneCart(), "write calibration data", DpsBrd.ChannelProperties.CardCount));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.JustSupportOneCart(), "write calibration data", DpsBrd.ChannelProperties.CardCount));
                 }
                 string calfile = calDirectory + DpsBrd.ChannelProperties.SerialNoList[0] + ".csv"; 
                 if (File.Exists(calfile) != true)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + calfile));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteCsvCalibrationData", string.Format(ErrorMessages.NotExist(), "Calibration file " + calfile));
                 }
 
                 // The CSV is read with an argument of 4, and each row gives a channel, a page and
@@ -136,7 +136,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -212,7 +212,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -279,7 +279,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -297,16 +297,16 @@ namespace Teldetra.DpsBrd.Misc
                 // card would end up with the same serial.
                 if (DpsBrd.ChannelProperties.CardCount > 1)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.JustSupportOneCart(), "write serial number", DpsBrd.ChannelProperties.CardCount));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.JustSupportOneCart(), "write serial number", DpsBrd.ChannelProperties.CardCount));
                 }
                 int eepromSerialNoLength = 16;
                 if (serialNo.Length > eepromSerialNoLength)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.StringLengthOutOfRange(), "serial number", serialNo, serialNo.Length, 1, eepromSerialNoLength));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.StringLengthOutOfRange(), "serial number", serialNo, serialNo.Length, 1, eepromSerialNoLength));
                 }
                 if (eepromSerialNoLength % 2 != 0)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.SerialNoReserveSpaceNotEven(), eepromSerialNoLength));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", string.Format(ErrorMessages.SerialNoReserveSpaceNotEven(), eepromSerialNoLength));
                 }
 
                 byte[] serialToWrite = Encoding.ASCII.GetBytes(serialNo);
@@ -355,7 +355,7 @@ namespace Teldetra.DpsBrd.Misc
                 }
                 if (cannotfind)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", "can't find the write serial card's slot name " + string.Join(",", cannotfindlist) + " in intialized card collection. Refer to the initialized card slot : " + string.Join(",", CardInitializer.Cards.slotNameList));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNumber", "can't find the write serial card's slot name " + string.Join(",", cannotfindlist) + " in intialized card collection. Refer to the initialized card slot : " + string.Join(",", CardInitializer.Cards.slotNameList));
                 }
             }
             catch (SITEException)
@@ -364,7 +364,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -380,7 +380,7 @@ namespace Teldetra.DpsBrd.Misc
             {
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
                 }
 
                 
@@ -469,7 +469,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -494,7 +494,7 @@ namespace Teldetra.DpsBrd.Misc
             {
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
                     // This return only happens if Critical itself does not throw.
                     return;
                 }
@@ -544,7 +544,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -564,11 +564,11 @@ namespace Teldetra.DpsBrd.Misc
                 // byte, so the check also bounds the byte count.
                 if (name.Length > allBlanckSize)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.StringLengthOutOfRange(), "string", name, name.Length, 1, allBlanckSize));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.StringLengthOutOfRange(), "string", name, name.Length, 1, allBlanckSize));
                 }
                 if (allBlanckSize % 2 != 0)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.WriteStringToEepromSpaceNotEven(), allBlanckSize));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteStringToEeprom", string.Format(ErrorMessages.WriteStringToEepromSpaceNotEven(), allBlanckSize));
                 }
                 
                 byte[] nameToWrite = Encoding.ASCII.GetBytes(name);
@@ -604,7 +604,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -658,7 +658,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -712,7 +712,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
 
@@ -728,7 +728,7 @@ namespace Teldetra.DpsBrd.Misc
             {
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
-                    Diagnostics2.ErrorLog.RaiseTwoStrings("Dps8.ClearCalMisc", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
+                    Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.ClearCalMisc", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
                 }
 
 
@@ -803,7 +803,7 @@ namespace Teldetra.DpsBrd.Misc
             }
             catch (Exception e)
             {
-                Diagnostics2.ErrorLog.ReportStackTrace(e);
+                Diagnostics.ErrorLog.ReportStackTrace(e);
             }
         }
         /// <summary>
