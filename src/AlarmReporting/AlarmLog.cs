@@ -12,7 +12,7 @@ namespace AlarmReporting {
 		private static AlarmLog.AlarmReporter reporter = new AlarmLog.AlarmReporter();
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void RaiseAlarm(string first, string second) {
-			AlarmLog.reporter.ProcessAlarm(3221225482u, first, second);
+			AlarmLog.reporter.ProcessAlarm(0xC000000Au, first, second);
 		}
 
 		public class AlarmReporter : AlarmAgent {

@@ -62,7 +62,7 @@ namespace Diagnostics {
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void ReportMeasurement(string first, string second, double value, string third, double limit1, double limit2) {
-			ErrorLog.reporter.ReportMeasurement(first, second, value, third, limit1, limit2, (System.Exception)null);
+			ErrorLog.reporter.ReportMeasurement(first, second, value, third, limit1, limit2, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -72,7 +72,7 @@ namespace Diagnostics {
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void ReportFourStrings(string first, string second, string third, string fourth) {
-			ErrorLog.reporter.ReportFourStrings(first, second, third, fourth, (System.Exception)null);
+			ErrorLog.reporter.ReportFourStrings(first, second, third, fourth, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -82,7 +82,7 @@ namespace Diagnostics {
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void ReportException() {
-			ErrorLog.reporter.ReportException((System.Exception)null);
+			ErrorLog.reporter.ReportException(null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -92,7 +92,7 @@ namespace Diagnostics {
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void ReportIndexed(string first, int index, string second, string third) {
-			ErrorLog.reporter.ReportIndexed(first, index, second, third, (System.Exception)null);
+			ErrorLog.reporter.ReportIndexed(first, index, second, third, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -116,7 +116,7 @@ namespace Diagnostics {
 			// caller. Passing true asks for file and line details where symbols exist.
 			string callstack = new System.Diagnostics.StackTrace(1, true).ToString().Trim();
 			string time = System.DateTime.Now.ToString();
-			ErrorLog.reporter.ReportStackTrace(callstack, time, (System.Exception)null);
+			ErrorLog.reporter.ReportStackTrace(callstack, time, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -157,57 +157,57 @@ namespace Diagnostics {
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportStringPair(string first, string second) {
-				this.ReportStringPair(first, second, (System.Exception)null);
+				this.ReportStringPair(first, second, null);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportStringPair(string first, string second, System.Exception ex) {
-				this.RaiseError(3221225479u, ex, first, second);
+				this.RaiseError(0xC0000007u, ex, first, second);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportSingle(string text) {
-				this.ReportSingle(text, (System.Exception)null);
+				this.ReportSingle(text, null);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportSingle(string text, System.Exception ex) {
-				this.RaiseError(3221225474u, ex, text);
+				this.RaiseError(0xC0000002u, ex, text);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportMeasurement(string first, string second, double value, string third, double limit1, double limit2) {
-				this.ReportMeasurement(first, second, value, third, limit1, limit2, (System.Exception)null);
+				this.ReportMeasurement(first, second, value, third, limit1, limit2, null);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportMeasurement(string first, string second, double value, string third, double limit1, double limit2, System.Exception ex) {
-				this.RaiseError(3221225475u, ex, first, second, value, third, limit1, limit2);
+				this.RaiseError(0xC0000003u, ex, first, second, value, third, limit1, limit2);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportFourStrings(string first, string second, string third, string fourth) {
-				this.ReportFourStrings(first, second, third, fourth, (System.Exception)null);
+				this.ReportFourStrings(first, second, third, fourth, null);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportFourStrings(string first, string second, string third, string fourth, System.Exception ex) {
-				this.RaiseError(3221225476u, ex, first, second, third, fourth);
+				this.RaiseError(0xC0000004u, ex, first, second, third, fourth);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportException() {
-				this.ReportException((System.Exception)null);
+				this.ReportException(null);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportException(System.Exception ex) {
-				this.RaiseError(3221225477u, ex);
+				this.RaiseError(0xC0000005u, ex);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportIndexed(string first, int index, string second, string third) {
-				this.ReportIndexed(first, index, second, third, (System.Exception)null);
+				this.ReportIndexed(first, index, second, third, null);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -215,19 +215,19 @@ namespace Diagnostics {
 				// This code is also used by RaiseFourStringsWithException, so both shapes resolve
 				// to the same entry. Here the index is passed as an int inside the argument list,
 				// not as a string.
-				this.RaiseError(3221225478u, ex, first, index, second, third);
+				this.RaiseError(0xC0000006u, ex, first, index, second, third);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportStackTrace(string callstack, string time) {
-				this.ReportStackTrace(callstack, time, (System.Exception)null);
+				this.ReportStackTrace(callstack, time, null);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			public virtual void ReportStackTrace(string callstack, string time, System.Exception ex) {
 				// The argument order is callstack, then time. The entry this code selects receives
 				// them in that order.
-				this.RaiseInternalError(3221225473u, ex, callstack, time);
+				this.RaiseInternalError(0xC0000001u, ex, callstack, time);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -239,7 +239,7 @@ namespace Diagnostics {
 			internal void RaiseFourStringsWithException(string first, string second, string third, string fourth, System.Exception ex) {
 				// Shares its code with ReportIndexed, but the second argument is a string, not an
 				// int.
-				this.RaiseError(3221225478u, ex, first, second, third, fourth);
+				this.RaiseError(0xC0000006u, ex, first, second, third, fourth);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -249,7 +249,7 @@ namespace Diagnostics {
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal void RaiseThreeStringsWithException(string first, string second, string third, System.Exception ex) {
-				this.RaiseError(3221225481u, ex, first, second, third);
+				this.RaiseError(0xC0000009u, ex, first, second, third);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -259,7 +259,7 @@ namespace Diagnostics {
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal void RaiseTwoStringsWithException(string first, string second, System.Exception ex) {
-				this.RaiseError(3221225483u, ex, first, second);
+				this.RaiseError(0xC000000Bu, ex, first, second);
 			}
 		}
 	}
