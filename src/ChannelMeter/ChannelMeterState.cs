@@ -20,22 +20,22 @@ namespace ChannelMeter
         /// <summary>
         /// 需上传的Int通道数
         /// </summary>
-        private static int int_num = 0;
+        private static int groupCount = 0;
 
         /// <summary>
         /// 选中的Int通道
         /// </summary>
-        private static List<int> SICAVInChannel = new List<int>();
+        private static List<int> handles = new List<int>();
 
         /// <summary>
         /// 默认给出的通道号
         /// </summary>
-        private static List<int> SICInChannel = new List<int>();
+        private static List<int> defaultChannels = new List<int>();
 
         /// <summary>
         /// 通道号及命令字
         /// </summary>
-        private static List<List<int>> cmd1_1 = 
+        private static List<List<int>> channelLists = 
             new List<List<int>>();
 
         /// <summary>
@@ -47,29 +47,29 @@ namespace ChannelMeter
         /// Single measurement mode shared by every channel. ResolveMeterMode sets it from the first
         /// mode found.
         /// </summary>
-        private static MeasureChannel CurrentIDAQCurMode;
+        private static MeasureChannel currentMode;
 
         /// <summary>
         /// 配置参数后查询DPS回读值量程标识
         /// </summary>
-        private static int WriteParamSentFlag;
+        private static int modelIndex;
 
         /// <summary>
         /// 设置交互通道号及命令字
         /// </summary>
-        /// <param name="DPSAVInChannel_For_Receive"></param>
-        /// <param name="DPSInChannel_For_Send"></param>
+        /// <param name="handleList"></param>
+        /// <param name="channelList"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initialize(
-            List<int> DPSAVInChannel_For_Receive, List<List<int>> DPSInChannel_For_Send)
+            List<int> handleList, List<List<int>> channelList)
         {
             // Stores the caller's lists by reference, not copies, so a later Reset clears the
             // caller's lists too. The group count is the number of inner lists in the send list.
             try
             {
-                SICAVInChannel = DPSAVInChannel_For_Receive;
-                cmd1_1 = DPSInChannel_For_Send;
-                int_num = DPSInChannel_For_Send.Count();
+                handles = handleList;
+                channelLists = channelList;
+                groupCount = channelList.Count();
             }
             catch { throw; }
         }
@@ -83,30 +83,30 @@ namespace ChannelMeter
             // Clears the stored lists in place before dropping them, which empties any list the
             // caller passed to Initialize. Getters return null after this until Initialize is
             // called again.
-            if (SICAVInChannel != null)
+            if (handles != null)
             {
-                SICAVInChannel.Clear();
-                SICAVInChannel = null;
+                handles.Clear();
+                handles = null;
             }
 
             // Each inner list is cleared as well, so a caller still holding a row sees it empty.
-            if (cmd1_1 != null && cmd1_1.Count > 0)
+            if (channelLists != null && channelLists.Count > 0)
             {
-                for (int i = 0; i < cmd1_1.Count; i++)
+                for (int i = 0; i < channelLists.Count; i++)
                 {
-                    if (cmd1_1[i] != null)
+                    if (channelLists[i] != null)
                     {
-                        cmd1_1[i].Clear();
+                        channelLists[i].Clear();
                     }
                 }
-                cmd1_1 = null;
+                channelLists = null;
             }
             else
             {
-                cmd1_1 = null;
+                channelLists = null;
             }
             // The group count goes back to zero even when the lists were already null.
-            int_num = 0;
+            groupCount = 0;
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace ChannelMeter
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static List<int> GetHandles()
         {
-            return SICAVInChannel;
+            return handles;
         }
 
 
@@ -126,7 +126,7 @@ namespace ChannelMeter
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static List<List<int>> GetMeterValues()
         {
-            return cmd1_1;
+            return channelLists;
         }
         /// <summary>
         /// 获取需上传的Int通道数
@@ -134,7 +134,7 @@ namespace ChannelMeter
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetGroupCount()
         {
-            return int_num;
+            return groupCount;
         }
 
         /// <summary>
@@ -152,19 +152,19 @@ namespace ChannelMeter
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static MeasureChannel GetCurrentMode()
         {
-            return CurrentIDAQCurMode;
+            return currentMode;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetCurrentMode(MeasureChannel mode)
         {
-            CurrentIDAQCurMode = mode;
+            currentMode = mode;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetCurrentIndex()
         {
-            return WriteParamSentFlag;
+            return modelIndex;
         }
         /// <summary>
         /// Index into the calibration tables used by SampleConverter, so it selects which table row
@@ -173,7 +173,7 @@ namespace ChannelMeter
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetCurrentIndex(int value)
         {
-            WriteParamSentFlag = value;
+            modelIndex = value;
         }
         /// <summary>
         /// The outer index of the value rows must match the handle list and the row of the send
@@ -208,20 +208,20 @@ namespace ChannelMeter
                         unsetChannels.Add(channelIndex);
                     }
                     // The low three bits carry the mode, so a code of 0x0B gives mode 3.
-                    var Max = value[i][j] & 0x07;
-                    if (!Enum.IsDefined(typeof(MeasureChannel), Max))
+                    var mode = value[i][j] & 0x07;
+                    if (!Enum.IsDefined(typeof(MeasureChannel), mode))
                     {
                         found = true;
                         unknownChannels.Add(channelIndex);
-                        unknownChannelValue.Add(Max);
+                        unknownChannelValue.Add(mode);
                     }
-                    else if (modes.Count > 0 && modes.ContainsKey((MeasureChannel)Max))
+                    else if (modes.Count > 0 && modes.ContainsKey((MeasureChannel)mode))
                     {
-                        modes[(MeasureChannel)Max].Add(channelIndex);
+                        modes[(MeasureChannel)mode].Add(channelIndex);
                     }
                     else
                     {
-                        modes.Add((MeasureChannel)Max, new List<string>() { channelIndex });
+                        modes.Add((MeasureChannel)mode, new List<string>() { channelIndex });
                     }
                 }
             }
