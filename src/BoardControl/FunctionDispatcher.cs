@@ -177,7 +177,7 @@ namespace BoardControl
             // The value for bits 13:12 of register 1 is looked up by model index, the "N2VP9V" key
             // and the requested range. That lookup throws if the range is missing from the table.
             DpsChannelRegister.WriteBitRangeParallel(1, 13, 12,
-              CalibrationTables.ModeTable[ChannelMeterState.GetCurrentIndex()]["N2VP9V"][(CalibrationChannel)dataIntoCardControlFunction[0]],
+              CalibrationTables.GainBitsByVersion[ChannelMeterState.GetCurrentIndex()]["N2VP9V"][(CalibrationChannel)dataIntoCardControlFunction[0]],
               true, 0, BoardDevice.AD5560, true);
             // Set the current desired range
             DpsChannelRegister.WriteBitRangeParallel(2, 13, 11, (int)dataIntoCardControlFunction[0], true, 0, BoardDevice.AD5560, true);
@@ -292,22 +292,22 @@ namespace BoardControl
                 // current-range field to scale the raw reading. Voltage-type modes pass null for
                 // these.
                 case MeasureChannel.Current:
-                  //Get range.
+                  //Get the FV constant, the gain bits and the current range.
+                  List<List<int>> forceOffsetRegisterValue;
+                  DpsChannelRegister.ReadBitRangeValues(11, 15, 0, out forceOffsetRegisterValue, BoardDevice.AD5560, true);
+                  Dictionary<string, int> forceOffsetByChannel;
+                  MeterDataLoader.MapChannelData<int>(forceOffsetRegisterValue, out forceOffsetByChannel);
+                  List<List<int>> gainBitsRegisterValue;
+                  DpsChannelRegister.ReadBitRangeValues(1, 13, 12, out gainBitsRegisterValue, BoardDevice.AD5560, true);
+                  Dictionary<string, int> gainBitsByChannel;
+                  MeterDataLoader.MapChannelData<int>(gainBitsRegisterValue, out gainBitsByChannel);
                   List<List<int>> currentRangeRegisterValue;
-                  DpsChannelRegister.ReadBitRangeValues(11, 15, 0, out currentRangeRegisterValue, BoardDevice.AD5560, true);
-                  Dictionary<string, int> currentRangeRegisterValueByChannel;
-                  MeterDataLoader.MapChannelData<int>(currentRangeRegisterValue, out currentRangeRegisterValueByChannel);
-                  List<List<int>> measureShortRegisterValue;
-                  DpsChannelRegister.ReadBitRangeValues(1, 13, 12, out measureShortRegisterValue, BoardDevice.AD5560, true);
-                  Dictionary<string, int> measureShortRegisterValueByChannel;
-                  MeterDataLoader.MapChannelData<int>(measureShortRegisterValue, out measureShortRegisterValueByChannel);
-                  List<List<int>> measureOpenRegisterValue;
-                  DpsChannelRegister.ReadBitRangeValues(2, 13, 11, out measureOpenRegisterValue, BoardDevice.AD5560, true);
-                  Dictionary<string, int> measureOpenRegisterValueByChannel;
-                  MeterDataLoader.MapChannelData<int>(measureOpenRegisterValue, out measureOpenRegisterValueByChannel);
+                  DpsChannelRegister.ReadBitRangeValues(2, 13, 11, out currentRangeRegisterValue, BoardDevice.AD5560, true);
+                  Dictionary<string, int> currentRangeByChannel;
+                  MeterDataLoader.MapChannelData<int>(currentRangeRegisterValue, out currentRangeByChannel);
                   MeterDataLoader.ConvertSingleResults(operateCardSetStatusByChannel, ChannelMeterState.GetCurrentMode(),
                       out Dictionary<string, double> currentMeasureValue,
-                      currentRangeRegisterValueByChannel, measureShortRegisterValueByChannel, measureOpenRegisterValueByChannel);
+                      forceOffsetByChannel, gainBitsByChannel, currentRangeByChannel);
                   resultBackFromCard.Clear();
                   resultBackFromCard.Add(currentMeasureValue);
                   break;
@@ -435,22 +435,22 @@ namespace BoardControl
               // The clamp calibration constants are chosen by the current range in bits 13:11 of
               // register 2. The encoding also depends on the FV constant and the bits 13:12 of
               // register 1.
-              DpsChannelRegister.ReadBitRangeValues(2, 13, 11, out List<List<int>> readCCFV, BoardDevice.AD5560, true);
-              SampleConverter.LookupValues(readCCFV, out List<List<double>> CCFVCalconstantList);
+              DpsChannelRegister.ReadBitRangeValues(2, 13, 11, out List<List<int>> readCurrentRange, BoardDevice.AD5560, true);
+              SampleConverter.LookupValues(readCurrentRange, out List<List<double>> senseResistors);
 
               DpsChannelRegister.ReadBitRangeValues(11, 15, 0, out List<List<int>> readFV, BoardDevice.AD5560, true);
-              DpsChannelRegister.ReadBitRangeValues(1, 13, 12, out List<List<int>> readMR, BoardDevice.AD5560, true);
+              DpsChannelRegister.ReadBitRangeValues(1, 13, 12, out List<List<int>> readGainBits, BoardDevice.AD5560, true);
 
               // Send current clamp data
-              SampleConverter.EncodeSamples((double)dataIntoCardControlFunction[0], CCFVCalconstantList, readFV, readMR, out List<List<int>> returnH);
-              SampleConverter.EncodeSamples((double)dataIntoCardControlFunction[1], CCFVCalconstantList, readFV, readMR, out List<List<int>> returnL);
+              SampleConverter.EncodeSamples((double)dataIntoCardControlFunction[0], senseResistors, readFV, readGainBits, out List<List<int>> clampHighCodes);
+              SampleConverter.EncodeSamples((double)dataIntoCardControlFunction[1], senseResistors, readFV, readGainBits, out List<List<int>> clampLowCodes);
 
               // The low clamp (argument 1) is written to register 13 before the high clamp
               // (argument 0) goes to register 16, with a wait after each. The clamp is enabled
               // only after both are in place.
-              DpsChannelRegister.WriteBitRangeValues(13, 15, 0, returnL, false, 0, BoardDevice.AD5560, true);
+              DpsChannelRegister.WriteBitRangeValues(13, 15, 0, clampLowCodes, false, 0, BoardDevice.AD5560, true);
               Teldetra.Dps.Dps.Wait(2);
-              DpsChannelRegister.WriteBitRangeValues(16, 15, 0, returnH, false, 0, BoardDevice.AD5560, true);
+              DpsChannelRegister.WriteBitRangeValues(16, 15, 0, clampHighCodes, false, 0, BoardDevice.AD5560, true);
               Teldetra.Dps.Dps.Wait(2);
 
               // Set current clamp enable
@@ -603,14 +603,14 @@ namespace BoardControl
 
           case SmuCommand.GrdToDGSOn:
             {
-              List<int> sendResource = new List<int>();
+              List<int> switchReadBack = new List<int>();
               DpsChannelRegister.WriteBitRangeParallel(3, 15, 15, 1, true, 0, BoardDevice.AD5560, true);
               DpsChannelRegister.WriteBitRangeParallel(3, 7, 7, 1, true, 0, BoardDevice.AD5560, true);
               RegisterBitCodec.WriteRegisterBits(1320, 1, false, true, 0, null);
               // The switch sub-register is written 255 and then read back. The readback is kept
               // only in a local and is not returned.
               SubRegisterController.WriteSubRegister(0, 255, BoardDevice.MAXSwitch, false);
-              SubRegisterController.ReadSubRegisters(0, out sendResource, BoardDevice.MAXSwitch);
+              SubRegisterController.ReadSubRegisters(0, out switchReadBack, BoardDevice.MAXSwitch);
               break;
             }
 
@@ -659,8 +659,8 @@ namespace BoardControl
               // themselves matter here.
               for (int i = 0; i < 16; i++)
               {
-                List<List<int>> tmp1;
-                RegisterBitCodec.ReadRegisterBits(52, out tmp1, AccessMode.byteResultBackfromfpgaboard);
+                List<List<int>> readBack;
+                RegisterBitCodec.ReadRegisterBits(52, out readBack, AccessMode.byteResultBackfromfpgaboard);
               }
               break;
             }
@@ -791,8 +791,8 @@ namespace BoardControl
               RegisterBitCodec.WriteRegisterBits(1280, 0x00, true, false, 0, null);
               for (int i = 0; i < 16; i++)
               {
-                List<List<int>> tmp1;
-                RegisterBitCodec.ReadRegisterBits(52, out tmp1, AccessMode.byteResultBackfromfpgaboard);
+                List<List<int>> readBack;
+                RegisterBitCodec.ReadRegisterBits(52, out readBack, AccessMode.byteResultBackfromfpgaboard);
               }
               List<List<int>> alarmClearReadBack;
               DpsChannelRegister.ReadBitRangeValues(68, 15, 0, out alarmClearReadBack, BoardDevice.AD5560, true);
@@ -872,23 +872,24 @@ namespace BoardControl
             {
               RegisterBitOperations.ReadBitFields((List<int>)dataIntoCardControlFunction[0], (List<List<int>>)dataIntoCardControlFunction[1],
                   0x65C, out List<List<int>> sampleCounterHWavg, false);
-              RegisterBitCodec.ReadRegisterValues(0x230, out List<int> hardwareAverageMultilpe);
-              RegisterBitCodec.ReadRegisterValues(0x000, out List<int> OnTime);
+              RegisterBitCodec.ReadRegisterValues(0x230, out List<int> hardwareAverageMultiple);
+              RegisterBitCodec.ReadRegisterValues(0x000, out List<int> firmwareVersions);
               for (int i = 0; i < sampleCounterHWavg.Count; i++)
               {
                 for (int j = 0; j < sampleCounterHWavg[i].Count; j++)
                 {
                   // The hardware-average multiple is accepted from 1 to 5000. For example, a count
                   // of 1000 with a multiple of 10 gives 100 samples. A multiple of 0 is accepted
-                  // quietly only while OnTime is below the threshold; otherwise it is reported.
-                  if (hardwareAverageMultilpe[i] <= 5000 && hardwareAverageMultilpe[i] > 0)
+                  // quietly only while the firmware version is below the threshold; otherwise it
+                  // is reported.
+                  if (hardwareAverageMultiple[i] <= 5000 && hardwareAverageMultiple[i] > 0)
                   {
                     //Therefore, the practical sample size = [HW_avg] / [HW_avg MULTIPLE]
-                    sampleCounterHWavg[i][j] = sampleCounterHWavg[i][j] / hardwareAverageMultilpe[i];
+                    sampleCounterHWavg[i][j] = sampleCounterHWavg[i][j] / hardwareAverageMultiple[i];
                   }
-                  else if (!(hardwareAverageMultilpe[i] == 0 && OnTime[i] < 539034389))
+                  else if (!(hardwareAverageMultiple[i] == 0 && firmwareVersions[i] < 539034389))
                   {
-                    ErrorLog.ReportStringPair("Dps8.Trigger.GetSampleSize", string.Format("FPGA Hardware average {0} is out of range at slot ", hardwareAverageMultilpe[i]) + CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[i])
+                    ErrorLog.ReportStringPair("Dps8.Trigger.GetSampleSize", string.Format("FPGA Hardware average {0} is out of range at slot ", hardwareAverageMultiple[i]) + CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[i])
                         + " , " + string.Format("legal range is from 1 to {0}.", 5000));
                   }
                 }
@@ -906,37 +907,37 @@ namespace BoardControl
               MeterDataLoader.CollectChannelIntegers((List<int>)dataIntoCardControlFunction[0], (List<List<int>>)dataIntoCardControlFunction[1], getSample, out Dictionary<string, int> totalSampleInThisScan);
               RegisterBitCodec.ReadRegisterBits(0x920, out List<List<int>> getTriggerflag, AccessMode.fpgaBoard1LSB);
               DpsChannelRegister.ReadBitRangeValues(11, 15, 0, out List<List<int>> getFVConstant, BoardDevice.AD5560, true);
-              RegisterBitCodec.ReadRegisterValues(0xC, out List<int> sampleScanMode);
+              RegisterBitCodec.ReadRegisterValues(0xC, out List<int> hardwareVersions);
               int[][][] getTriggerGrid;
               // Argument 3 supplies the DMA block layout, and argument 2 maps channels for the
               // conversion.
               DmaAccessor.ReadDmaBlocks((List<int>)dataIntoCardControlFunction[0], (List<List<int>>)dataIntoCardControlFunction[1], 0, (List<List<int>>)dataIntoCardControlFunction[3], out getTriggerGrid);
               MeterDataLoader.CollectChannelLists((List<int>)dataIntoCardControlFunction[0], (List<List<int>>)dataIntoCardControlFunction[1], getTriggerGrid, out Dictionary<string, List<int>> getTriggerArray);
-              MeterDataLoader.ConvertRawSamples(getTriggerArray, (Dictionary<string, string>)dataIntoCardControlFunction[2], totalSampleInThisScan, getTriggerflag, getFVConstant, sampleScanMode, out Dictionary<string, List<double>> saveData);
+              MeterDataLoader.ConvertRawSamples(getTriggerArray, (Dictionary<string, string>)dataIntoCardControlFunction[2], totalSampleInThisScan, getTriggerflag, getFVConstant, hardwareVersions, out Dictionary<string, List<double>> saveData);
               resultBackFromCard.Clear();
               resultBackFromCard.Add(saveData);
-              int _getResultStatusRet = 0;
+              int getResultStatus = 0;
               SenseChecks.CheckOpenSense("Dps8.GetResult", out bool openSenseFail, out Dictionary<string, int> openSenseResult);
               SenseChecks.CheckDgsSenseKelvin("Dps8.GetResult", out bool kelvinSenseFail, out Dictionary<string, int> kelvinSenseResult);
               SenseChecks.CheckCurrentClamp("Dps8.GetResult", out bool currentClampFail, out Dictionary<string, int> currentClampResult);
               SenseChecks.CheckOverTemperature("Dps8.GetResult", out bool overTemperatureFail, out Dictionary<string, int> overTemperatureResult);
               if (openSenseFail)
               {
-                _getResultStatusRet += 1;
+                getResultStatus += 1;
               }
               if (kelvinSenseFail)
               {
-                _getResultStatusRet += 2;
+                getResultStatus += 2;
               }
               if (currentClampFail)
               {
-                _getResultStatusRet += 4;
+                getResultStatus += 4;
               }
               if (overTemperatureFail)
               {
-                _getResultStatusRet += 8;
+                getResultStatus += 8;
               }
-              resultBackFromCard.Add(_getResultStatusRet);
+              resultBackFromCard.Add(getResultStatus);
               break;
             }
 

@@ -18,18 +18,18 @@ namespace ChannelConversion
         /// 将int类型组包后数值转换为电流
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int ApplyOffsets(double iRange, List<List<int>> cmd, out List<List<int>> outcmd)
+        public static int ApplyOffsets(double voltage, List<List<int>> offsetCodes, out List<List<int>> codes)
         {
-            outcmd = new List<List<int>>();
-            for (int i = 0; i < cmd.Count; i++)
+            codes = new List<List<int>>();
+            for (int i = 0; i < offsetCodes.Count; i++)
             {
-                outcmd.Add(new List<int>());
-                for (int j = 0; j < cmd[i].Count; j++)
+                codes.Add(new List<int>());
+                for (int j = 0; j < offsetCodes[i].Count; j++)
                 {
-                    // Adds an offset of iRange divided by the LSB of the current index to each
-                    // count. For example, iRange 0.5 with an LSB of 0.0001 adds 5000 counts.
-                    outcmd[i].Add((int)Math.Round((iRange / CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()]
-                        + cmd[i][j])));
+                    // Adds an offset of voltage divided by the LSB of the current index to each
+                    // count. For example, voltage 0.5 with an LSB of 0.0001 adds 5000 counts.
+                    codes[i].Add((int)Math.Round((voltage / CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()]
+                        + offsetCodes[i][j])));
                 }
             }
             return 0;
@@ -42,32 +42,32 @@ namespace ChannelConversion
         public static double GetRangeScale(CalibrationChannel range)
         {
             // Throws when the range value lies outside the row for the current index.
-            return CalibrationTables.LimitsByMode[ChannelMeterState.GetCurrentIndex()][(int)range];
+            return CalibrationTables.SenseResistorsByVersion[ChannelMeterState.GetCurrentIndex()][(int)range];
         }
 
         /// <summary>
         /// 采样反推数值到电流
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int LookupValues(List<List<int>> Actual,
-            out List<List<double>> I)
+        public static int LookupValues(List<List<int>> rangeCodes,
+            out List<List<double>> senseResistors)
         {
-            I = new List<List<double>>();
+            senseResistors = new List<List<double>>();
 
-            for (int i = 0; i < Actual.Count; i++)
+            for (int i = 0; i < rangeCodes.Count; i++)
             {
-                I.Add(new List<double>());
-                for (int j = 0; j < Actual[i].Count; j++)
+                senseResistors.Add(new List<double>());
+                for (int j = 0; j < rangeCodes[i].Count; j++)
                 {
-                    double actual = 0.0;
-                    int r = Actual[i][j];
+                    double senseResistor = 0.0;
+                    int rangeCode = rangeCodes[i][j];
 
                     // Each raw value is used directly as an index into the limits row, so it must
                     // lie within that row.
-                    actual = CalibrationTables.LimitsByMode
+                    senseResistor = CalibrationTables.SenseResistorsByVersion
                         [ChannelMeterState.GetCurrentIndex()]
-                        [r];
-                    I[i].Add(actual);
+                        [rangeCode];
+                    senseResistors[i].Add(senseResistor);
                 }
             }
             return 0;
@@ -77,25 +77,25 @@ namespace ChannelConversion
         /// 采样反推到二进制
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int EncodeSamples(double iRange,
-            List<List<double>> Actual,
-            List<List<int>> range_index,
-            List<List<int>> currentcmd,
-            out List<List<int>> outcmd)
+        public static int EncodeSamples(double current,
+            List<List<double>> senseResistors,
+            List<List<int>> offsetCodes,
+            List<List<int>> gainBits,
+            out List<List<int>> codes)
         {
-            outcmd = new List<List<int>>();
+            codes = new List<List<int>>();
 
-            for (int i = 0; i < Actual.Count; i++)
+            for (int i = 0; i < senseResistors.Count; i++)
             {
-                outcmd.Add(new List<int>());
-                for (int j = 0; j < Actual[i].Count; j++)
+                codes.Add(new List<int>());
+                for (int j = 0; j < senseResistors[i].Count; j++)
                 {
-                    // The command word selects the scale factor. The code is centred at 32768, so
-                    // a product of zero encodes as 32768.
-                    double factor = CalibrationTables.ScaleByRange[currentcmd[i][j]];
-                    int value = (int)Math.Round( iRange * Actual[i][j] * factor /
-                                                CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()] + 32768);
-                    outcmd[i].Add(value);
+                    // The gain bits select the measure gain. The code is centred at 32768, so a
+                    // product of zero encodes as 32768.
+                    double measureGain = CalibrationTables.MeasureCurrentGainByGainBits[gainBits[i][j]];
+                    int value = (int)Math.Round( current * senseResistors[i][j] * measureGain /
+                                                CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()] + 32768);
+                    codes[i].Add(value);
                 }
             }
             return 0;
@@ -111,10 +111,10 @@ namespace ChannelConversion
             // gives -1 and 0x20000 gives -131072. Dividing by 327680 and multiplying by 2.5 scales
             // it by the range.
             value = value & 0x3FFFF;
-            long lamda = value >= Math.Pow(2,17) 
+            long signedCode = value >= Math.Pow(2,17) 
                 ? -(long)(Math.Pow(2, 18) - value) 
                 : value;
-            double res = lamda * 2.5 * range / 327680;                          
+            double res = signedCode * 2.5 * range / 327680;                          
             return res;
         }
 
@@ -122,27 +122,27 @@ namespace ChannelConversion
         /// 组包读取RTV实际值
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int ConvertSignedSamples(List<List<int>> Rtv,
-            List<int> range_index,
-            out List<List<double>> U)
+        public static int ConvertSignedSamples(List<List<int>> samples,
+            List<int> rangeBytes,
+            out List<List<double>> voltages)
         {
-            U = new List<List<double>>();
+            voltages = new List<List<double>>();
 
-            for (int i = 0; i < Rtv.Count; i++)
+            for (int i = 0; i < samples.Count; i++)
             {
-                U.Add(new List<double>());
+                voltages.Add(new List<double>());
                 // Bit 3 of the range byte selects one of two secondary gains, so 0x08 picks entry
                 // 1.
-                double range = GainTables2.SecondaryGains[range_index[i] >> 3 & 0x01];
-                for (int j = 0; j < Rtv[i].Count; j++)
+                double range = GainTables2.SecondaryGains[rangeBytes[i] >> 3 & 0x01];
+                for (int j = 0; j < samples[i].Count; j++)
                 {
-                    // Masks the caller's list in place, which changes Rtv.
-                    Rtv[i][j] = Rtv[i][j] & 0x3FFFF;
+                    // Masks the caller's list in place, which changes samples.
+                    samples[i][j] = samples[i][j] & 0x3FFFF;
                     // An 18-bit two's-complement field, as in DecodeRawValue: 0x3FFFF gives -1 and
                     // 2^17 gives -131072.
-                    var lamda = (Rtv[i][j] & 0x3FFFF) >= Math.Pow(2, 17) ? (int)-(Math.Pow(2, 18) - Rtv[i][j]) : Rtv[i][j];
-                    double actual = lamda * 2.5 * range / 327680;
-                    U[i].Add(actual);
+                    var signedCode = (samples[i][j] & 0x3FFFF) >= Math.Pow(2, 17) ? (int)-(Math.Pow(2, 18) - samples[i][j]) : samples[i][j];
+                    double voltage = signedCode * 2.5 * range / 327680;
+                    voltages[i].Add(voltage);
                 }
             }
             return 0;
@@ -152,9 +152,9 @@ namespace ChannelConversion
         /// 由上传原始值按档位计算电流
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static double ComputeCurrent(int raw, int offset, int mode, int rangeIndex, double gain)
+        public static double ComputeCurrent(int raw, int offset, int gainBits, int rangeIndex, double adcRange)
         {
-            // This sentinel is returned when the mode is not 0 to 3.
+            // This sentinel is returned when the gain bits are not 0 to 3.
             double current = 9.9e+37;
             CalibrationChannel range;
             // A range index that does not parse returns 1, which cannot be told apart from a real
@@ -164,25 +164,25 @@ namespace ChannelConversion
                 return 1;
             }
             double scale = GetRangeScale(range);
-            double voltage = DecodeRawValue((uint)raw, gain);
+            double voltage = DecodeRawValue((uint)raw, adcRange);
             // The offset voltage is measured from the mid-scale code of 32768, so an offset of
             // 32768 gives zero.
-            double offsetVoltage = CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()] * (32768 - offset);
-            switch (mode)
+            double offsetVoltage = CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()] * (32768 - offset);
+            switch (gainBits)
             {
                 case 0:
-                    // Modes 0 and 1 use the supplied offset, with divisors of 20 and 10. Modes 2
-                    // and 3 use a fixed 0.5125 of full scale, with divisors of 4 and 2.
+                    // Gain bits 0 and 1 use the supplied offset, with divisors of 20 and 10. Gain
+                    // bits 2 and 3 use a fixed 0.5125 of the reference, with divisors of 4 and 2.
                     current = (voltage - offsetVoltage) / (scale * 20d);
                     break;
                 case 1:
                     current = (voltage - offsetVoltage) / (scale * 10d);
                     break;
                 case 2:
-                    current = (voltage - 0.5125 * CalibrationTables.FullScaleByRange[ChannelMeterState.GetCurrentIndex()]) / (4d * scale);
+                    current = (voltage - 0.5125 * CalibrationTables.ReferenceByVersion[ChannelMeterState.GetCurrentIndex()]) / (4d * scale);
                     break;
                 case 3:
-                    current = (voltage - 0.5125 * CalibrationTables.FullScaleByRange[ChannelMeterState.GetCurrentIndex()]) / (2d * scale);
+                    current = (voltage - 0.5125 * CalibrationTables.ReferenceByVersion[ChannelMeterState.GetCurrentIndex()]) / (2d * scale);
                     break;
             }
             return current;
@@ -203,22 +203,22 @@ namespace ChannelConversion
         /// 组包读取值转换为温度
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int ConvertToTemperatures(List<List<int>> Rtv,
-            List<int> range_index,
-            out List<List<double>> T)
+        public static int ConvertToTemperatures(List<List<int>> samples,
+            List<int> rangeBytes,
+            out List<List<double>> temperatures)
         {
-            T = new List<List<double>>();
+            temperatures = new List<List<double>>();
 
-            for (int i = 0; i < Rtv.Count; i++)
+            for (int i = 0; i < samples.Count; i++)
             {
-                T.Add(new List<double>());
-                // The gain comes from bit 3 of each row's range byte, so range_index must have at
+                temperatures.Add(new List<double>());
+                // The gain comes from bit 3 of each row's range byte, so rangeBytes must have at
                 // least one entry per row.
-                double range = GainTables2.SecondaryGains[range_index[i] >> 3 & 0x01];
-                for (int j = 0; j < Rtv[i].Count; j++)
+                double range = GainTables2.SecondaryGains[rangeBytes[i] >> 3 & 0x01];
+                for (int j = 0; j < samples[i].Count; j++)
                 {
-                    double temperature = (DecodeRawValue((uint)Rtv[i][j], range) - 1.54) / 0.0047 + 25d;
-                    T[i].Add(temperature);
+                    double temperature = (DecodeRawValue((uint)samples[i][j], range) - 1.54) / 0.0047 + 25d;
+                    temperatures[i].Add(temperature);
                 }
             }
             return 0;
@@ -229,21 +229,21 @@ namespace ChannelConversion
         /// </summary>
         /// <returns>The range channel.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int DecodeBitFields( List<List<int>> tixU,
-            out List<List<double>> ranges )
+        public static int DecodeBitFields( List<List<int>> fields,
+            out List<List<double>> values )
         {
-            ranges = new List<List<double>>();
+            values = new List<List<double>>();
 
-            for (int i = 0; i < tixU.Count; i++)
+            for (int i = 0; i < fields.Count; i++)
             {
-                ranges.Add(new List<double>());
-                for (int j = 0; j < tixU[i].Count; j++)
+                values.Add(new List<double>());
+                for (int j = 0; j < fields[i].Count; j++)
                 {
                     // Bits 15 to 8 give the integer part. Bits 7 and 6 give quarters, so 0x05C0
                     // yields 5.75.
-                    int rangeCode = BitExtensions.ExtractBits(tixU[i][j], 15, 8);
-                    double rangeK = (BitExtensions.ExtractBits(tixU[i][j], 7, 0) >> 6 & 0x03) * 0.25;
-                    ranges[i].Add(rangeCode + rangeK);
+                    int integerPart = BitExtensions.ExtractBits(fields[i][j], 15, 8);
+                    double fraction = (BitExtensions.ExtractBits(fields[i][j], 7, 0) >> 6 & 0x03) * 0.25;
+                    values[i].Add(integerPart + fraction);
                 }
             }
             return 0;

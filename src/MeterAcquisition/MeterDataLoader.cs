@@ -104,7 +104,7 @@ namespace MeterAcquisition
         /// 返回值：chanResultDic::键 通道名（模块名:通道号） 值 计算后的结果
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ConvertRawSamples(Dictionary<string, List<int>> adcReadbackDic, Dictionary<string, string> chanMapping, Dictionary<string, int> inited, List<List<int>> slotChanList, List<List<int>> dacOffsetList, List<int> regRemarks, out Dictionary<string, List<double>> chanResultDic)
+        internal static void ConvertRawSamples(Dictionary<string, List<int>> adcReadbackDic, Dictionary<string, string> chanMapping, Dictionary<string, int> inited, List<List<int>> slotChanList, List<List<int>> dacOffsetList, List<int> hardwareVersions, out Dictionary<string, List<double>> chanResultDic)
         {
             chanResultDic = new Dictionary<string, List<double>>();
             try
@@ -114,7 +114,7 @@ namespace MeterAcquisition
                     string slotName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[i]);
                     // Bit 3 of the group's register remark selects one of two secondary gains,
                     // index 0 or 1. The same range applies to every channel in the group.
-                    double adcRange = GainTables2.SecondaryGains[((regRemarks[i] >> 3) & 0x01)];
+                    double adcRange = GainTables2.SecondaryGains[((hardwareVersions[i] >> 3) & 0x01)];
 
                     for (int j = 0; j < ChannelMeterState.GetMeterValues()[i].Count; j++)
                     {
@@ -228,7 +228,7 @@ namespace MeterAcquisition
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ScanChannelSlots(List<int> inited, List<int> regRemarks, List<List<int>> slotChanList, List<List<int>> dacOffsetList, List<List<int>> meterModeList)
+        internal static void ScanChannelSlots(List<int> inited, List<int> hardwareVersions, List<List<int>> slotChanList, List<List<int>> dacOffsetList, List<List<int>> meterModeList)
         {
             try
             {
@@ -306,7 +306,7 @@ namespace MeterAcquisition
         /// <param name="bandLoop">band个数</param>
         /// <param name="acquireEntryCount">每个通道的测量数据个数</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ReadAllSampleSets(int bandLoop, int acquireEntryCount, List<List<int>> dacOffsetList, int[][] data, List<int> regRemarks, out Dictionary<int, Dictionary<string, List<double>>> chanResultDicWithBand)
+        internal static void ReadAllSampleSets(int bandLoop, int acquireEntryCount, List<List<int>> dacOffsetList, int[][] data, List<int> hardwareVersions, out Dictionary<int, Dictionary<string, List<double>>> chanResultDicWithBand)
         {
             chanResultDicWithBand = new Dictionary<int, Dictionary<string, List<double>>>();
             try
@@ -317,7 +317,7 @@ namespace MeterAcquisition
                     for (int j = 0; j < ChannelMeterState.GetGroupCount(); j++)
                     {
                         string slotName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[j]);
-                        double adcRange = GainTables2.SecondaryGains[((regRemarks[j] >> 3) & 0x01)];
+                        double adcRange = GainTables2.SecondaryGains[((hardwareVersions[j] >> 3) & 0x01)];
                         for (int k = 0; k < ChannelMeterState.GetMeterValues()[j].Count(); k++)
                         {
                             string parsedChanName = string.Format("{0}:{1}", slotName, ChannelMeterState.GetMeterValues()[j][k]);
@@ -385,7 +385,7 @@ namespace MeterAcquisition
         /// <param name="meterMode">测量模式</param>
         /// <param name="channelResultDic">通道-读回数据的字典类型::键 通道名 值各通道计算后的结果</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ConvertRawToMeasurements(Dictionary<string, List<int>> chanData, MeasureChannel meterMode, out Dictionary<string, List<double>> channelResultDic, Dictionary<string, int> dacOffset = null, Dictionary<string, int> adcRange = null, Dictionary<string, int> dacRange = null)
+        internal static void ConvertRawToMeasurements(Dictionary<string, List<int>> chanData, MeasureChannel meterMode, out Dictionary<string, List<double>> channelResultDic, Dictionary<string, int> dacOffset = null, Dictionary<string, int> gainBits = null, Dictionary<string, int> currentRange = null)
         {
             channelResultDic = new Dictionary<string, List<double>>();
             foreach (KeyValuePair<string, List<int>> chanValue in chanData)
@@ -409,7 +409,7 @@ namespace MeterAcquisition
                         // In current mode all three optional dictionaries must hold this channel.
                         // If they are null, a NullReferenceException reaches the caller, because
                         // this method has no catch.
-                        values.Add(SampleConverter.ComputeCurrent(chanRawData, dacOffset[parsedChanName], adcRange[parsedChanName], dacRange[parsedChanName], adcRangeValue));
+                        values.Add(SampleConverter.ComputeCurrent(chanRawData, dacOffset[parsedChanName], gainBits[parsedChanName], currentRange[parsedChanName], adcRangeValue));
                     }
                 }
                 channelResultDic.Add(chanValue.Key, values);
@@ -424,7 +424,7 @@ namespace MeterAcquisition
         /// <param name="meterMode">测量模式</param>
         /// <param name="chanResultDic">通道-读回数据的字典类型::键 通道名 值各通道计算后的结果</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ConvertSingleResults(Dictionary<string, int> chanData, MeasureChannel meterMode, out Dictionary<string, double> chanResultDic, Dictionary<string, int> dacOffset = null, Dictionary<string, int> adcRange = null, Dictionary<string, int> dacRange = null)
+        internal static void ConvertSingleResults(Dictionary<string, int> chanData, MeasureChannel meterMode, out Dictionary<string, double> chanResultDic, Dictionary<string, int> dacOffset = null, Dictionary<string, int> gainBits = null, Dictionary<string, int> currentRange = null)
         {
             chanResultDic = new Dictionary<string, double>();
             foreach (KeyValuePair<string, int> chanValue in chanData)
@@ -436,7 +436,7 @@ namespace MeterAcquisition
                 switch (meterMode)
                 {
                     case MeasureChannel.Current:
-                        chanResultDic.Add(parsedChanName, SampleConverter.ComputeCurrent(chanRawData, dacOffset[parsedChanName], adcRange[parsedChanName], dacRange[parsedChanName], adcRangeValue));
+                        chanResultDic.Add(parsedChanName, SampleConverter.ComputeCurrent(chanRawData, dacOffset[parsedChanName], gainBits[parsedChanName], currentRange[parsedChanName], adcRangeValue));
                         break;
                     case MeasureChannel.TSENSE:
                         chanResultDic.Add(parsedChanName, SampleConverter.ConvertToTemperature((uint)chanRawData, adcRangeValue));
@@ -465,16 +465,16 @@ namespace MeterAcquisition
         /// 函数功能：由两组码值之差计算各通道电压
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ComputeFormulaResults(Dictionary<string, int> chanData, out Dictionary<string, double> chanResultDic, Dictionary<string, int> referenceData)
+        internal static void ComputeFormulaResults(Dictionary<string, int> chanData, out Dictionary<string, double> chanResultDic, Dictionary<string, int> offsetData)
         {
             chanResultDic = new Dictionary<string, double>();
             try
             {
                 foreach (KeyValuePair<string, int> chanValue in chanData)
                 {
-                    // referenceData must contain every key in chanData. A missing key is logged
+                    // offsetData must contain every key in chanData. A missing key is logged
                     // and stops filling, which leaves a partial result.
-                    chanResultDic.Add(chanValue.Key, VoltageCodeConverter.CodeDifferenceToVoltage(chanValue.Value, referenceData[chanValue.Key]));
+                    chanResultDic.Add(chanValue.Key, VoltageCodeConverter.CodeDifferenceToVoltage(chanValue.Value, offsetData[chanValue.Key]));
                 }
             }
             catch (SITEException)
@@ -518,15 +518,15 @@ namespace MeterAcquisition
         /// 函数功能：按增益将各通道的原始码值换算成电压
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ComputeScaledValues(Dictionary<string, int> chanData, Dictionary<string, int> gainDic, Dictionary<string, int> referenceDic, out Dictionary<string, double> chanResultDic)
+        internal static void ComputeScaledValues(Dictionary<string, int> chanData, Dictionary<string, int> gainBitsDic, Dictionary<string, int> currentRangeDic, out Dictionary<string, double> chanResultDic)
         {
             chanResultDic = new Dictionary<string, double>();
             foreach (KeyValuePair<string, int> chanValue in chanData)
             {
                 string chanName = chanValue.Key;
-                // A key missing from gainDic or referenceDic throws to the caller, because there
-                // is no catch here.
-                chanResultDic.Add(chanValue.Key, VoltageCodeConverter.RawCodeToVoltageWithGain(chanValue.Value, referenceDic[chanName], gainDic[chanName]));
+                // A key missing from gainBitsDic or currentRangeDic throws to the caller, because
+                // there is no catch here.
+                chanResultDic.Add(chanValue.Key, VoltageCodeConverter.RawCodeToVoltageWithGain(chanValue.Value, currentRangeDic[chanName], gainBitsDic[chanName]));
             }
         }
 
@@ -567,19 +567,19 @@ namespace MeterAcquisition
         /// <param name="inited">各模块句柄</param>
         /// <param name="slotChanList">各模块使用的通道号</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void PrepareChannelMapping(List<List<int>> allChanMeterUsage, int acquireEntryCount, out Dictionary<string, string> chanMapping, out List<int> inited, out List<List<int>> slotChanList)
+        internal static void PrepareChannelMapping(List<List<int>> allChanMeterUsage, int acquireEntryCount, out Dictionary<string, string> chanMapping, out List<int> handles, out List<List<int>> slotChanList)
         {
             chanMapping = new Dictionary<string, string>();
-            inited = new List<int>();
+            handles = new List<int>();
             slotChanList = new List<List<int>>();
             try
             {
                 for (int i = 0; i < ChannelMeterState.GetGroupCount(); i++)
                 {
                     string slotName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelMeterState.GetHandles()[i]);
-                    // inited holds the card handle, and ConvertRawSamples later uses the same list
-                    // element as a slot count in its skip arithmetic.
-                    inited.Add(ChannelMeterState.GetHandles()[i]);//赋为模块句柄
+                    // handles holds the card handle, and ConvertRawSamples later uses the same
+                    // list element as a slot count in its skip arithmetic.
+                    handles.Add(ChannelMeterState.GetHandles()[i]);//赋为模块句柄
                     slotChanList.Add(new List<int>());
                     bool chanSetFlag = false;//判断变量
                     for (int j = 0; j < ChannelMeterState.GetMeterValues()[i].Count(); j++)
@@ -598,15 +598,15 @@ namespace MeterAcquisition
                         }
                         else if (acquireEntryCount > 0)
                         {
-                            int dacOffset = 8;
-                            string chanName = string.Format("{0}.{1}", slotName, dacOffset);
+                            int sharedChannel = 8;
+                            string chanName = string.Format("{0}.{1}", slotName, sharedChannel);
                             chanMapping.Add(parsedChanName, chanName);
-                            slotChanList[i].Add(dacOffset);
+                            slotChanList[i].Add(sharedChannel);
                             // These per-channel registers are offset by 4*chanVal, so chanVal must
                             // be a valid meter channel for this card. Example: chanVal 2 writes
                             // 0x928 and 0x908.
                             RegisterAccessor.WriteRegister(ChannelMeterState.GetHandles()[i], 0x920 + 4 * chanVal, acquireEntryCount);
-                            RegisterAccessor.WriteRegister(ChannelMeterState.GetHandles()[i], 0x900 + 4 * chanVal, dacOffset);
+                            RegisterAccessor.WriteRegister(ChannelMeterState.GetHandles()[i], 0x900 + 4 * chanVal, sharedChannel);
                             chanSetFlag = true;
                         }
                     }

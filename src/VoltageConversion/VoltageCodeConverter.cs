@@ -15,118 +15,109 @@ namespace VoltageConversion
         {
             // Every conversion uses the step size of the range currently selected in
             // ChannelMeterState, so switching range changes results.
-            return (int)System.Math.Round((voltage / CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()]) + upperLimit, 0);
+            return (int)System.Math.Round((voltage / CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()]) + upperLimit, 0);
         }
-        internal static double CodeDifferenceToVoltage(int voltage, int offsetValue)
+        internal static double CodeDifferenceToVoltage(int code, int offsetValue)
         {
-            return  (voltage - offsetValue) * CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()];
+            return  (code - offsetValue) * CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()];
         }
         internal static double CodeToVoltage(int code)
         {
-            double voltageDps8 = code * CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()];
-            return voltageDps8;
+            return code * CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()];
         }
         internal static int VoltageToCode(double voltage)
         {
-            return (int)System.Math.Round((voltage / CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()]));
+            return (int)System.Math.Round((voltage / CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()]));
         }
         internal static double OffsetCodeToVoltage(int code)
         {
             // Code 32768 maps to 0 V and larger codes to negative voltages.
-            double voltageDps8 = (32768 - code) * CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()];
-            return voltageDps8;
+            return (32768 - code) * CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()];
         }
         internal static double NegatedCodeToVoltage(int code)
         {
-            double voltageDps8 = CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()] * code * (-1);
-            return voltageDps8;
+            return CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()] * code * (-1);
         }
 
-        internal static int VoltageToRawCodeWithGain(double voltage, int modeIndex, int rangeIndex)
+        internal static int VoltageToRawCodeWithGain(double voltage, int currentRange, int gainBits)
         {
-            double maxVoltageVzVu = CalibrationTables.ScaleByRange[rangeIndex];
-            double rangeVoltageVzVu = CalibrationTables.LimitsByMode[ChannelMeterState.GetCurrentIndex()][modeIndex];
-            // Mid-scale 32768 is zero; the voltage is scaled by the mode limit and range scale
-            // before division by the step.
-            int limitbitone = (int)Math.Round(voltage * rangeVoltageVzVu * maxVoltageVzVu / CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()] + 32768);
-            return limitbitone;
+            double measureGain = CalibrationTables.MeasureCurrentGainByGainBits[gainBits];
+            double senseResistor = CalibrationTables.SenseResistorsByVersion[ChannelMeterState.GetCurrentIndex()][currentRange];
+            // Mid-scale 32768 is zero; the voltage is scaled by the sense resistor and measure
+            // gain before division by the step.
+            return (int)Math.Round(voltage * senseResistor * measureGain / CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()] + 32768);
         }
 
-        internal static double RawCodeToVoltageWithGain(int code, int modeIndex, int rangeIndex)
+        internal static double RawCodeToVoltageWithGain(int code, int currentRange, int gainBits)
         {
-            double maxVoltageVzVu = CalibrationTables.ScaleByRange[rangeIndex];
-            double rangeVoltageVzVu = CalibrationTables.LimitsByMode[ChannelMeterState.GetCurrentIndex()][modeIndex];
+            double measureGain = CalibrationTables.MeasureCurrentGainByGainBits[gainBits];
+            double senseResistor = CalibrationTables.SenseResistorsByVersion[ChannelMeterState.GetCurrentIndex()][currentRange];
             // Inverse of VoltageToRawCodeWithGain, apart from the rounding.
-            double bitdecimalMax9High = (code - 32768) * CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()] / (maxVoltageVzVu * rangeVoltageVzVu);
-            return bitdecimalMax9High;
+            return (code - 32768) * CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()] / (measureGain * senseResistor);
         }
 
         internal static double CodeDifferenceScaled(int code, int offsetCode)
         {
-            double bitVolatgeDps8High = (code * CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()]) - (offsetCode * CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()]) + 0;
-            return bitVolatgeDps8High;
+            return (code * CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()]) - (offsetCode * CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()]) + 0;
         }
 
         internal static int VoltageToCodeWithOffsetRaw(double voltage, int offsetCode)
         {
-            int voltageDecimalLow0 = (int)Math.Round(((voltage - 0) / CalibrationTables.LsbByRange[ChannelMeterState.GetCurrentIndex()]) + offsetCode);
-            return voltageDecimalLow0;
+            return (int)Math.Round(((voltage - 0) / CalibrationTables.DacLsbByVersion[ChannelMeterState.GetCurrentIndex()]) + offsetCode);
         }
 
         internal static double RawCodeToVolts(int code)
         {
             // Only the low 18 bits count; values at or above half scale are treated as
             // negative.
-            int Is4Complement = (code & 262143);
-            long accumulate = Is4Complement >= CalibrationTables.HalfCurrentScale ? -(long)(CalibrationTables.CurrentScale - Is4Complement) : Is4Complement;
-            var voltage = ((double)accumulate) * CalibrationTables.CurrentLsb * 2.5 / 2.5;
-            return voltage;
+            int adcCode = (code & 262143);
+            long signedCode = adcCode >= CalibrationTables.AdcHalfScale ? -(long)(CalibrationTables.AdcFullScale - adcCode) : adcCode;
+            return ((double)signedCode) * CalibrationTables.AdcLsb * 2.5 / 2.5;
         }
 
-        internal static double ComputeVoltageWithGain(int code, int resolutionIndex, int offsetCode)
+        internal static double ComputeVoltageWithGain(int code, int gainBits, int offsetCode)
         {
-            double voltageInfinite = CalibrationTables.ResolutionByRange[resolutionIndex];
-            double higherLimit = 9.9E37;
-            double accumulate = RawCodeToVolts(code);  // code数转电压
-            // A resolution of exactly 1 returns the raw voltage with no offset correction.
-            if (voltageInfinite == 1)
+            double outputGain = CalibrationTables.MeasureOutputGainByGainBits[gainBits];
+            double voltage = 9.9E37;
+            double adcVoltage = RawCodeToVolts(code);  // code数转电压
+            // An output gain of exactly 1 returns the raw voltage with no offset correction.
+            if (outputGain == 1)
             {
-                higherLimit = accumulate;
+                voltage = adcVoltage;
             }
             else
             {
-                double super = NegatedCodeToVoltage(offsetCode);
-                higherLimit = (accumulate / voltageInfinite) + super;
+                double offsetVoltage = NegatedCodeToVoltage(offsetCode);
+                voltage = (adcVoltage / outputGain) + offsetVoltage;
             }
-            return higherLimit;
+            return voltage;
         }
 
-        internal static double ComputeCalibrationOffset(int code, int modeIndex, int rangeIndex, int offsetCode)
+        internal static double ComputeCalibrationOffset(int code, int currentRange, int gainBits, int offsetCode)
         {
-            double accumulate = RawCodeToVolts(code);
-            double bitInfinite = OffsetCodeToVoltage(offsetCode);
-            double lowerLimit = 9.9E37;
-            double Infinite = CalibrationTables.ScaleByRange[rangeIndex];
-            double codeBitValue = CalibrationTables.ResolutionByRange[rangeIndex];
-            double voltageBitValue = CalibrationTables.LimitsByMode[ChannelMeterState.GetCurrentIndex()][modeIndex];
-            // Range indices outside 0 to 3 return the 9.9E37 sentinel.
-            if (rangeIndex == 1 || rangeIndex == 0)
+            double adcVoltage = RawCodeToVolts(code);
+            double offsetVoltage = OffsetCodeToVoltage(offsetCode);
+            double current = 9.9E37;
+            double measureGain = CalibrationTables.MeasureCurrentGainByGainBits[gainBits];
+            double outputGain = CalibrationTables.MeasureOutputGainByGainBits[gainBits];
+            double senseResistor = CalibrationTables.SenseResistorsByVersion[ChannelMeterState.GetCurrentIndex()][currentRange];
+            // Gain bits outside 0 to 3 return the 9.9E37 sentinel.
+            if (gainBits == 1 || gainBits == 0)
             {
-                lowerLimit = ((accumulate - bitInfinite) / (voltageBitValue * Infinite));
+                current = ((adcVoltage - offsetVoltage) / (senseResistor * measureGain));
             }
-            else if (rangeIndex == 2 || rangeIndex == 3)
+            else if (gainBits == 2 || gainBits == 3)
             {
-                lowerLimit = (accumulate - 0.5125 * CalibrationTables.FullScaleByRange[ChannelMeterState.GetCurrentIndex()]) / (Infinite * codeBitValue * voltageBitValue);
+                current = (adcVoltage - 0.5125 * CalibrationTables.ReferenceByVersion[ChannelMeterState.GetCurrentIndex()]) / (measureGain * outputGain * senseResistor);
             }
-            return lowerLimit;
+            return current;
         }
 
         internal static double RawCodeToTemperature(int code)
         {
-            double accumulate = RawCodeToVolts(code);
+            double voltage = RawCodeToVolts(code);
             // Assumes 1.54 V at 25 degrees and 0.0047 V per degree; e.g. 1.587 V gives 35 degrees.
-            double vce = (accumulate - 1.54) / 0.0047 + 25;
-            return vce;
+            return (voltage - 1.54) / 0.0047 + 25;
         }
         #endregion
     }
