@@ -34,9 +34,8 @@ namespace VoltageLimits
         {
             try
             {
-                var Error = false;
-                var ErrorMess = new List<string>();
-                Dictionary<string, List<string>> dicError = new Dictionary<string, List<string>>();
+                var isOutOfRange = false;
+                Dictionary<string, List<string>> channelsByRange = new Dictionary<string, List<string>>();
                 for (int i = 0; i < Dps.DpsCardContext.ChannelNoList.Count(); i++)
                 {
                     for (int j = 0; j < Dps.DpsCardContext.ChannelNoList[i].Count(); j++)
@@ -47,35 +46,30 @@ namespace VoltageLimits
                         // fills.
                         if (voltage > UpperLimits[board][channel] || voltage < LowerLimits[board][channel])
                         {
-                            Error = true;
-                            ///Pass handle return the cardSlotName
-                            CardInitializer.Cards.FindtheSlotNameByHandle((uint)Dps.DpsCardContext.HandleList[i]);
-                            Dps.DpsCardContext.ChannelNoList[i][j].ToString();
-                            ///Return ChannelName
-                            string ChannelName = Dps.DpsCardContext.DicHandleAndChannelNoLookupChannelNameTable[Dps.DpsCardContext.HandleList[i]][Dps.DpsCardContext.ChannelNoList[i][j]];
-                            ErrorMess.Add(ChannelName);
+                            isOutOfRange = true;
+                            string channelName = Dps.DpsCardContext.DicHandleAndChannelNoLookupChannelNameTable[Dps.DpsCardContext.HandleList[i]][Dps.DpsCardContext.ChannelNoList[i][j]];
 
                             // Channels with the same limits share one key and one entry.
                             string key = string.Format(ErrorMessages.Range(), LowerLimits[board][channel], "V", UpperLimits[board][channel], "V");
-                            if (dicError.Count > 0 && dicError.ContainsKey(key))
+                            if (channelsByRange.Count > 0 && channelsByRange.ContainsKey(key))
                             {
-                                dicError[key].Add(ChannelName);
+                                channelsByRange[key].Add(channelName);
                             }
                             else
                             {
-                                dicError.Add(key, new List<string>() { ChannelName });
+                                channelsByRange.Add(key, new List<string>() { channelName });
                             }
                         }
                     }
                 }
-                if (Error)
+                if (isOutOfRange)
                 {
-                    List<string> ErrorMessageShow = new List<string>();
-                    foreach (var item in dicError)
+                    List<string> rangeMessages = new List<string>();
+                    foreach (var item in channelsByRange)
                     {
-                        ErrorMessageShow.Add(string.Format("the channel {0} legal range is {1}", string.Join(",", item.Value), item.Key));
+                        rangeMessages.Add(string.Format("the channel {0} legal range is {1}", string.Join(",", item.Value), item.Key));
                     }
-                    ErrorLog.ReportStringPair("Dps8.SetVoltage", string.Format(ErrorMessages.OutOfVoltageRange(), voltage, "V",string.Join("; ", ErrorMessageShow)));
+                    ErrorLog.ReportStringPair("Dps8.SetVoltage", string.Format(ErrorMessages.OutOfVoltageRange(), voltage, "V",string.Join("; ", rangeMessages)));
                 }
             }
             catch (SITEException)
@@ -105,30 +99,27 @@ namespace VoltageLimits
                 {
                     for (int j = 0; j < CardInitializer.Cards.maxChannel; j++)
                     {
-                        int tmpi = i;
-                        int tmpj = j;
-
                         // Only SetVoltageRange changes limits; any other command leaves the table
                         // untouched.
                         if (command == SmuCommand.SetVoltageRange)
                         {
                             // inputParam[0] must be a SupplyRailSelect; for example N5V_P5V gives
                             // -5.5 to 5.5 V on every channel.
-                            var tmpLevel = (SupplyRailSelect)inputParam[0];
-                            if (tmpLevel == SupplyRailSelect.N5V_P5V)
+                            var rail = (SupplyRailSelect)inputParam[0];
+                            if (rail == SupplyRailSelect.N5V_P5V)
                             {
-                                UpperLimits[tmpi][tmpj] = 5.5;
-                                LowerLimits[tmpi][tmpj] = -5.5;
+                                UpperLimits[i][j] = 5.5;
+                                LowerLimits[i][j] = -5.5;
                             }
-                            else if (tmpLevel == SupplyRailSelect.N2V_P7V)
+                            else if (rail == SupplyRailSelect.N2V_P7V)
                             {
-                                UpperLimits[tmpi][tmpj] = 9.2;
-                                LowerLimits[tmpi][tmpj] = -2;
+                                UpperLimits[i][j] = 9.2;
+                                LowerLimits[i][j] = -2;
                             }else
                             {
                                 // An unknown rail is reported once per channel because this runs
                                 // inside both loops.
-                                ErrorLog.ReportIndexed("SetLimit", (int)tmpLevel, tmpLevel.ToString(), string.Join(",", Enum.GetNames(typeof(SupplyRailSelect))));
+                                ErrorLog.ReportIndexed("SetLimit", (int)rail, rail.ToString(), string.Join(",", Enum.GetNames(typeof(SupplyRailSelect))));
                             }
                         }
                     }
@@ -144,33 +135,26 @@ namespace VoltageLimits
         #endregion
         #region VIP
         /// <summary>
-        /// Replaces both tables with px rows of py channels at the N2V_P7V rail limits, -2 V to
-        /// 9.2 V; call before SetLimit so the indices exist.
+        /// Replaces both tables with cardCount rows of channelCount channels at the N2V_P7V rail
+        /// limits, -2 V to 9.2 V; call before SetLimit so the indices exist.
         /// </summary>
-        public static void InitializeLimits(int px, int py)
+        public static void InitializeLimits(int cardCount, int channelCount)
         {
             UpperLimits = new List<List<double>>();
             LowerLimits = new List<List<double>>();
 
-            for (uint i = 0; i < px; i++)
+            for (uint i = 0; i < cardCount; i++)
             {
-                // These inner lists are filled but never stored.
-                List<double> innervtgHigList = new List<double>();
-                List<double> innervtgLowList = new List<double>();
+                var upperLimits = new List<double>();
+                var lowerLimits = new List<double>();
 
-                var innerlistHigh = new List<double>();
-                var innerlistLow = new List<double>();
-
-                for (int j = 0; j < py; j++)
+                for (int j = 0; j < channelCount; j++)
                 {
-                    innervtgHigList.Add(0);
-                    innervtgLowList.Add(0);
-
-                    innerlistHigh.Add(9.2);
-                    innerlistLow.Add(-2);
+                    upperLimits.Add(9.2);
+                    lowerLimits.Add(-2);
                 }
-                UpperLimits.Add(innerlistHigh);
-                LowerLimits.Add(innerlistLow);
+                UpperLimits.Add(upperLimits);
+                LowerLimits.Add(lowerLimits);
             }
         }
         #endregion
