@@ -8,31 +8,31 @@ namespace CurrentClampReporting
     internal class CurrentClampReporter  
     {
         /// <summary>
-        /// Checks the clamp pair against each channel's current range. The values in eachLineInfo
+        /// Checks the clamp pair against each channel's current range. The values in currentRangeByChannel
         /// are used as keys into the calibration range table, and the method reports range lookups
         /// and clamp limits that fall outside the range.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ReportCurrentClamp(
-          Dictionary<string, int> eachLineInfo,
+          Dictionary<string, int> currentRangeByChannel,
           double highClampValue,
           double lowClampValue)
         {
             try
             {
-                bool flag1 = false;
-                string str1 = "";
-                Dictionary<string, double> dictionary = new Dictionary<string, double>();
-                Dictionary<int, string> hardBinMapping = new Dictionary<int, string>();
-                string str2 = "";
+                bool isFailed = false;
+                string missingRangeMessages = "";
+                Dictionary<string, double> rangeByChannel = new Dictionary<string, double>();
+                Dictionary<int, string> rangeNames = new Dictionary<int, string>();
+                string rangeList = "";
                 // An inverted pair is reported but not rejected. Checking continues with the same
                 // values.
                 if (highClampValue < lowClampValue)
                     Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", Teldetra.Resources.ErrorMessages.CurrentClampHighLessThanLow());
-                Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-                foreach (KeyValuePair<string, int> keyValuePair in eachLineInfo)
+                Dictionary<string, string> rangeNameByChannel = new Dictionary<string, string>();
+                foreach (KeyValuePair<string, int> channelRange in currentRangeByChannel)
                 {
-                    int key = keyValuePair.Value;
+                    int key = channelRange.Value;
                     // Keys missing from the calibration table are collected into one error. The
                     // error lists every valid index and name pair, and that list is built only
                     // once per call.
@@ -42,138 +42,117 @@ namespace CurrentClampReporting
                         // First() throws if no named range has exactly this value, and the throw
                         // is caught by the generic handler below. Values are compared with exact
                         // double equality.
-                        string str3 = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == d).Select(n => n.Key).First();
-                        dictionary.Add(keyValuePair.Key, d);
-                        dictionary2.Add(keyValuePair.Key, str3);
+                        string rangeName = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == d).Select(n => n.Key).First();
+                        rangeByChannel.Add(channelRange.Key, d);
+                        rangeNameByChannel.Add(channelRange.Key, rangeName);
                     }
                     else
                     {
-                        flag1 = true;
-                        if (hardBinMapping.Count == 0)
+                        isFailed = true;
+                        if (rangeNames.Count == 0)
                         {
-                            BuildIndexNameMap(out hardBinMapping);
-                            foreach (KeyValuePair<int, string> keyValuePair1 in hardBinMapping)
-                                str2 += string.Format("({0},{1}),", (object)keyValuePair1.Key, (object)keyValuePair1.Value);
+                            BuildIndexNameMap(out rangeNames);
+                            foreach (KeyValuePair<int, string> rangeEntry in rangeNames)
+                                rangeList += string.Format("({0},{1}),", rangeEntry.Key, rangeEntry.Value);
                         }
                         // TrimEnd drops the trailing comma left after the last "(index,name)"
                         // pair.
-                        str1 = str1 + string.Format(Teldetra.Resources.ErrorMessages.CurrentRangeNotExist(), (object)key, (object)keyValuePair.Key, (object)str2.TrimEnd(new char[1]
-                        {
-              ','
-                        })) + "\n";
+                        missingRangeMessages = missingRangeMessages + string.Format(Teldetra.Resources.ErrorMessages.CurrentRangeNotExist(), key, channelRange.Key, rangeList.TrimEnd(',')) + "\n";
                     }
                 }
-                if (flag1)
-                    Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", str1);
-                flag1 = false;
+                if (isFailed)
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", missingRangeMessages);
+                isFailed = false;
                 Dictionary<string, List<string>> exceedHighClampSite = new Dictionary<string, List<string>>();
-                List<string> stringList1 = new List<string>();
                 Dictionary<string, List<string>> exceedLowClampSite = new Dictionary<string, List<string>>();
-                List<string> stringList2 = new List<string>();
-                foreach (KeyValuePair<string, double> keyValuePair in dictionary)
+                foreach (KeyValuePair<string, double> channelRange in rangeByChannel)
                 {
                     // The high clamp must lie between 0.09 and 1.06 times the range value. For a
                     // 0.1 A range, a high clamp above 0.106 or below 0.009 is flagged.
-                    if (highClampValue > keyValuePair.Value * 1.06 || highClampValue < keyValuePair.Value * 0.09000000000000001)
+                    if (highClampValue > channelRange.Value * 1.06 || highClampValue < channelRange.Value * 0.09000000000000001)
                     {
-                        flag1 = true;
+                        isFailed = true;
                         string unitText;
-                        double num;
+                        double unitScale;
                         // The second out parameter receives the unit label, such as "mA", and the
                         // scale factor converts amps into that unit. The key built here therefore
                         // carries the unit text that ParseCurrentRange looks for later.
-                        GetCurrentRange(keyValuePair.Value, out string _, out unitText, out num);
-                        string key = string.Format(Teldetra.Resources.ErrorMessages.Range(), new object[4]
-                        {
-              (object) (keyValuePair.Value * 1.05 * num),
-              (object) unitText,
-              (object) (keyValuePair.Value * 0.1 * num),
-              (object) unitText
-                        });
+                        GetCurrentRange(channelRange.Value, out string _, out unitText, out unitScale);
+                        string key = string.Format(Teldetra.Resources.ErrorMessages.Range(),
+                            channelRange.Value * 1.05 * unitScale,
+                            unitText,
+                            channelRange.Value * 0.1 * unitScale,
+                            unitText);
                         // Channels whose limits format to the same range text share one entry. The
                         // first channel listed supplies the range name in the report.
                         if (exceedHighClampSite.Count > 0 && exceedHighClampSite.ContainsKey(key))
                         {
-                            exceedHighClampSite[key].Add(keyValuePair.Key);
+                            exceedHighClampSite[key].Add(channelRange.Key);
                         }
                         else
                         {
-                            exceedHighClampSite.Add(key, new List<string>()
-              {
-                keyValuePair.Key
-              });
-                            stringList1.Add(key);
+                            exceedHighClampSite.Add(key, new List<string>() { channelRange.Key });
                         }
                     }
                     // The low clamp is checked against the negated bounds. For a 0.1 A range,
                     // values below -0.106 or above -0.009 are flagged.
-                    if (lowClampValue < keyValuePair.Value * 1.06 * -1.0 || lowClampValue > keyValuePair.Value * 0.09000000000000001 * -1.0)
+                    if (lowClampValue < channelRange.Value * 1.06 * -1.0 || lowClampValue > channelRange.Value * 0.09000000000000001 * -1.0)
                     {
-                        flag1 = true;
+                        isFailed = true;
                         string unitText;
-                        double num;
-                        GetCurrentRange(keyValuePair.Value, out string _, out unitText, out num);
-                        string key = string.Format(Teldetra.Resources.ErrorMessages.Range(), new object[4]
-                        {
-              (object) (keyValuePair.Value * 1.05 * -1.0 * num),
-              (object) unitText,
-              (object) (keyValuePair.Value * 0.1 * -1.0 * num),
-              (object) unitText
-                        });
+                        double unitScale;
+                        GetCurrentRange(channelRange.Value, out string _, out unitText, out unitScale);
+                        string key = string.Format(Teldetra.Resources.ErrorMessages.Range(),
+                            channelRange.Value * 1.05 * -1.0 * unitScale,
+                            unitText,
+                            channelRange.Value * 0.1 * -1.0 * unitScale,
+                            unitText);
                         if (exceedLowClampSite.Count > 0 && exceedLowClampSite.ContainsKey(key))
                         {
-                            exceedLowClampSite[key].Add(keyValuePair.Key);
+                            exceedLowClampSite[key].Add(channelRange.Key);
                         }
                         else
                         {
-                            exceedLowClampSite.Add(key, new List<string>()
-              {
-                keyValuePair.Key
-              });
-                            stringList2.Add(key);
+                            exceedLowClampSite.Add(key, new List<string>() { channelRange.Key });
                         }
                     }
                 }
-                if (flag1)
+                if (isFailed)
                 {
-                    string empty = string.Empty;
+                    string clampMessages = string.Empty;
                     if (exceedHighClampSite.Count > 0)
                     {
-                        foreach (KeyValuePair<string, List<string>> keyValuePair in exceedHighClampSite)
+                        foreach (KeyValuePair<string, List<string>> rangeChannels in exceedHighClampSite)
                         {
                             string unitText;
-                            double num;
+                            double unitScale;
                             // The unit is recovered from the text of the range key, so the clamp
                             // value is printed in the same unit as that range.
-                            ParseCurrentRange(keyValuePair.Key, out unitText, out num);
-                            empty = empty + string.Format(Teldetra.Resources.ErrorMessages.OutOfCurrentClampRange(), new object[5]
-                            {
-                (object) (highClampValue * num),
-                (object) unitText,
-                (object) "CurrentClampHigh",
-                (object) keyValuePair.Key,
-                (object) dictionary2[keyValuePair.Value[0]]
-                            }) + System.Environment.NewLine;
+                            ParseCurrentRange(rangeChannels.Key, out unitText, out unitScale);
+                            clampMessages = clampMessages + string.Format(Teldetra.Resources.ErrorMessages.OutOfCurrentClampRange(),
+                                highClampValue * unitScale,
+                                unitText,
+                                "CurrentClampHigh",
+                                rangeChannels.Key,
+                                rangeNameByChannel[rangeChannels.Value[0]]) + System.Environment.NewLine;
                         }
                     }
                     if (exceedLowClampSite.Count > 0)
                     {
-                        foreach (KeyValuePair<string, List<string>> keyValuePair in exceedLowClampSite)
+                        foreach (KeyValuePair<string, List<string>> rangeChannels in exceedLowClampSite)
                         {
                             string unitText;
-                            double num;
-                            ParseCurrentRange(keyValuePair.Key, out unitText, out num);
-                            empty = empty + string.Format(Teldetra.Resources.ErrorMessages.OutOfCurrentClampRange(), new object[5]
-                            {
-                (object) (lowClampValue * num),
-                (object) unitText,
-                (object) "CurrentClampLow",
-                (object) keyValuePair.Key,
-                (object) dictionary2[keyValuePair.Value[0]]
-                            }) + System.Environment.NewLine;
+                            double unitScale;
+                            ParseCurrentRange(rangeChannels.Key, out unitText, out unitScale);
+                            clampMessages = clampMessages + string.Format(Teldetra.Resources.ErrorMessages.OutOfCurrentClampRange(),
+                                lowClampValue * unitScale,
+                                unitText,
+                                "CurrentClampLow",
+                                rangeChannels.Key,
+                                rangeNameByChannel[rangeChannels.Value[0]]) + System.Environment.NewLine;
                         }
                     }
-                    Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", empty);
+                    Diagnostics.ErrorLog.ReportStringPair("Dps8.SetCurrentClamp", clampMessages);
                 }
             }
             catch (SITEException ex)
@@ -191,27 +170,27 @@ namespace CurrentClampReporting
         /// matching named range.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void BuildIndexNameMap(out Dictionary<int, string> hardBinMapping)
+        internal static void BuildIndexNameMap(out Dictionary<int, string> rangeNames)
         {
-            hardBinMapping = new Dictionary<int, string>();
+            rangeNames = new Dictionary<int, string>();
             foreach (KeyValuePair<int, double> keyValuePair in Instrument.Calibration.CalibrationTables.CurrentRangeValues)
             {
                 double value = keyValuePair.Value;
-                string str = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == value).Select(n => n.Key).First();
-                hardBinMapping.Add(keyValuePair.Key, str);
+                string rangeName = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == value).Select(n => n.Key).First();
+                rangeNames.Add(keyValuePair.Key, rangeName);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void BuildValueNameMap(out Dictionary<double, string> hardBinMapping)
+        internal static void BuildValueNameMap(out Dictionary<double, string> rangeNames)
         {
-            hardBinMapping = new Dictionary<double, string>();
+            rangeNames = new Dictionary<double, string>();
             foreach (KeyValuePair<int, double> keyValuePair in Instrument.Calibration.CalibrationTables.CurrentRangeValues)
             {
                 double value = keyValuePair.Value;
-                string str = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == value).Select(n => n.Key).First();
+                string rangeName = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == value).Select(n => n.Key).First();
                 // Add throws if two calibration indices share the same current value.
-                hardBinMapping.Add(value, str);
+                rangeNames.Add(value, rangeName);
             }
         }
 
@@ -222,34 +201,34 @@ namespace CurrentClampReporting
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void GetCurrentRange(
           double currentValue,
+          out string rangeText,
           out string unitText,
-          out string divideText,
-          out double unit)
+          out double unitScale)
         {
+            rangeText = string.Empty;
             unitText = string.Empty;
-            divideText = string.Empty;
-            unit = 1.0;
-            List<string> list = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == currentValue).Select(n => n.Key).ToList<string>();
-            if (list.Count > 0)
+            unitScale = 1.0;
+            List<string> rangeNames = Teldetra.Ranges.RangeTables.CurrentRanges.Where(n => n.Value == currentValue).Select(n => n.Key).ToList();
+            if (rangeNames.Count > 0)
             {
-                if (list[0].ToLower().Contains("ua"))
+                if (rangeNames[0].ToLower().Contains("ua"))
                 {
-                    unit = 1000000.0;
-                    divideText = "uA";
+                    unitScale = 1000000.0;
+                    unitText = "uA";
                 }
-                else if (list[0].ToLower().Contains("ma"))
+                else if (rangeNames[0].ToLower().Contains("ma"))
                 {
-                    unit = 1000.0;
-                    divideText = "mA";
+                    unitScale = 1000.0;
+                    unitText = "mA";
                 }
                 else
                 {
-                    unit = 1.0;
-                    divideText = "A";
+                    unitScale = 1.0;
+                    unitText = "A";
                 }
             }
             else
-                Diagnostics.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format("Can't find current range name of {0}.", (object)currentValue));
+                Diagnostics.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format("Can't find current range name of {0}.", currentValue));
         }
 
         /// <summary>
@@ -257,24 +236,24 @@ namespace CurrentClampReporting
         /// of 1 with an empty label.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ParseCurrentRange(string key, out string unitText, out double unit)
+        internal static void ParseCurrentRange(string key, out string unitText, out double unitScale)
         {
             unitText = string.Empty;
-            unit = 1.0;
+            unitScale = 1.0;
             if (key.ToLower().Contains("ua"))
             {
                 unitText = "uA";
-                unit = 1000000.0;
+                unitScale = 1000000.0;
             }
             else if (key.ToLower().Contains("ma"))
             {
                 unitText = "mA";
-                unit = 1000.0;
+                unitScale = 1000.0;
             }
             else if (key.Contains("A"))
                 unitText = "A";
             else
-                Diagnostics.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format(Teldetra.Resources.ErrorMessages.UnSupportedCurrentUnit(), (object)key));
+                Diagnostics.ErrorLog.ReportStringPair("Dps8.GetCurrentRangeName", string.Format(Teldetra.Resources.ErrorMessages.UnSupportedCurrentUnit(), key));
         }
     }
 }
