@@ -15,27 +15,27 @@ namespace DpsStateChecks
     internal class DpsStateChecker
     {
         #region SetHighImpedanceMode
-        public static void ReportHighImpedance(Dictionary<string, int> hsense)
+        public static void ReportHighImpedance(Dictionary<string, int> channelStates)
         {
             try
             {
-                var flag = false;
-                var Offline = new List<string>();
-                var msg = new List<string>();
-                foreach (var each in hsense)
+                var isFlagged = false;
+                var flaggedChannels = new List<string>();
+                var checkedChannels = new List<string>();
+                foreach (var each in channelStates)
                 {
                     // Only bit 0 of the reading is tested, so any odd value marks the channel as
                     // offline here.
                     if ((each.Value & 1) == 1)
                     {
-                        flag = true;
-                        Offline.Add(each.Key);
+                        isFlagged = true;
+                        flaggedChannels.Add(each.Key);
                     }
                     // Every key is collected, flagged or not, so the message lists the offending
                     // channels alongside all channels checked.
-                    msg.Add(each.Key);
+                    checkedChannels.Add(each.Key);
                 }
-                if (flag) { ErrorLog.ReportStringPair("Dps8.SetHighImpedanceMode", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
+                if (isFlagged) { ErrorLog.ReportStringPair("Dps8.SetHighImpedanceMode", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", flaggedChannels), String.Join(",", checkedChannels))); }
 
             }
             catch (SITEException)
@@ -50,27 +50,27 @@ namespace DpsStateChecks
         #endregion
 
         #region Connect
-        public static void ReportConnectFailure(Dictionary<string, int> hsense)
+        public static void ReportConnectFailure(Dictionary<string, int> channelStates)
         {
             try
             {
-                var flag = false;
-                var Offline = new List<string>();
-                var msg = new List<string>();
-                foreach (var each in hsense)
+                var isFlagged = false;
+                var flaggedChannels = new List<string>();
+                var checkedChannels = new List<string>();
+                foreach (var each in channelStates)
                 {
                     // Here a reading of exactly zero marks a failed connection; any nonzero value
                     // counts as connected.
                     if (each.Value == 0)
                     {
-                        flag = true;
-                        Offline.Add(each.Key);
+                        isFlagged = true;
+                        flaggedChannels.Add(each.Key);
                     }
-                    msg.Add(each.Key);
+                    checkedChannels.Add(each.Key);
                 }
                 // This reuses the high-impedance conflict message text under the Connect source
                 // name.
-                if (flag) { ErrorLog.ReportStringPair("Dps8.Connect", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", Offline), String.Join(",", msg))); }
+                if (isFlagged) { ErrorLog.ReportStringPair("Dps8.Connect", string.Format(ErrorMessages.HighImpedanceModeConflict(), String.Join(",", flaggedChannels), String.Join(",", checkedChannels))); }
 
             }
             catch (SITEException)
@@ -85,25 +85,25 @@ namespace DpsStateChecks
         #endregion
 
         #region ConnectHighSense
-        public static void ReportHighSenseFailure(Dictionary<string, int> hsense)
+        public static void ReportHighSenseFailure(Dictionary<string, int> channelStates)
         {
             try
             {
-                var flag = false;
-                var Offline = new List<string>();
-                var msg = new List<string>();
-                foreach (var each in hsense)
+                var isFlagged = false;
+                var flaggedChannels = new List<string>();
+                var checkedChannels = new List<string>();
+                foreach (var each in channelStates)
                 {
                     // Only a reading of exactly 1 is flagged here, unlike the bit test used for
                     // high-impedance mode, so 3 is not flagged.
                     if (each.Value == 1)
                     {
-                        flag = true;
-                        Offline.Add(each.Key);
+                        isFlagged = true;
+                        flaggedChannels.Add(each.Key);
                     }
-                    msg.Add(each.Key);
+                    checkedChannels.Add(each.Key);
                 }
-                if (flag) { ErrorLog.ReportStringPair("Dps8.ConnectHighSense", string.Format(ErrorMessages.ConnectHighSenseFailed(), String.Join(",", Offline), String.Join(",", msg))); }
+                if (isFlagged) { ErrorLog.ReportStringPair("Dps8.ConnectHighSense", string.Format(ErrorMessages.ConnectHighSenseFailed(), String.Join(",", flaggedChannels), String.Join(",", checkedChannels))); }
 
             }
             catch (SITEException)
