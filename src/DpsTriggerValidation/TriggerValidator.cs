@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DpsCardInitialization;
 using ErrorHandler.Models;
-using System.Linq.Expressions;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Ins.Resources;
@@ -23,32 +22,32 @@ namespace DpsTriggerValidation
         {
             try
             {
-                bool bHasAssignSameTriggerLaneToMuilChannel = false;
+                bool bHasEnabledLane = false;
                 List<string> listErrorMessageCombine = new List<string>();
-                List<List<int>> listSubChannelList;
-                RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
-                for (int i = 0; i < listSubChannelList.Count; i++)
+                List<List<int>> listLaneEnableBits;
+                RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listLaneEnableBits, true);
+                for (int i = 0; i < listLaneEnableBits.Count; i++)
                 {
                     string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
-                    for (int j = 0; j < listSubChannelList[i].Count; j++)
+                    for (int j = 0; j < listLaneEnableBits[i].Count; j++)
                     {
-                        string strChaneelName = String.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
+                        string strChannelName = String.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
 
                         // A bit value of 1 at register 1536 means the lane is still enabled. This
                         // check requires every listed lane to be in disable mode.
-                        if (listSubChannelList[i][j] == 1)
+                        if (listLaneEnableBits[i][j] == 1)
                         {
-                            bHasAssignSameTriggerLaneToMuilChannel = true;
+                            bHasEnabledLane = true;
                             // This is a reverse lookup. It reports every pin name whose mapped
                             // trigger lane equals "slot.lane", so one lane shared by several pins
                             // lists all of them. If no pin maps to the lane, an empty string is
                             // added.
-                            List<string> listJustForError = (from c in dicChannelNameLookupTriggerLaneName where c.Value == strChaneelName select c.Key).ToList();
+                            List<string> listJustForError = (from c in dicChannelNameLookupTriggerLaneName where c.Value == strChannelName select c.Key).ToList();
                             listErrorMessageCombine.Add(string.Join(",", listJustForError));
                         }
                     }
                 }
-                if (bHasAssignSameTriggerLaneToMuilChannel)
+                if (bHasEnabledLane)
                 {
                     string strJustForError = String.Join("", listErrorMessageCombine) + " need to set to the disable mode first.";
                     // The error is attributed to the caller's method name, taken from stack frame
@@ -235,18 +234,18 @@ namespace DpsTriggerValidation
             {
                 bool bIsTriggerModeError = false;
                 List<string> listErrorMessageCombine = new List<string>();
-                List<List<int>> listSubChannelList;
-                RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listSubChannelList, true);
-                for (int i = 0; i < listSubChannelList.Count; i++)
+                List<List<int>> listLaneEnableBits;
+                RegisterBitAccess.RegisterBitOperations.ReadBitFields(handleList, triggerLaneNumberList, 1536, out listLaneEnableBits, true);
+                for (int i = 0; i < listLaneEnableBits.Count; i++)
                 {
                     string strInstrName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)handleList[i]);
-                    for (int j = 0; j < listSubChannelList[i].Count; j++)
+                    for (int j = 0; j < listLaneEnableBits[i].Count; j++)
                     {
                         string strChannelName = String.Format("{0}.{1}", strInstrName, triggerLaneNumberList[i][j]);
 
                         // This is the inverse of CheckTriggerModesEnabled: a bit value of 0 here
                         // means the lane's trigger mode is disabled even though data is expected.
-                        if (listSubChannelList[i][j] == 0)
+                        if (listLaneEnableBits[i][j] == 0)
                         {
                             bIsTriggerModeError = true;
                             List<string> listJustForError = (from c in dicChannelNameLookupTriggerLaneName where c.Value == strChannelName select c.Key).ToList();
