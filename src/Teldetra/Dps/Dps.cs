@@ -37,14 +37,14 @@ namespace Teldetra.Dps
             try
             {
                 //Check if function is allowed to execute.
-                this.eXEC_Merge2_validate(2);
+                this.ValidateMerge(2);
                 // Master mode and its release zero the force DAC through the calibration tables,
                 // so a model index must be set; the zero code is the same for every version.
                 ChannelMeter.ChannelMeterState.SetCurrentIndex(DpsCardInitialization.CardInitializer.Cards.GetHardwareIDBySlotName(DpsCardContext.SlotNameList.FirstOrDefault()));
 
                 //Declaration(s)****************************************************
-                ArrayList arrLst1 = new ArrayList();
-                ArrayList arrLst2 = new ArrayList();
+                ArrayList arguments = new ArrayList();
+                ArrayList results = new ArrayList();
                 //******************************************************************
 
                 //Merge functionality..
@@ -53,7 +53,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2MasterChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.Disconnect),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 // Slaves are disconnected as well as masters, so no merged output stays attached
@@ -63,7 +63,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2SlaveChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.Disconnect),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 // Slaves must be high impedance before the master mode is set, so they do not
@@ -73,7 +73,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2SlaveChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.SlavehiZ),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -81,7 +81,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2MasterChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.SetMasterMode),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 // Slave mode is set last, after the master exists, so each slave follows a master
@@ -91,7 +91,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2SlaveChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.SetSlaveMode),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
                 ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
             }
@@ -118,13 +118,13 @@ namespace Teldetra.Dps
             try
             {
                 //Check if function is allowed to execute.
-                this.eXEC_Merge2_validate(4);
+                this.ValidateMerge(4);
                 // The model index is set as in Merge2.
                 ChannelMeter.ChannelMeterState.SetCurrentIndex(DpsCardInitialization.CardInitializer.Cards.GetHardwareIDBySlotName(DpsCardContext.SlotNameList.FirstOrDefault()));
 
                 //Declaration(s)****************************************************
-                ArrayList arrLst1 = new ArrayList();
-                ArrayList arrLst2 = new ArrayList();
+                ArrayList arguments = new ArrayList();
+                ArrayList results = new ArrayList();
                 //******************************************************************
 
                 //Merge functionality..
@@ -133,7 +133,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4MasterChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.Disconnect),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -141,7 +141,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4SlaveChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.Disconnect),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -149,7 +149,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4SlaveChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.SlavehiZ),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -157,7 +157,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4MasterChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.SetMasterMode),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -165,7 +165,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4SlaveChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.SetSlaveMode),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
 
                 // Only the four-way merge switches the slaves on after slave mode is set. Merge2
@@ -175,7 +175,7 @@ namespace Teldetra.Dps
                     (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4SlaveChannelList),
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.SlaveOn),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     false);
                 ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
             }
@@ -201,8 +201,8 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)****************************************************
-                ArrayList arrLst1 = new ArrayList();
-                ArrayList arrLst2 = new ArrayList();
+                ArrayList arguments = new ArrayList();
+                ArrayList results = new ArrayList();
                 //******************************************************************
                 // The model index is set as in Merge2.
                 ChannelMeter.ChannelMeterState.SetCurrentIndex(DpsCardInitialization.CardInitializer.Cards.GetHardwareIDBySlotName(DpsCardContext.SlotNameList.FirstOrDefault()));
@@ -217,7 +217,7 @@ namespace Teldetra.Dps
                         (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2SlaveChannelList),
                         DpsCardContext.CardCount,
                         (Smu.Commands.SmuCommand.SlavehiZ),
-                        arrLst1, ref arrLst2,
+                        arguments, ref results,
                         false);
 
                     BoardControl.FunctionDispatcher.DispatchFunction(
@@ -225,7 +225,7 @@ namespace Teldetra.Dps
                         (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2SlaveChannelList),
                         DpsCardContext.CardCount,
                         (Smu.Commands.SmuCommand.ReleaseSlaveMode),
-                        arrLst1, ref arrLst2,
+                        arguments, ref results,
                         false);
 
                     // The master is released last, after every slave has been detached from it.
@@ -234,7 +234,7 @@ namespace Teldetra.Dps
                         (DpsCardInitialization.CardInitializer.ChannelProperties.Merge2MasterChannelList),
                         DpsCardContext.CardCount,
                         (Smu.Commands.SmuCommand.ReleaseMasterMode),
-                        arrLst1, ref arrLst2,
+                        arguments, ref results,
                         false);
                 }
 
@@ -247,7 +247,7 @@ namespace Teldetra.Dps
                         (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4SlaveChannelList),
                         DpsCardContext.CardCount,
                         (Smu.Commands.SmuCommand.SlavehiZ),
-                        arrLst1, ref arrLst2,
+                        arguments, ref results,
                         false);
 
                     BoardControl.FunctionDispatcher.DispatchFunction(
@@ -255,7 +255,7 @@ namespace Teldetra.Dps
                         (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4SlaveChannelList),
                         DpsCardContext.CardCount,
                         (Smu.Commands.SmuCommand.ReleaseSlaveMode),
-                        arrLst1, ref arrLst2,
+                        arguments, ref results,
                         false);
 
                     BoardControl.FunctionDispatcher.DispatchFunction(
@@ -263,7 +263,7 @@ namespace Teldetra.Dps
                         (DpsCardInitialization.CardInitializer.ChannelProperties.Merge4MasterChannelList),
                         DpsCardContext.CardCount,
                         (Smu.Commands.SmuCommand.ReleaseMasterMode),
-                        arrLst1, ref arrLst2,
+                        arguments, ref results,
                         false);
                 }
                 ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
@@ -283,7 +283,7 @@ namespace Teldetra.Dps
         /// </summary>
         /// <param name="mergeValue"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal void eXEC_Merge2_validate(int mergeValue)
+        internal void ValidateMerge(int mergeValue)
         {
         }
 
@@ -291,7 +291,7 @@ namespace Teldetra.Dps
         /// This function is used to validate merge 4 function execution.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal void eXEC_Merge4_validate()
+        internal void ValidateMerge4()
         {
 
         }
@@ -311,14 +311,13 @@ namespace Teldetra.Dps
             try
             {
                 CardValidation.CardChecker.CheckResourceParse();
-                int temp1 = 0;
                 SiteTimer.TimerOut myTimer = new SiteTimer.TimerOut(wait_ms);
                 myTimer.Restart();
                 // The loop is do-while, so at least one register write happens even when wait_ms
                 // is 0 or negative.
                 do
                 {
-                    HardwareAccess.RegisterAccessor.WriteRegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[0], 32, temp1);
+                    HardwareAccess.RegisterAccessor.WriteRegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[0], 32, 0);
                 } while (!myTimer.IsTimeOut());
 
                 myTimer.Close();
@@ -346,13 +345,12 @@ namespace Teldetra.Dps
             try
             {
                 CardValidation.CardChecker.CheckResourceParse();
-                int temp1 = 0;
                 SiteTimer.TimerOut myTimer = new SiteTimer.TimerOut(wait_ms);
                 myTimer.Restart();
                 // The loop is do-while, so even a zero wait performs one register write.
                 do
                 {
-                    HardwareAccess.RegisterAccessor.WriteRegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[0], 32, temp1);
+                    HardwareAccess.RegisterAccessor.WriteRegister((int)DpsCardInitialization.CardInitializer.Cards.handleList[0], 32, 0);
                 } while (!myTimer.IsTimeOut_us());
                 myTimer.Close();
             }
@@ -479,8 +477,8 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)********************************************************
-                ArrayList arrLstData1 = new ArrayList();
-                ArrayList arrLstData2 = new ArrayList();
+                ArrayList arguments = new ArrayList();
+                ArrayList results = new ArrayList();
                 //**********************************************************************
 
                 //Checks any force mode already enabled.
@@ -489,19 +487,19 @@ namespace Teldetra.Dps
                    DpsCardContext.ChannelNoList,
                    DpsCardContext.CardCount,
                    (Smu.Commands.SmuCommand.GetForceMode),
-                   arrLstData1, ref arrLstData2,
+                   arguments, ref results,
                    false);
 
                 //Gets forced mode.
-                Dictionary<string, int> forcedMode = (Dictionary<string, int>)arrLstData2[0];
+                Dictionary<string, int> forcedMode = (Dictionary<string, int>)results[0];
                 // Channels in high impedance are reported before they are connected.
                 DpsStateChecks.DpsStateChecker.ReportConnectFailure(forcedMode);
 
                 //Connect functionality.
-                arrLstData1 = new ArrayList();
+                arguments = new ArrayList();
                 // allowHotSwitch is the only argument passed to the connect command.
-                arrLstData1.Add(allowHotSwitch);
-                arrLstData2 = new ArrayList();
+                arguments.Add(allowHotSwitch);
+                results = new ArrayList();
 
                 // The result list's first element is returned as the connection status, so the
                 // dispatcher must always fill element 0.
@@ -510,11 +508,11 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.Connect),
-                    arrLstData1, ref arrLstData2,
+                    arguments, ref results,
                     true);
 
                 //Return the static check result value.
-                return ((int)arrLstData2[0]);
+                return ((int)results[0]);
             }
             catch (SITEException)
             {
@@ -538,8 +536,8 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)********************************************************
-                ArrayList arrLstData1 = new ArrayList();
-                ArrayList arrLstData2 = new ArrayList();
+                ArrayList results = new ArrayList();
+                ArrayList arguments = new ArrayList();
                 //**********************************************************************
 
                 //Disconnect functionality.
@@ -548,7 +546,7 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.Disconnect),
-                    arrLstData2, ref arrLstData1,
+                    arguments, ref results,
                     true);
             }
             catch (SITEException)
@@ -571,8 +569,8 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)********************************************************
-                ArrayList arrLstData1 = new ArrayList();
-                ArrayList arrLstData2 = new ArrayList();
+                ArrayList arguments = new ArrayList();
+                ArrayList results = new ArrayList();
                 //**********************************************************************
 
                 //Checks any force mode already enabled.
@@ -581,17 +579,17 @@ namespace Teldetra.Dps
                      DpsCardContext.ChannelNoList,
                      DpsCardContext.CardCount,
                      (Smu.Commands.SmuCommand.GetForceMode),
-                     arrLstData1, ref arrLstData2,
+                     arguments, ref results,
                      false);
 
                 //Gets forced mode.
-                Dictionary<string, int> forcedMode = (Dictionary<string, int>)arrLstData2[0];
+                Dictionary<string, int> forcedMode = (Dictionary<string, int>)results[0];
                 // Channels that are forcing are reported before their high sense is connected.
                 DpsStateChecks.DpsStateChecker.ReportHighSenseFailure(forcedMode);
 
                 //ConnectHighSense functionality.
-                arrLstData1 = new ArrayList();
-                arrLstData2 = new ArrayList();
+                arguments = new ArrayList();
+                results = new ArrayList();
 
                 // Unlike Connect, no hot-switch flag is passed, so the argument list is empty.
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -599,11 +597,11 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.ConnectHighSense),
-                    arrLstData1, ref arrLstData2,
+                    arguments, ref results,
                     true);
 
                 //Return the static check result value.
-                return ((int)arrLstData2[0]);
+                return ((int)results[0]);
             }
             catch (SITEException)
             {
@@ -626,32 +624,32 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)********************************************************
-                Dictionary<int, List<int>> infoOut1;
-                Dictionary<int, List<List<int>>> infoOut2;
+                Dictionary<int, List<int>> handlesByVersion;
+                Dictionary<int, List<List<int>>> channelsByVersion;
                 //**********************************************************************
 
                 //Check voltage range.
                 VoltageLimits.VoltageRangeLimiter.CheckVoltageRange(voltage);
-                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out infoOut1, out infoOut2);
+                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out handlesByVersion, out channelsByVersion);
 
                 // Channels are sent one hardware-version group at a time. Each group's key is made
                 // the current meter index for the duration of its dispatch.
-                for (int k = 0; k < infoOut1.Count; k++)
+                for (int k = 0; k < handlesByVersion.Count; k++)
                 {
-                    ChannelMeter.ChannelMeterState.SetCurrentIndex(infoOut1.ElementAt(k).Key);
+                    ChannelMeter.ChannelMeterState.SetCurrentIndex(handlesByVersion.ElementAt(k).Key);
 
                     //Declaration(s)****************************************************
-                    ArrayList list1 = new ArrayList();
-                    ArrayList list2 = new ArrayList();
-                    list2.Add(voltage);
+                    ArrayList results = new ArrayList();
+                    ArrayList arguments = new ArrayList();
+                    arguments.Add(voltage);
                     //******************************************************************
 
                     BoardControl.FunctionDispatcher.DispatchFunction(
-                        infoOut1.ElementAt(k).Value,
-                        infoOut2.ElementAt(k).Value,
-                        infoOut1.ElementAt(k).Value.Count,
+                        handlesByVersion.ElementAt(k).Value,
+                        channelsByVersion.ElementAt(k).Value,
+                        handlesByVersion.ElementAt(k).Value.Count,
                         (Smu.Commands.SmuCommand.SetVoltage),
-                        list2, ref list1,
+                        arguments, ref results,
                         true);
 
                     // Clears the current meter index to -1 so that calls made between groups, or
@@ -680,8 +678,8 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)********************************************************
-                ArrayList arrData1 = new ArrayList();
-                ArrayList arrData2 = new ArrayList();
+                ArrayList arguments = new ArrayList();
+                ArrayList results = new ArrayList();
                 //**********************************************************************
 
                 //Check current range.
@@ -690,35 +688,35 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.GetCurrentRange),
-                    arrData1, ref arrData2,
+                    arguments, ref results,
                     false);
 
                 //Validate current input
-                CurrentClampReporting.CurrentClampReporter.ReportCurrentClamp((Dictionary<string, int>)arrData2[0], currentClampHigh, currentClampLow);
-                Dictionary<int, List<int>> infoOut1;
-                Dictionary<int, List<List<int>>> infoOut2;
-                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out infoOut1, out infoOut2);
+                CurrentClampReporting.CurrentClampReporter.ReportCurrentClamp((Dictionary<string, int>)results[0], currentClampHigh, currentClampLow);
+                Dictionary<int, List<int>> handlesByVersion;
+                Dictionary<int, List<List<int>>> channelsByVersion;
+                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out handlesByVersion, out channelsByVersion);
 
-                for (int k = 0; k < infoOut1.Count; k++)
+                for (int k = 0; k < handlesByVersion.Count; k++)
                 {
                     // Same per-version grouping as SetVoltage. The group key selects the meter
                     // index while that group is being written.
-                    ChannelMeter.ChannelMeterState.SetCurrentIndex(infoOut1.ElementAt(k).Key);
+                    ChannelMeter.ChannelMeterState.SetCurrentIndex(handlesByVersion.ElementAt(k).Key);
 
                     //Declaration(s)****************************************************
-                    arrData2 = new ArrayList();
-                    arrData1 = new ArrayList();
+                    results = new ArrayList();
+                    arguments = new ArrayList();
                     // The order of the two arguments matters: high clamp first, then low clamp.
-                    arrData1.Add(currentClampHigh);
-                    arrData1.Add(currentClampLow);
+                    arguments.Add(currentClampHigh);
+                    arguments.Add(currentClampLow);
                     //******************************************************************
 
                     BoardControl.FunctionDispatcher.DispatchFunction(
-                        infoOut1.ElementAt(k).Value,
-                        infoOut2.ElementAt(k).Value,
-                        infoOut1.ElementAt(k).Value.Count,
+                        handlesByVersion.ElementAt(k).Value,
+                        channelsByVersion.ElementAt(k).Value,
+                        handlesByVersion.ElementAt(k).Value.Count,
                         (Smu.Commands.SmuCommand.SetCurrentClamp),
-                        arrData1, ref arrData2,
+                        arguments, ref results,
                         true);
 
                     ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
@@ -747,32 +745,32 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)****************************************************
-                ArrayList arrLst1 = new ArrayList();
-                // arrLst1 is passed by ref as the output list. After each dispatch, element 0
+                ArrayList readings = new ArrayList();
+                // readings is passed by ref as the output list. After each dispatch, element 0
                 // holds that group's readings and element 1 holds its status.
-                arrLst1.Add(results);
+                readings.Add(results);
                 //******************************************************************
 
                 //Declaration(s)********************************************************
-                Dictionary<int, List<int>> dicResultCardChnl;
-                Dictionary<int, List<List<int>>> dicResultRangeChnl;
-                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out dicResultCardChnl, out dicResultRangeChnl);
+                Dictionary<int, List<int>> handlesByVersion;
+                Dictionary<int, List<List<int>>> channelsByVersion;
+                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out handlesByVersion, out channelsByVersion);
                 // Starts at 0, so with no channels selected the method returns 0 and an empty map.
-                int counti = 0;
-                for (int k = 0; k < dicResultCardChnl.Count; k++)
+                int status = 0;
+                for (int k = 0; k < handlesByVersion.Count; k++)
                 {
-                    ChannelMeter.ChannelMeterState.SetCurrentIndex(dicResultCardChnl.ElementAt(k).Key);
-                    ArrayList arrLst2 = new ArrayList();
+                    ChannelMeter.ChannelMeterState.SetCurrentIndex(handlesByVersion.ElementAt(k).Key);
+                    ArrayList arguments = new ArrayList();
                     BoardControl.FunctionDispatcher.DispatchFunction(
-                        dicResultCardChnl.ElementAt(k).Value,
-                        dicResultRangeChnl.ElementAt(k).Value,
-                        dicResultCardChnl.ElementAt(k).Value.Count,
+                        handlesByVersion.ElementAt(k).Value,
+                        channelsByVersion.ElementAt(k).Value,
+                        handlesByVersion.ElementAt(k).Value.Count,
                         (Smu.Commands.SmuCommand.MeterGetResult),
-                        arrLst2,
-                        ref arrLst1,
+                        arguments,
+                        ref readings,
                         true);
 
-                    foreach (KeyValuePair<string, double> kvP in (Dictionary<string, double>)arrLst1[0])
+                    foreach (KeyValuePair<string, double> kvP in (Dictionary<string, double>)readings[0])
                     {
                         // Readings from every hardware-version group are merged into one map. A
                         // channel key repeated across groups would make Add throw.
@@ -781,11 +779,11 @@ namespace Teldetra.Dps
 
                     // Group statuses are combined with a bitwise OR, so any nonzero group status
                     // survives into the return value.
-                    counti |= (int)arrLst1[1];
+                    status |= (int)readings[1];
                     ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
                 }
 
-                return counti;
+                return status;
             }
             catch (SITEException)
             {
@@ -817,8 +815,8 @@ namespace Teldetra.Dps
             {
                 // The total sample span, readSize plus offset, must lie in 1 to 262144. For
                 // example, readSize 1000 with offset 500 requests 1500 samples from the start of
-                // the capture. ShowError reports the problem here, and execution only stops if
-                // ShowError itself throws.
+                // the capture. RaiseTwoStrings reports the problem here, and execution only stops
+                // if RaiseTwoStrings itself throws.
                 if (((readSize + offset) <= 0) | ((readSize + offset) > 262144))
                 {
                     Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.GetResultArray", string.Format(Teldetra.Resources.ErrorMessages.GetResultSampleSizeOutOfRange(),
@@ -833,10 +831,10 @@ namespace Teldetra.Dps
                 }
 
                 //Declaration(s)****************************************************
-                ArrayList arrLst1 = new ArrayList();
+                ArrayList arguments = new ArrayList();
                 // The dispatcher receives the whole span, readSize plus offset, not just readSize.
-                arrLst1.Add(readSize + offset);
-                ArrayList arrLst2 = new ArrayList();
+                arguments.Add(readSize + offset);
+                ArrayList readings = new ArrayList();
                 //******************************************************************
 
                 //Checks single or multichannel and also if multichannel is on its trigger lane value..
@@ -845,15 +843,15 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.GetChannelTriggerLane),
-                    arrLst1, ref arrLst2,
+                    arguments, ref readings,
                     false);
 
                 // The trigger-lane query returns three items in a fixed order: a per-channel lane
                 // map, the cards using a trigger lane, and the gate numbers per card. The casts
                 // depend on that order.
-                Dictionary<string, string> channelTrigLane = (Dictionary<string, string>)arrLst2[0];
-                List<int> allCardWithChnnlTriggerLaneIE = (List<int>)arrLst2[1];
-                List<List<int>> allGateNosOfCardWithChannelTriggerLaneIE = (List<List<int>>)arrLst2[2];
+                Dictionary<string, string> channelTrigLane = (Dictionary<string, string>)readings[0];
+                List<int> allCardWithChnnlTriggerLaneIE = (List<int>)readings[1];
+                List<List<int>> allGateNosOfCardWithChannelTriggerLaneIE = (List<List<int>>)readings[2];
                 // Trigger modes and capture state are validated before any sample is read. The
                 // busy check waits up to timeout_s.
                 DpsTriggerValidation.TriggerValidator.CheckTriggerModesDisabled(allCardWithChnnlTriggerLaneIE, allGateNosOfCardWithChannelTriggerLaneIE, channelTrigLane);
@@ -861,11 +859,11 @@ namespace Teldetra.Dps
                 DpsTriggerValidation.TriggerValidator.CheckTriggerCaptureBusy(allCardWithChnnlTriggerLaneIE,
                     allGateNosOfCardWithChannelTriggerLaneIE, channelTrigLane, timeout_s);
 
-                arrLst1 = new ArrayList();
-                arrLst1.Add(allCardWithChnnlTriggerLaneIE);
-                arrLst1.Add(allGateNosOfCardWithChannelTriggerLaneIE);
-                arrLst1.Add(channelTrigLane);
-                arrLst2 = new ArrayList();
+                arguments = new ArrayList();
+                arguments.Add(allCardWithChnnlTriggerLaneIE);
+                arguments.Add(allGateNosOfCardWithChannelTriggerLaneIE);
+                arguments.Add(channelTrigLane);
+                readings = new ArrayList();
 
                 //Wait for trigger information...
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -873,12 +871,12 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.GetTriggerLaneAllSample),
-                    arrLst1, ref arrLst2,
+                    arguments, ref readings,
                     false);
 
                 // Holds the gate numbers whose capture is complete. The sample-count check below
                 // compares these against the expected gates.
-                List<List<int>> allGateNosOfCardWithChannelTriggerLaneComplete = (List<List<int>>)arrLst2[0];
+                List<List<int>> allGateNosOfCardWithChannelTriggerLaneComplete = (List<List<int>>)readings[0];
 
                 //Validate trigger count prior to read information...
                 DpsTriggerValidation.TriggerValidator.CheckSampleCountLimit(allCardWithChnnlTriggerLaneIE,
@@ -886,66 +884,66 @@ namespace Teldetra.Dps
 
                 // Every complete gate number is scaled by 8, so gate 3 becomes 24. This scaled
                 // list is what is paired with the gate list when grouping by hardware version.
-                List<List<int>> slotCh = Utilities.BitExtensions.MultiplyAll(allGateNosOfCardWithChannelTriggerLaneComplete, 8);
+                List<List<int>> blockLengths = Utilities.BitExtensions.MultiplyAll(allGateNosOfCardWithChannelTriggerLaneComplete, 8);
 
                 //Declaration(s)********************************************************
-                Dictionary<int, List<int>> dicResultCardChnl;
-                Dictionary<int, List<List<int>>> dicResultRangeChnl;
+                Dictionary<int, List<int>> handlesByVersion;
+                Dictionary<int, List<List<int>>> channelsByVersion;
                 //**********************************************************************
 
                 //Group channels by card hardware version.
-                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out dicResultCardChnl, out dicResultRangeChnl);
+                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out handlesByVersion, out channelsByVersion);
 
                 //Group trigger lane channel pairs by card hardware version.
-                Dictionary<int, List<List<int>>> dicResultCardChnlSubmult8Chnl, dicResultRangeChnlSubmult8Chnl;
+                Dictionary<int, List<List<int>>> lanesByVersion, blockLengthsByVersion;
                 // Produces per-version groups that must line up index-for-index with
-                // dicResultCardChnl, because both are read with the same k below.
+                // handlesByVersion, because both are read with the same k below.
                 HardwareVersionGrouping.HandleReorganizer.GroupPairsByHardwareVersion(
                     DpsCardContext.HandleList,
                     allGateNosOfCardWithChannelTriggerLaneIE,
-                    slotCh,
-                    out dicResultCardChnlSubmult8Chnl,
-                    out dicResultRangeChnlSubmult8Chnl);
+                    blockLengths,
+                    out lanesByVersion,
+                    out blockLengthsByVersion);
 
                 //Get all trigger lane results..
-                int counti = 0;
-                for (int k = 0; k < dicResultCardChnl.Count; k++)
+                int status = 0;
+                for (int k = 0; k < handlesByVersion.Count; k++)
                 {
-                    ChannelMeter.ChannelMeterState.SetCurrentIndex(dicResultCardChnl.ElementAt(k).Key);
-                    arrLst1 = new ArrayList();
-                    arrLst1.Add(dicResultCardChnl.ElementAt(k).Value);
+                    ChannelMeter.ChannelMeterState.SetCurrentIndex(handlesByVersion.ElementAt(k).Key);
+                    arguments = new ArrayList();
+                    arguments.Add(handlesByVersion.ElementAt(k).Value);
                     // The argument order is fixed: card channel list, gate pairs, lane map, range
                     // pairs. The dispatcher reads them by position.
-                    arrLst1.Add(dicResultCardChnlSubmult8Chnl.ElementAt(k).Value);
-                    arrLst1.Add(channelTrigLane);
-                    arrLst1.Add(dicResultRangeChnlSubmult8Chnl.ElementAt(k).Value);
+                    arguments.Add(lanesByVersion.ElementAt(k).Value);
+                    arguments.Add(channelTrigLane);
+                    arguments.Add(blockLengthsByVersion.ElementAt(k).Value);
 
-                    arrLst2 = new ArrayList();
+                    readings = new ArrayList();
 
                     BoardControl.FunctionDispatcher.DispatchFunction(
-                        dicResultCardChnl.ElementAt(k).Value,
-                        dicResultRangeChnl.ElementAt(k).Value,
-                        dicResultCardChnl.ElementAt(k).Value.Count,
+                        handlesByVersion.ElementAt(k).Value,
+                        channelsByVersion.ElementAt(k).Value,
+                        handlesByVersion.ElementAt(k).Value.Count,
                         (Smu.Commands.SmuCommand.GetTriggerResultArray),
-                        arrLst1, ref arrLst2,
+                        arguments, ref readings,
                         false);
 
                     // Keys from different groups must be distinct, because Dictionary.Add throws
                     // on a duplicate channel key.
-                    foreach (KeyValuePair<string, List<double>> kvP in (Dictionary<string, List<double>>)arrLst2[0])
+                    foreach (KeyValuePair<string, List<double>> kvP in (Dictionary<string, List<double>>)readings[0])
                     {
                         results.Add(kvP.Key, kvP.Value);
                     }
 
                     // The statuses of all groups are ORed together, so the result is nonzero if
                     // any group reported a nonzero bit.
-                    counti |= (int)arrLst2[1];
+                    status |= (int)readings[1];
                     ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
                 }
 
                 //Reset trigger lane.
-                arrLst1 = new ArrayList();
-                arrLst2 = new ArrayList();
+                arguments = new ArrayList();
+                readings = new ArrayList();
                 // Resets the trigger lane after every group has been read, so the next triggered
                 // capture starts fresh.
                 BoardControl.FunctionDispatcher.DispatchFunction(
@@ -953,10 +951,10 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.TriggerReset),
-                    arrLst1, ref arrLst2,
+                    arguments, ref readings,
                     false);
 
-                return counti;
+                return status;
             }
             catch (SITEException)
             {
@@ -991,28 +989,28 @@ namespace Teldetra.Dps
             try
             {
                 //Declaration(s)********************************************************
-                Dictionary<int, List<int>> infoOut1;
-                Dictionary<int, List<List<int>>> infoOut2;
+                Dictionary<int, List<int>> handlesByVersion;
+                Dictionary<int, List<List<int>>> channelsByVersion;
                 //**********************************************************************
 
-                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out infoOut1, out infoOut2);
+                HardwareVersionGrouping.HandleReorganizer.GroupByHardwareVersion(DpsCardContext.HandleList, DpsCardContext.ChannelNoList, out handlesByVersion, out channelsByVersion);
                 // Reset is applied group by group with the same index handling as SetVoltage.
                 // Channels in the group dispatched first are reset first.
-                for (int k = 0; k < infoOut1.Count; k++)
+                for (int k = 0; k < handlesByVersion.Count; k++)
                 {
-                    ChannelMeter.ChannelMeterState.SetCurrentIndex(infoOut1.ElementAt(k).Key);
+                    ChannelMeter.ChannelMeterState.SetCurrentIndex(handlesByVersion.ElementAt(k).Key);
 
                     //Declaration(s)****************************************************
-                    ArrayList arrLst1 = new ArrayList();
-                    ArrayList arrLst2 = new ArrayList();
+                    ArrayList results = new ArrayList();
+                    ArrayList arguments = new ArrayList();
                     //******************************************************************
 
                     BoardControl.FunctionDispatcher.DispatchFunction(
-                        infoOut1.ElementAt(k).Value,
-                        infoOut2.ElementAt(k).Value,
-                        infoOut1.ElementAt(k).Value.Count,
+                        handlesByVersion.ElementAt(k).Value,
+                        channelsByVersion.ElementAt(k).Value,
+                        handlesByVersion.ElementAt(k).Value.Count,
                         (Smu.Commands.SmuCommand.Reset),
-                        arrLst2, ref arrLst1,
+                        arguments, ref results,
                         true);
 
                     ChannelMeter.ChannelMeterState.SetCurrentIndex(-1);
@@ -1043,8 +1041,8 @@ namespace Teldetra.Dps
             channelAlarmStatus = new Dictionary<string, int>();
 
             //Declaration(s)****************************************************
-            ArrayList arrLst1 = new ArrayList();
-            ArrayList arrLst2 = new ArrayList();
+            ArrayList arguments = new ArrayList();
+            ArrayList results = new ArrayList();
             //******************************************************************
 
             try
@@ -1056,32 +1054,32 @@ namespace Teldetra.Dps
                     DpsCardContext.ChannelNoList,
                     DpsCardContext.CardCount,
                     (Smu.Commands.SmuCommand.GetAlarmStatus),
-                    arrLst1, ref arrLst2,
+                    arguments, ref results,
                     true);
 
                 // Element 0 is the overall status, and elements 1 to 4 are the per-channel flag
                 // dictionaries in the fixed order the mask below relies on.
-                status = ((int)arrLst2[0]);
-                Dictionary<string, int> compliance = (Dictionary<string, int>)arrLst2[1];
-                Dictionary<string, int> outputOverLoad = (Dictionary<string, int>)arrLst2[2];
-                Dictionary<string, int> overTemperature = (Dictionary<string, int>)arrLst2[3];
-                Dictionary<string, int> inputOverFlow = (Dictionary<string, int>)arrLst2[4];
+                status = ((int)results[0]);
+                Dictionary<string, int> openSense = (Dictionary<string, int>)results[1];
+                Dictionary<string, int> kelvinSense = (Dictionary<string, int>)results[2];
+                Dictionary<string, int> currentClamp = (Dictionary<string, int>)results[3];
+                Dictionary<string, int> overTemperature = (Dictionary<string, int>)results[4];
 
-                // Iterates over compliance's entries, so channels missing from compliance are
+                // Iterates over openSense's entries, so channels missing from openSense are
                 // never reported, and a shorter sibling dictionary makes ElementAt throw.
-                for (int k = 0; k < compliance.Count; k++)
+                for (int k = 0; k < openSense.Count; k++)
                 {
-                    // Packs four alarm flags into one bit mask per channel: compliance is 1,
-                    // output overload 2, over-temperature 4, input overflow 8. Only a flag value
-                    // of exactly 1 sets its bit. For example, compliance plus over-temperature
-                    // gives 1 + 4 = 5. The four dictionaries are matched by position, not by key,
-                    // so they must list the channels in the same order and with the same count as
-                    // compliance.
-                    int tempStatus = ((compliance.ElementAt(k).Value == 1) ? 1 : 0) +
-                        ((outputOverLoad.ElementAt(k).Value == 1) ? 2 : 0) +
-                        ((overTemperature.ElementAt(k).Value == 1) ? 4 : 0) +
-                        ((inputOverFlow.ElementAt(k).Value == 1) ? 8 : 0);
-                    channelAlarmStatus.Add(compliance.ElementAt(k).Key, tempStatus);
+                    // Packs four alarm flags into one bit mask per channel: open sense is 1,
+                    // Kelvin sense 2, current clamp 4, over-temperature 8. Only a flag value of
+                    // exactly 1 sets its bit. For example, open sense plus current clamp gives
+                    // 1 + 4 = 5. The four dictionaries are matched by position, not by key, so
+                    // they must list the channels in the same order and with the same count as
+                    // openSense.
+                    int tempStatus = ((openSense.ElementAt(k).Value == 1) ? 1 : 0) +
+                        ((kelvinSense.ElementAt(k).Value == 1) ? 2 : 0) +
+                        ((currentClamp.ElementAt(k).Value == 1) ? 4 : 0) +
+                        ((overTemperature.ElementAt(k).Value == 1) ? 8 : 0);
+                    channelAlarmStatus.Add(openSense.ElementAt(k).Key, tempStatus);
                 }
             }
             catch (SITEException)
