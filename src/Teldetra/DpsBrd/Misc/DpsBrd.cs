@@ -46,7 +46,7 @@ namespace Teldetra.DpsBrd.Misc
             {
                 CardValidation.CardChecker.CheckResourceParse();
                 // A comma-separated list is reported as an error here. Whether execution then
-                // continues depends on CreateErrorMessage, which may throw.
+                // continues depends on RaiseTwoStrings, which may throw.
                 if (serialNo.Contains(","))
                 {
                     Diagnostics.ErrorLog.RaiseTwoStrings("DpsBrd.SerialNo", string.Format(Teldetra.Resources.ErrorMessages.JustSupportOneSerialNo(), serialNo));

@@ -21,11 +21,11 @@ namespace Teldetra.DpsBrd.Misc
         {
             try
             {
-                ArrayList objOUT = new ArrayList();
-                ArrayList objIN = new ArrayList();
-                objIN.Add(byteAddress);
-                objIN.Add(data);
-                FunctionDispatcher.DispatchFunction(DpsBrd.ChannelProperties.HandleList, DpsBrd.ChannelProperties.ChannelNoList, DpsBrd.ChannelProperties.CardCount, SmuCommand.DpsBrdEepromWrite, objIN, ref objOUT, true);
+                ArrayList outputs = new ArrayList();
+                ArrayList inputs = new ArrayList();
+                inputs.Add(byteAddress);
+                inputs.Add(data);
+                FunctionDispatcher.DispatchFunction(DpsBrd.ChannelProperties.HandleList, DpsBrd.ChannelProperties.ChannelNoList, DpsBrd.ChannelProperties.CardCount, SmuCommand.DpsBrdEepromWrite, inputs, ref outputs, true);
                 // A 5 ms pause follows every word written, before the next command is sent.
                 Dps.Dps.Wait(5);
             }
@@ -48,13 +48,13 @@ namespace Teldetra.DpsBrd.Misc
             data = new List<int>();
             try
             {
-                ArrayList objOUT = new ArrayList();
-                ArrayList objIN = new ArrayList();
-                objIN.Add(byteAddress);
-                FunctionDispatcher.DispatchFunction(DpsBrd.ChannelProperties.HandleList, DpsBrd.ChannelProperties.ChannelNoList, DpsBrd.ChannelProperties.CardCount, SmuCommand.DpsBrdEepromRead, objIN, ref objOUT, true);
+                ArrayList outputs = new ArrayList();
+                ArrayList inputs = new ArrayList();
+                inputs.Add(byteAddress);
+                FunctionDispatcher.DispatchFunction(DpsBrd.ChannelProperties.HandleList, DpsBrd.ChannelProperties.ChannelNoList, DpsBrd.ChannelProperties.CardCount, SmuCommand.DpsBrdEepromRead, inputs, ref outputs, true);
                 // One value is returned per addressed card. If the read fails, the list stays
                 // empty, and callers that index [0] will then throw.
-                data = (List<int>)objOUT[0];
+                data = (List<int>)outputs[0];
             }
             catch (SITEException)
             {
@@ -119,15 +119,15 @@ namespace Teldetra.DpsBrd.Misc
                     // Each channel owns a 256-byte block starting at 0x1000, or at 0x2000 for the
                     // backup copy, and the page column is a byte offset inside it. For example,
                     // channel 2, page 0x08 and no backup gives 0x1000 + 2*256 + 8 = 0x1208.
-                    int thisEepromAddr = chAddrOffset + Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colChannel].ToString()) * stepNo + Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colPg].ToString());
+                    int byteAddress = chAddrOffset + Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colChannel].ToString()) * stepNo + Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colPg].ToString());
                     // The 32-bit value is split into two 16-bit words, high word first. For
                     // example, 0x12345678 writes 0x1234 at the address and 0x5678 at address+2.
-                    int thisEepromAddrData0 = Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colData].ToString()) >> 16;
+                    int dataHigh = Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colData].ToString()) >> 16;
                     // The modulo by 2^16 is a double operation, so the low word goes through
                     // double before it is cast back to int.
-                    int thisEepromAddrData1 = (int)(Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colData].ToString()) % Math.Pow(2, 16));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(thisEepromAddr, thisEepromAddrData0);
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(thisEepromAddr + 2, thisEepromAddrData1);
+                    int dataLow = (int)(Utilities.BitExtensions.ParseHexOrDecimal(dtCal.Rows[i][colData].ToString()) % Math.Pow(2, 16));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(byteAddress, dataHigh);
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(byteAddress + 2, dataLow);
                 }
             }
             catch (SITEException)
@@ -157,12 +157,12 @@ namespace Teldetra.DpsBrd.Misc
                 int eepromStartAddr = 0x0010;
                 int dataSize = 4;
                 List<byte> data = new List<byte>();
-                int NumberOfCards = 0;
+                int numberOfCards = 0;
                 for (int j = 0; j < dataSize / 2; j++)
                 {
                     List<int> dataTemp = new List<int>();
                     DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Read(eepromStartAddr + j * 2, out dataTemp);
-                    NumberOfCards = dataTemp.Count;
+                    numberOfCards = dataTemp.Count;
                     for (int i = 0; i < dataTemp.Count; i++)
                     {
                         // Every 16-bit word read comes back as one entry per card, so bytes are
@@ -175,9 +175,9 @@ namespace Teldetra.DpsBrd.Misc
                 // This is the byte stride between two consecutive words of the same card in the
                 // interleaved data list. With 3 cards it is 6, so card 1 word 1 sits at 1*2 + 6*1
                 // = 8.
-                int stepNo = NumberOfCards * 2;
+                int stepNo = numberOfCards * 2;
                 List<List<byte>> allSerial = new List<List<byte>>();
-                for (int k = 0; k < NumberOfCards; k++)
+                for (int k = 0; k < numberOfCards; k++)
                 {
                     List<byte> each = new List<byte>();
                     for (int j = 0; j < dataSize / 2; j++)
@@ -194,7 +194,7 @@ namespace Teldetra.DpsBrd.Misc
                 // per card that answered. If an exception is caught after this point, the list can
                 // come back shorter than the slot list.
                 isCalibration.Clear();
-                for (int k = 0; k < NumberOfCards; k++)
+                for (int k = 0; k < numberOfCards; k++)
                 {
                     if (allSerial[k][0] == calChecker[0] && allSerial[k][1] == calChecker[1] && allSerial[k][2] == calChecker[2] && allSerial[k][3] == calChecker[3])
                     {
@@ -230,12 +230,12 @@ namespace Teldetra.DpsBrd.Misc
                 // The serial area is 16 bytes, read as 8 words starting at 0x0000.
                 int stepBlankByte = 16; //write extra to it will cover other's data	                
                 List<byte> data = new List<byte>();
-                int NumberOfCards = 0;
+                int numberOfCards = 0;
                 for (int j = 0; j < stepBlankByte / 2; j++)
                 {
                     List<int> dataTemp = new List<int>();
                     DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Read(eepromStartAddr + j * 2, out dataTemp);                    
-                    NumberOfCards = dataTemp.Count;		            
+                    numberOfCards = dataTemp.Count;		            
                     for (int i = 0; i < dataTemp.Count; i++)
                     {
                         data.Add((byte)((dataTemp[i] >> 8) & 0xff));
@@ -244,8 +244,8 @@ namespace Teldetra.DpsBrd.Misc
                 }
                 // Same interleaved layout as in GetCalibrationFlag: the bytes of card i, word j
                 // start at i*2 + stepNo*j.
-                int stepNo = NumberOfCards * 2;
-                for (int i = 0; i < NumberOfCards; i++)
+                int stepNo = numberOfCards * 2;
+                for (int i = 0; i < numberOfCards; i++)
                 { 
                     List<byte> each = new List<byte>();
 		            for (int j = 0; j < stepBlankByte/2; j++)
@@ -386,35 +386,34 @@ namespace Teldetra.DpsBrd.Misc
                 
                 int eepromOperatorLength = 16; //write extra to it will cover other's data
                 int eepromDateLength = 16; //write extra to it will cover other's data
-                int eepromRecMisc = 16;
+                int eepromDoneMark = 16;
 
                 int opEepromTime = 20;
                 int opEepromOP = 22;
                 int opEepromDate = 38;
-                // This backup-area address takes the write count, not an operator name.
                 // ReadCalMisc reads the backup count from address 276.
-                int recovEepromOP = 276;
-                int recovEepromDate = 294;
-                int misEepromDoneMark = 272;
-                int misEepromOP = 278;
+                int backupEepromTime = 276;
+                int backupEepromDate = 294;
+                int backupEepromDoneMark = 272;
+                int backupEepromOP = 278;
 
                 List<int> calExistTimes = new List<int>();
                 // This is "Done" in ASCII, written as a high word 0x446F and a low word 0x6E65.
-                int eepromNotNoneFlag = 0x446F6E65;
+                int doneMark = 0x446F6E65;
 
                 if (writeBackup == false)
                 {
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc, (eepromNotNoneFlag >> 16));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc + 2, (eepromNotNoneFlag & 0x0000ffff));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark, (doneMark >> 16));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark + 2, (doneMark & 0x0000ffff));
                 }
                 else
                 {
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc, (eepromNotNoneFlag >> 16));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc + 2, (eepromNotNoneFlag & 0x0000ffff));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark, (doneMark >> 16));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark + 2, (doneMark & 0x0000ffff));
                     // 272 is 0x0110, the backup done mark that ReadCalMisc and FactoryCalRecovery
                     // read.
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(misEepromDoneMark, (eepromNotNoneFlag >> 16));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(misEepromDoneMark + 2, (eepromNotNoneFlag & 0x0000ffff));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(backupEepromDoneMark, (doneMark >> 16));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(backupEepromDoneMark + 2, (doneMark & 0x0000ffff));
                 }
                 DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Read(opEepromTime, out calExistTimes);
                 int writeTimes;
@@ -435,7 +434,7 @@ namespace Teldetra.DpsBrd.Misc
                 else
                 {
                     DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(opEepromTime, writeTimes);
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(recovEepromOP, writeTimes);
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(backupEepromTime, writeTimes);
                 }
                 if (writeBackup == false)
                 {
@@ -444,7 +443,7 @@ namespace Teldetra.DpsBrd.Misc
                 else
                 {
                     this.WriteStringToEeprom(operatorName, eepromOperatorLength, opEepromOP, 0);
-                    this.WriteStringToEeprom(operatorName, eepromOperatorLength, misEepromOP, 0);
+                    this.WriteStringToEeprom(operatorName, eepromOperatorLength, backupEepromOP, 0);
                 }
                 CultureInfo culture = CultureInfo.CreateSpecificCulture("en-US");
                 // The date has no separator between the date and the time, which makes it 16
@@ -458,7 +457,7 @@ namespace Teldetra.DpsBrd.Misc
                 else
                 {
                     this.WriteStringToEeprom(currentDate, eepromDateLength, opEepromDate, 0);
-                    this.WriteStringToEeprom(currentDate, eepromDateLength, recovEepromDate, 0);
+                    this.WriteStringToEeprom(currentDate, eepromDateLength, backupEepromDate, 0);
                 }
                
                 
@@ -495,13 +494,13 @@ namespace Teldetra.DpsBrd.Misc
                 if (DpsBrd.ChannelProperties.SerialNoList.Count == 0)
                 {
                     Diagnostics.ErrorLog.RaiseTwoStrings("Dps8.WriteSerialNo", string.Format(ErrorMessages.IsNullOrEmpty(), "Input parameters board's SN"));
-                    // This return only happens if Critical itself does not throw.
+                    // This return only happens if RaiseTwoStrings itself does not throw.
                     return;
                 }
                 int calDoneMarkLength = 4;
                 int operaterLength = 16; //write extra to it will cover other's data
                 int dateLength = 16; //write extra to it will cover other's data
-                int misEepromDoneMark;
+                int eepromDoneMark;
                 int opEepromOP;
                 int opEepromDate;
                 int opEepromTime;
@@ -509,21 +508,21 @@ namespace Teldetra.DpsBrd.Misc
                 {
                     // The primary layout is done mark 0x10, count 20, operator 22, date 38. The
                     // backup layout repeats it 0x100 higher.
-                    misEepromDoneMark = 0x0010;
+                    eepromDoneMark = 0x0010;
                     opEepromTime = 20;
                     opEepromOP = 22;
                     opEepromDate = 38;
                 }
                 else
                 {
-                    misEepromDoneMark = 0x0110;
+                    eepromDoneMark = 0x0110;
                     opEepromTime = 276;
                     opEepromOP = 278;
                     opEepromDate = 294;
                 }
 
 
-                this.ReadStringFromEeprom(out doneStatus, calDoneMarkLength, misEepromDoneMark);
+                this.ReadStringFromEeprom(out doneStatus, calDoneMarkLength, eepromDoneMark);
 
                 List<int> calExistTimes = new List<int>();
                 DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Read(opEepromTime, out calExistTimes);
@@ -734,30 +733,30 @@ namespace Teldetra.DpsBrd.Misc
 
                 int eepromOperatorLength = 16; //write extra to it will cover other's data
                 int eepromDateLength = 16; //write extra to it will cover other's data
-                int eepromRecMisc = 16;
+                int eepromDoneMark = 16;
 
                 int opEepromTime = 20;
                 int opEepromOP = 22;
                 int opEepromDate = 38;
-                int recovEepromOP = 276;
-                int recovEepromDate = 294;
-                int misEepromDoneMark = 272;
-                int misEepromOP = 278;
+                int backupEepromTime = 276;
+                int backupEepromDate = 294;
+                int backupEepromDoneMark = 272;
+                int backupEepromOP = 278;
 
                 // This value is not "Done", so GetCalibrationFlag reports false afterward.
-                int eepromNotNoneFlag = 0x0fffffff;
+                int notDoneMark = 0x0fffffff;
 
                 if (writeBackup == false)
                 {
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc, (eepromNotNoneFlag >> 16));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc + 2, (eepromNotNoneFlag & 0x0000ffff));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark, (notDoneMark >> 16));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark + 2, (notDoneMark & 0x0000ffff));
                 }
                 else
                 {
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc, (eepromNotNoneFlag >> 16));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromRecMisc + 2, (eepromNotNoneFlag & 0x0000ffff));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(misEepromDoneMark, (eepromNotNoneFlag >> 16));
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(misEepromDoneMark + 2, (eepromNotNoneFlag & 0x0000ffff));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark, (notDoneMark >> 16));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(eepromDoneMark + 2, (notDoneMark & 0x0000ffff));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(backupEepromDoneMark, (notDoneMark >> 16));
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(backupEepromDoneMark + 2, (notDoneMark & 0x0000ffff));
                 }
                 // 0xFFFF is the erased-count value, so the next WriteCalMisc restarts counting at
                 // 1.
@@ -769,7 +768,7 @@ namespace Teldetra.DpsBrd.Misc
                 else
                 {
                     DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(opEepromTime, writeTimes);
-                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(recovEepromOP, writeTimes);
+                    DpsBrd.Slot(string.Join(",", DpsBrd.ChannelProperties.SlotNameList)).Eeprom.Write(backupEepromTime, writeTimes);
                 }
                 // An empty name writes 16 zero bytes, which blanks the operator field.
                 string operatorName = "";
@@ -780,7 +779,7 @@ namespace Teldetra.DpsBrd.Misc
                 else
                 {
                     this.WriteStringToEeprom(operatorName, eepromOperatorLength, opEepromOP, 0);
-                    this.WriteStringToEeprom(operatorName, eepromOperatorLength, misEepromOP, 0);
+                    this.WriteStringToEeprom(operatorName, eepromOperatorLength, backupEepromOP, 0);
                 }
                 CultureInfo culture = CultureInfo.CreateSpecificCulture("en-US");
                 string dateFormatStr = "yyyyMMddHH:mm:ss";
@@ -792,7 +791,7 @@ namespace Teldetra.DpsBrd.Misc
                 else
                 {
                     this.WriteStringToEeprom(currentDate, eepromDateLength, opEepromDate, 0);
-                    this.WriteStringToEeprom(currentDate, eepromDateLength, recovEepromDate, 0);
+                    this.WriteStringToEeprom(currentDate, eepromDateLength, backupEepromDate, 0);
                 }
 
 
