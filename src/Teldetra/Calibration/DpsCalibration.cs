@@ -41,13 +41,13 @@ namespace Teldetra.Calibration
         {
             try
             {
-                String ErrorInfo = "";
+                String errorMessage = "";
 
                 //call driver function before RTMD or IOControl execute
                 CardChecker.CheckResourceParse();
 
                 //parse the channel list for tester use
-                Channel<DpsCalibration>.ParseSingleChannels(channelList, CardInitializer.Cards, ref objChannelListProperty, ref ErrorInfo);
+                Channel<DpsCalibration>.ParseSingleChannels(channelList, CardInitializer.Cards, ref objChannelListProperty, ref errorMessage);
 
                 // The new object carries no state of its own; it only gives access to the methods
                 // that act on the parsed static channel list.

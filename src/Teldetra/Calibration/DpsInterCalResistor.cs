@@ -83,15 +83,15 @@ namespace Teldetra.Calibration
         /// <summary>
         /// Set the resistor connected to the DUT.
         /// </summary>
-        /// <param name="_100kOFF">Constants.CalResistor.100K_Resistor/Off</param>
+        /// <param name="resistor">Constants.CalResistor.100K_Resistor/Off</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetResistor(CalResistor _100kOFF)
+        private void SetResistor(CalResistor resistor)
         {
             try
             {
                 ArrayList respList = new ArrayList();
                 ArrayList parameter = new ArrayList();
-                parameter.Add(_100kOFF);
+                parameter.Add(resistor);
                 // Uses the channel list from the last DpsCalibration.Channels call. If Channels
                 // was never called, the list is whatever the default property set holds.
                 FunctionDispatcher.DispatchFunction(DpsCalibration.objChannelListProperty.HandleList, DpsCalibration.objChannelListProperty.ChannelNoList, DpsCalibration.objChannelListProperty.CardCount, SmuCommand.DPSCalibrationCalResistor, parameter, ref respList, true);

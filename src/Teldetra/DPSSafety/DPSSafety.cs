@@ -20,7 +20,7 @@ namespace Teldetra.DPSSafety
     public class DPSSafety
     {
         #region DPSPMU Parameter
-        internal static ChannelListProperties<DPSSafety> m_ChnProp;
+        internal static ChannelListProperties<DPSSafety> ChannelProperties;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static DPSSafety Slot(string slotNameList)
@@ -29,11 +29,11 @@ namespace Teldetra.DPSSafety
             try
             {
                 CardChecker.CheckResourceParse();
-                // Fills the shared static m_ChnProp. Every DPSSafety instance works on the most
-                // recent slot selection, not on the one it was created from.
-                SlotParse<DPSSafety>.ParseSlot(slotNameList, CardInitializer.Cards, ref m_ChnProp, ref errorMessage);
-                m_ChnProp.ObjChannels = new DPSSafety();
-                return m_ChnProp.ObjChannels;
+                // Fills the shared static ChannelProperties. Every DPSSafety instance works on the
+                // most recent slot selection, not on the one it was created from.
+                SlotParse<DPSSafety>.ParseSlot(slotNameList, CardInitializer.Cards, ref ChannelProperties, ref errorMessage);
+                ChannelProperties.ObjChannels = new DPSSafety();
+                return ChannelProperties.ObjChannels;
             }
             catch (SITEException)
             {
@@ -66,14 +66,13 @@ namespace Teldetra.DPSSafety
                         // checked again as j advances, and the masks stay limited to bits 0..7.
                         if ((BitExtensions.ExtractBits(shutDownValues[i], j, j)) == 1)
                         {
-                            string j1 = j.ToString();
                             // Gang tables are keyed as "slotName:channel". For example, channel 3
                             // on a slot is looked up as "<slot>:3".
-                            string m2msname = CardInitializer.Cards.FindtheSlotNameByHandle((uint)m_ChnProp.HandleList[i])+":"+j1;
+                            string channelKey = CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelProperties.HandleList[i])+":"+j.ToString();
                             // A 2-way gang adds the next channel. For example, value 0x01 with
                             // "<slot>:0" listed as a Merger2 master becomes 0x03.
                             if ((CardInitializer.ChannelProperties.Merger2MasterChannel.Count) > 0)
-                                if (CardInitializer.ChannelProperties.Merger2MasterChannel.IndexOf(m2msname) > -1)
+                                if (CardInitializer.ChannelProperties.Merger2MasterChannel.IndexOf(channelKey) > -1)
                                 {
                                 List<int> contents = new List<int>();
                                 contents.Add(j + 1);
@@ -82,7 +81,7 @@ namespace Teldetra.DPSSafety
                             // A 4-way gang adds the next three channels. For example, value 0x01
                             // with "<slot>:0" listed as a Merger4 master becomes 0x0F.
                             if ((CardInitializer.ChannelProperties.Merger4MasterChannel.Count) > 0)
-                                if (CardInitializer.ChannelProperties.Merger4MasterChannel.IndexOf(m2msname) > -1)
+                                if (CardInitializer.ChannelProperties.Merger4MasterChannel.IndexOf(channelKey) > -1)
                                 {
                                 List<int> contents = new List<int>();
                                 contents.Add(j + 1);
@@ -96,25 +95,25 @@ namespace Teldetra.DPSSafety
 
                 // The expanded list is passed as the command's single argument, so this expansion
                 // must finish before dispatch.
-                ArrayList rtnValue, emptyArray2;
-                rtnValue = new ArrayList();
-                emptyArray2 = new ArrayList();
-                emptyArray2.Add(shutDownValues);
+                ArrayList results, arguments;
+                results = new ArrayList();
+                arguments = new ArrayList();
+                arguments.Add(shutDownValues);
 
-                m_ChnProp.ChannelNoList = new List<List<int>>();
+                ChannelProperties.ChannelNoList = new List<List<int>>();
 
                 // Boards are grouped by hardware version because each dispatch runs under one
                 // meter index. Handles and channel lists are added in step, so their positions
                 // within a group always match.
                 Dictionary<int, List<int>> dicHandleHardVersionList = new Dictionary<int, List<int>>();
                 Dictionary<int, List<List<int>>> dicHandleChannelList = new Dictionary<int, List<List<int>>>();
-                for (int i = 0; i < m_ChnProp.HandleList.Count; i++)
+                for (int i = 0; i < ChannelProperties.HandleList.Count; i++)
                 {
-                    // Each handle in m_ChnProp.HandleList is expected to be present in the card
-                    // table. shutDownValues is read by the same index, so it needs at least one
+                    // Each handle in ChannelProperties.HandleList is expected to be present in the
+                    // card table. shutDownValues is read by the same index, so it needs at least one
                     // entry per selected handle.
-                    int index = CardInitializer.Cards.handleList.IndexOf((uint)m_ChnProp.HandleList[i]);
-                    int HarwareVersion = CardInitializer.Cards.intHardwareVersionList[index];
+                    int index = CardInitializer.Cards.handleList.IndexOf((uint)ChannelProperties.HandleList[i]);
+                    int hardwareVersion = CardInitializer.Cards.intHardwareVersionList[index];
                     List<int> channelList = new List<int>();
                     int shutDownValue = shutDownValues[i];
                     for (int j = 0; j < 8; j++)
@@ -126,13 +125,13 @@ namespace Teldetra.DPSSafety
                             channelList.Add(j);
                         }
                     }
-                    if (!dicHandleHardVersionList.ContainsKey(HarwareVersion))
+                    if (!dicHandleHardVersionList.ContainsKey(hardwareVersion))
                     {
-                        dicHandleHardVersionList.Add(HarwareVersion, new List<int>());
-                        dicHandleChannelList.Add(HarwareVersion, new List<List<int>>());
+                        dicHandleHardVersionList.Add(hardwareVersion, new List<int>());
+                        dicHandleChannelList.Add(hardwareVersion, new List<List<int>>());
                     }
-                    dicHandleHardVersionList[HarwareVersion].Add(m_ChnProp.HandleList[i]);
-                    dicHandleChannelList[HarwareVersion].Add(channelList);
+                    dicHandleHardVersionList[hardwareVersion].Add(ChannelProperties.HandleList[i]);
+                    dicHandleChannelList[hardwareVersion].Add(channelList);
                 }
 
                 for (int j = 0; j < dicHandleHardVersionList.Count; j++)
@@ -140,7 +139,7 @@ namespace Teldetra.DPSSafety
                     // The index is set per hardware group and reset to -1 after each dispatch, so
                     // later calls do not inherit a board-specific index.
                     ChannelMeterState.SetCurrentIndex(dicHandleHardVersionList.ElementAt(j).Key);
-                    FunctionDispatcher.DispatchFunction(dicHandleHardVersionList.ElementAt(j).Value, dicHandleChannelList.ElementAt(j).Value, dicHandleHardVersionList.ElementAt(j).Value.Count, SmuCommand.ShutDown, emptyArray2, ref rtnValue, false);
+                    FunctionDispatcher.DispatchFunction(dicHandleHardVersionList.ElementAt(j).Value, dicHandleChannelList.ElementAt(j).Value, dicHandleHardVersionList.ElementAt(j).Value.Count, SmuCommand.ShutDown, arguments, ref results, false);
                     ChannelMeterState.SetCurrentIndex(-1);
                 }
                 // Gang setup is cleared only after the shutdown has been dispatched, because the
@@ -198,42 +197,42 @@ namespace Teldetra.DPSSafety
             AlarmFlag = false;
             try
             {
-                ArrayList rtnValue = new ArrayList();
-                ArrayList emptyArray = new ArrayList();
-                m_ChnProp.ChannelNoList = new List<List<int>>();
-                for (int i = 0; i < m_ChnProp.HandleList.Count; i++)
+                ArrayList results = new ArrayList();
+                ArrayList arguments = new ArrayList();
+                ChannelProperties.ChannelNoList = new List<List<int>>();
+                for (int i = 0; i < ChannelProperties.HandleList.Count; i++)
                 {
                     // All 8 channels of every selected board are read, so every alarm is reported
                     // and cleared.
-                    m_ChnProp.ChannelNoList.Add(new List<int>());
+                    ChannelProperties.ChannelNoList.Add(new List<int>());
                     for (int j = 0; j < 8; j++)
                     {
-                        m_ChnProp.ChannelNoList[i].Add(j);
+                        ChannelProperties.ChannelNoList[i].Add(j);
                     }
                 }
-                FunctionDispatcher.DispatchFunction(m_ChnProp.HandleList, m_ChnProp.ChannelNoList, m_ChnProp.CardCount, SmuCommand.DPSBoardReadAndClearAlarm, emptyArray, ref rtnValue, false);
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.DPSBoardReadAndClearAlarm, arguments, ref results, false);
                 bool isAlarm = false;
                 // The dispatcher returns one list per board, each holding one status word per
                 // channel.
-                List<List<int>> alarmList = (List<List<int>>)rtnValue[0];
+                List<List<int>> alarmList = (List<List<int>>)results[0];
                 List<string> alarmInfo = new List<string>();
                 for (int i = 0; i < alarmList.Count; ++i)
                 {
-                    string SlotName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)m_ChnProp.HandleList[i]);
-                    List<int> reves = alarmList[i];
-                    for (int s = 0; s < reves.Count; s++)
+                    string slotName = CardInitializer.Cards.FindtheSlotNameByHandle((uint)ChannelProperties.HandleList[i]);
+                    List<int> channelAlarms = alarmList[i];
+                    for (int s = 0; s < channelAlarms.Count; s++)
                     {
                         // The alarm bits are active-low, so a cleared 0x8000 or 0x4000 bit means
                         // an alarm. Both bits are checked independently, so one channel can
                         // produce two warnings.
-                        if (((((int)(reves[s])) & 0x8000) == 0))
+                        if ((channelAlarms[s] & 0x8000) == 0)
                         {
-                            alarmInfo.Add(string.Format("Warning : DPS {0} channel {1} temperature alarmed", SlotName, s));
+                            alarmInfo.Add(string.Format("Warning : DPS {0} channel {1} temperature alarmed", slotName, s));
                             isAlarm = true;
                         }
-                        if (((((int)(reves[s])) & 0x4000) == 0))
+                        if ((channelAlarms[s] & 0x4000) == 0)
                         {
-                            alarmInfo.Add(string.Format("Warning : DPS {0} channel {1} temperature is alarmming", SlotName, s));
+                            alarmInfo.Add(string.Format("Warning : DPS {0} channel {1} temperature is alarmming", slotName, s));
                             isAlarm = true;
                         }
                     }

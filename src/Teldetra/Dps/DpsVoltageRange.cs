@@ -35,15 +35,15 @@ namespace Teldetra.Dps
         /// <summary>
         /// Set the voltage range of DPS.
         /// </summary>
-        /// <param name="N2V_P7V">SupplyRailSelect.N2V_P7V</param>
+        /// <param name="rail">SupplyRailSelect.N2V_P7V</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal void ApplyVoltageRange(SupplyRailSelect N2V_P7V)
+        internal void ApplyVoltageRange(SupplyRailSelect rail)
         {
             try
             {
                 ArrayList respList = new ArrayList();
                 ArrayList parameter = new ArrayList();
-                parameter.Add(N2V_P7V);
+                parameter.Add(rail);
                 FunctionDispatcher.DispatchFunction(Dps.DpsCardContext.HandleList, Dps.DpsCardContext.ChannelNoList, Dps.DpsCardContext.CardCount, SmuCommand.SetVoltageRange, parameter, ref respList, true);
             }
             catch ( ErrorHandler.Models.SITEException ex )

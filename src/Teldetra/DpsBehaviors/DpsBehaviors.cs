@@ -37,33 +37,33 @@ namespace Teldetra.DpsBehaviors
             channelVoltage = new Dictionary<string, double>();
             try
             {
-                Dictionary<int, List<int>> HandleList = null;                                       //카드 핸들 리스트
-                Dictionary<int, List<List<int>>> SelChannelList = null;                             //카드<->슬롯 리스트
+                Dictionary<int, List<int>> handlesByVersion = null;                                 //카드 핸들 리스트
+                Dictionary<int, List<List<int>>> channelsByVersion = null;                          //카드<->슬롯 리스트
                 // Channels are split into groups by hardware version, with one entry per group in
-                // HandleList and in SelChannelList. The loop pairs the two by position, so entry i
-                // of each must describe the same group.
-                HandleReorganizer.GroupByHardwareVersion(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, out HandleList, out SelChannelList);                  //핸들, 채널 리스트 정보 얻기
+                // handlesByVersion and in channelsByVersion. The loop pairs the two by position, so
+                // entry i of each must describe the same group.
+                HandleReorganizer.GroupByHardwareVersion(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, out handlesByVersion, out channelsByVersion);         //핸들, 채널 리스트 정보 얻기
 
                 // One dispatch runs per hardware group, and the results are merged into one
                 // dictionary. For example, groups of 3 and 5 channels give two dispatches and 8
                 // entries. An empty selection runs no dispatch and returns an empty dictionary.
-                for (int i = 0; i < HandleList.Count; i++)                                          //카드 수 만큼 반복
+                for (int i = 0; i < handlesByVersion.Count; i++)                                    //카드 수 만큼 반복
                 {
                     // The meter index is set to this group's key before its dispatch and set back
                     // to -1 once its results are merged, so each group is read under its own
                     // index.
-                    ChannelMeterState.SetCurrentIndex(HandleList.ElementAt(i).Key);                                  //계측기 핸들 지정
+                    ChannelMeterState.SetCurrentIndex(handlesByVersion.ElementAt(i).Key);                            //계측기 핸들 지정
 
-                    ArrayList isError = new ArrayList();                                            //에러 정보
+                    ArrayList arguments = new ArrayList();                                          //인수 정보
                     ArrayList retVal = new ArrayList();                                             //반환 정보
                     // Unlike the single-dispatch methods, the count passed here is this group's
                     // channel count, not ChannelProperties.CardCount.
                     FunctionDispatcher.DispatchFunction(                                                    //함수 호출
-                                                HandleList.ElementAt(i).Value,                      //현재 카드 및 채널번호 리스트
-                                                SelChannelList.ElementAt(i).Value,                  //카드/슬롯 리스트
-                                                HandleList.ElementAt(i).Value.Count,                //채널 수
+                                                handlesByVersion.ElementAt(i).Value,                //현재 카드 및 채널번호 리스트
+                                                channelsByVersion.ElementAt(i).Value,               //카드/슬롯 리스트
+                                                handlesByVersion.ElementAt(i).Value.Count,          //채널 수
                                                 SmuCommand.GetVoltage,                                 //실제 호출 함수
-                                                isError,                                            //에러 정보
+                                                arguments,                                          //인수 정보
                                                 ref retVal,                                         //반환 정보
                                                 true);
 
@@ -102,7 +102,7 @@ namespace Teldetra.DpsBehaviors
             channelGate = new Dictionary<string, int>();
             try
             {
-                ArrayList isError = new ArrayList();                                            //에러 정보
+                ArrayList arguments = new ArrayList();                                          //인수 정보
                 ArrayList retVal = new ArrayList();                                             //반환 정보
                 // A single dispatch covers the whole selection using the card count, with no
                 // hardware-version grouping.
@@ -111,7 +111,7 @@ namespace Teldetra.DpsBehaviors
                                                 ChannelProperties.ChannelNoList,                //채널번호 리스트
                                                 ChannelProperties.CardCount,                    //카드 수
                                                 SmuCommand.GetGate,                                    //실제 호출 함수
-                                                isError,                                            //에러 정보
+                                                arguments,                                          //인수 정보
                                                 ref retVal,                                         //반환 정보
                                                 true);
 
@@ -140,14 +140,14 @@ namespace Teldetra.DpsBehaviors
             channelConnected = new Dictionary<string, int>();
             try
             {
-                ArrayList isError = new ArrayList();                                            //에러 정보
+                ArrayList arguments = new ArrayList();                                          //인수 정보
                 ArrayList retVal = new ArrayList();                                             //반환 정보
                 FunctionDispatcher.DispatchFunction(                                                    //함수 호출
                                                 ChannelProperties.HandleList,                   //핸들 리스트
                                                 ChannelProperties.ChannelNoList,                //채널번호 리스트
                                                 ChannelProperties.CardCount,                    //카드 수
                                                 SmuCommand.GetConnected,                               //실제 호출 함수
-                                                isError,                                            //에러 정보
+                                                arguments,                                          //인수 정보
                                                 ref retVal,                                         //반환 정보
                                                 true);
 
@@ -176,14 +176,14 @@ namespace Teldetra.DpsBehaviors
             channelCurrentRange = new Dictionary<string, int>();
             try
             {
-                ArrayList isError = new ArrayList();                                            //에러 정보
+                ArrayList arguments = new ArrayList();                                          //인수 정보
                 ArrayList retVal = new ArrayList();                                             //반환 정보
                 FunctionDispatcher.DispatchFunction(                                                    //함수 호출
                                                 ChannelProperties.HandleList,                   //핸들 리스트
                                                 ChannelProperties.ChannelNoList,                //채널번호 리스트
                                                 ChannelProperties.CardCount,                    //카드 수
                                                 SmuCommand.GetCurrentRange,                            //실제 호출 함수
-                                                isError,                                            //에러 정보
+                                                arguments,                                          //인수 정보
                                                 ref retVal,                                         //반환 정보
                                                 true);
 
@@ -210,14 +210,14 @@ namespace Teldetra.DpsBehaviors
             channelForceMode = new Dictionary<string, int>();
             try
             {
-                ArrayList isError = new ArrayList();                                            //에러 정보
+                ArrayList arguments = new ArrayList();                                          //인수 정보
                 ArrayList retVal = new ArrayList();                                             //반환 정보
                 FunctionDispatcher.DispatchFunction(                                                    //함수 호출
                                                 ChannelProperties.HandleList,                   //핸들 리스트
                                                 ChannelProperties.ChannelNoList,                //채널번호 리스트
                                                 ChannelProperties.CardCount,                    //카드 수
                                                 SmuCommand.GetForceMode,                               //실제 호출 함수
-                                                isError,                                            //에러 정보
+                                                arguments,                                          //인수 정보
                                                 ref retVal,                                         //반환 정보
                                                 true);
 
@@ -244,14 +244,14 @@ namespace Teldetra.DpsBehaviors
             channelMeterMode = new Dictionary<string, int>();
             try
             {
-                ArrayList isError = new ArrayList();                                            //에러 정보
+                ArrayList arguments = new ArrayList();                                          //인수 정보
                 ArrayList retVal = new ArrayList();                                             //반환 정보
                 FunctionDispatcher.DispatchFunction(                                                    //함수 호출
                                                 ChannelProperties.HandleList,                   //핸들 리스트
                                                 ChannelProperties.ChannelNoList,                //채널번호 리스트
                                                 ChannelProperties.CardCount,                    //카드 수
                                                 SmuCommand.GetMeterMode,                               //실제 호출 함수
-                                                isError,                                            //에러 정보
+                                                arguments,                                          //인수 정보
                                                 ref retVal,                                         //반환 정보
                                                 true);
 
@@ -281,30 +281,30 @@ namespace Teldetra.DpsBehaviors
             channelCurrentClampLow = new Dictionary<string, double>();
             try
             {
-                Dictionary<int, List<int>> HandleList = null;                                       //카드 핸들 리스트
-                Dictionary<int, List<List<int>>> SelChannelList = null;                             //카드<->슬롯 리스트
-                HandleReorganizer.GroupByHardwareVersion(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, out HandleList, out SelChannelList);                  //핸들, 채널 리스트 정보 얻기
+                Dictionary<int, List<int>> handlesByVersion = null;                                 //카드 핸들 리스트
+                Dictionary<int, List<List<int>>> channelsByVersion = null;                          //카드<->슬롯 리스트
+                HandleReorganizer.GroupByHardwareVersion(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, out handlesByVersion, out channelsByVersion);         //핸들, 채널 리스트 정보 얻기
 
                 // Same per-group pattern as GetVoltage: select the group's meter index, dispatch,
                 // merge, then reset to -1.
-                for (int i = 0; i < HandleList.Count; i++)                                          //카드 수 만큼 반복
+                for (int i = 0; i < handlesByVersion.Count; i++)                                    //카드 수 만큼 반복
                 {
-                    KeyValuePair<int, List<int>> KeyPairHandle = HandleList.ElementAt(i);
+                    KeyValuePair<int, List<int>> KeyPairHandle = handlesByVersion.ElementAt(i);
                     ChannelMeterState.SetCurrentIndex(KeyPairHandle.Key);                                  //계측기 핸들 지정
 
-                    ArrayList isErrorHi = new ArrayList();                                          //에러 정보
+                    ArrayList argumentsHi = new ArrayList();                                        //인수 정보
                     ArrayList retValHi = new ArrayList();                                           //반환 정보
-                    KeyPairHandle = HandleList.ElementAt(i);
+                    KeyPairHandle = handlesByVersion.ElementAt(i);
                     List<int> HandleChannelNoList = KeyPairHandle.Value;
-                    KeyValuePair<int, List<List<int>>> KeyPairChannel = SelChannelList.ElementAt(i);
+                    KeyValuePair<int, List<List<int>>> KeyPairChannel = channelsByVersion.ElementAt(i);
                     List<List<int>> SelChannelNoList = KeyPairChannel.Value;
-                    KeyPairHandle = HandleList.ElementAt(i);
+                    KeyPairHandle = handlesByVersion.ElementAt(i);
                     FunctionDispatcher.DispatchFunction(                                                    //함수 호출
                                                 HandleChannelNoList,                      //현재 카드 및 채널번호 리스트
                                                 SelChannelNoList,                  //카드/슬롯 리스트
                                                 KeyPairHandle.Value.Count,                //채널 수
                                                 SmuCommand.GetCurrentClamp,                                 //실제 호출 함수
-                                                isErrorHi,                                      //에러 정보
+                                                argumentsHi,                                    //인수 정보
                                                 ref retValHi,                                   //반환 정보
                                                 true);
                     // A single dispatch returns both limits per channel: retValHi[0] holds the
@@ -342,7 +342,7 @@ namespace Teldetra.DpsBehaviors
         {
             try
             {
-                ArrayList isError = new ArrayList();                                            //에러 정보
+                ArrayList arguments = new ArrayList();                                          //인수 정보
                 ArrayList retVal = new ArrayList();                                             //반환 정보
                 // This sends to every selected channel and returns nothing, so a failure other
                 // than SITEException shows only in the error log.
@@ -351,7 +351,7 @@ namespace Teldetra.DpsBehaviors
                                                 ChannelProperties.ChannelNoList,                //채널번호 리스트
                                                 ChannelProperties.CardCount,                    //카드 수
                                                 SmuCommand.ClearAlarm,                                 //실제 호출 함수
-                                                isError,                                            //에러 정보
+                                                arguments,                                          //인수 정보
                                                 ref retVal,                                         //반환 정보
                                                 true);
             }

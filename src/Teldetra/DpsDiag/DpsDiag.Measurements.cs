@@ -33,58 +33,58 @@ namespace Teldetra.DpsDiag
             channelAllModuleTemperature = null;
             try
             {
-                ArrayList a1Inputs = new ArrayList();
-                ArrayList a1Outputs = new ArrayList();
-                List<List<int>> deviceGpo = null;
-                List<List<int>> deviceDutContact = null;
+                ArrayList inputs = new ArrayList();
+                ArrayList outputs = new ArrayList();
+                List<List<int>> forceModeReadBack = null;
+                List<List<int>> measureModeReadBack = null;
 
-                a1Inputs = new ArrayList();
-                a1Inputs.Add(CommandCode.ForceMode.TSEN);
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, false);
-                // The GPO state returned by SetMode is kept so the same state can be handed back
+                inputs = new ArrayList();
+                inputs.Add(CommandCode.ForceMode.TSEN);
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, false);
+                // The mode field returned by SetMode is kept so the same mode can be handed back
                 // when UserR mode is restored.
-                deviceGpo = (List<List<int>>)a1Outputs[0];
+                forceModeReadBack = (List<List<int>>)outputs[0];
 
-                Dictionary<string, Dictionary<string, double>> dicModuleNameValue_Inside = new Dictionary<string, Dictionary<string, double>>();
-                foreach (TransistorTestSelect loopEnum in Enum.GetValues(typeof(TransistorTestSelect)))
+                Dictionary<string, Dictionary<string, double>> readings = new Dictionary<string, Dictionary<string, double>>();
+                foreach (TransistorTestSelect selection in Enum.GetValues(typeof(TransistorTestSelect)))
                 {
-                    a1Outputs = new ArrayList();
-                    a1Inputs = new ArrayList();
-                    a1Inputs.Add(loopEnum);
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.TSENSESelect, a1Inputs, ref a1Outputs, false);
+                    outputs = new ArrayList();
+                    inputs = new ArrayList();
+                    inputs.Add(selection);
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.TSENSESelect, inputs, ref outputs, false);
                     // Waits 100 after each sensor select before reading the meter, so the reading
                     // follows the newly selected input.
                     Teldetra.Dps.Dps.Wait(100);
-                    a1Inputs = new ArrayList();
-                    a1Outputs = new ArrayList();
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, a1Inputs, ref a1Outputs, false);
+                    inputs = new ArrayList();
+                    outputs = new ArrayList();
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, inputs, ref outputs, false);
 
-                    foreach (var item in (Dictionary<string, double>)a1Outputs[0])
+                    foreach (var item in (Dictionary<string, double>)outputs[0])
                     {
                         // The first reading for a module creates its inner dictionary; later
                         // sensors are added to it. A repeated sensor name for the same module
                         // would throw from Add.
-                        if (dicModuleNameValue_Inside.ContainsKey(item.Key))
-                            dicModuleNameValue_Inside[item.Key].Add(loopEnum.ToString(), item.Value);
+                        if (readings.ContainsKey(item.Key))
+                            readings[item.Key].Add(selection.ToString(), item.Value);
                         else
-                            dicModuleNameValue_Inside.Add(item.Key, new Dictionary<string, double>() { { loopEnum.ToString(), item.Value } });
+                            readings.Add(item.Key, new Dictionary<string, double>() { { selection.ToString(), item.Value } });
                     }
                 }
 
-                // a1Inputs is the list the meter read used, which had no items added, so UserR,
-                // deviceGpo and deviceDutContact land at indexes 0 to 2. deviceDutContact is null
-                // here.
-                a1Inputs.Add(CommandCode.ForceMode.UserR);
-                a1Inputs.Add(deviceGpo);
-                a1Inputs.Add(deviceDutContact);
-                a1Outputs = new ArrayList();
+                // inputs is the list the meter read used, which had no items added, so UserR,
+                // forceModeReadBack and measureModeReadBack land at indexes 0 to 2.
+                // measureModeReadBack is null here.
+                inputs.Add(CommandCode.ForceMode.UserR);
+                inputs.Add(forceModeReadBack);
+                inputs.Add(measureModeReadBack);
+                outputs = new ArrayList();
                 // Only this restoring SetMode passes true as the last argument; every earlier call
                 // passes false.
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, true);
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, true);
                 // The result is assigned only after the mode has been restored, so an exception on
                 // the way leaves the out value null.
-                channelAllModuleTemperature = dicModuleNameValue_Inside;
+                channelAllModuleTemperature = readings;
             }
             catch (SITEException)
             {
@@ -110,32 +110,32 @@ namespace Teldetra.DpsDiag
             dicChannelModuleTemperature = null;
             try
             {
-                ArrayList a1Inputs = new ArrayList();
-                ArrayList a1Outputs = new ArrayList();
-                List<List<int>> deviceGpo = null;
-                List<List<int>> deviceDutContact = null;
+                ArrayList inputs = new ArrayList();
+                ArrayList outputs = new ArrayList();
+                List<List<int>> forceModeReadBack = null;
+                List<List<int>> measureModeReadBack = null;
 
-                a1Inputs = new ArrayList();
-                a1Inputs.Add(CommandCode.ForceMode.TSEN);
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, false);
-                deviceGpo = (List<List<int>>)a1Outputs[0];
+                inputs = new ArrayList();
+                inputs.Add(CommandCode.ForceMode.TSEN);
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, false);
+                forceModeReadBack = (List<List<int>>)outputs[0];
 
                 // Waits 3 after switching to TSEN mode before reading the meter.
                 Teldetra.Dps.Dps.Wait(3);
-                a1Inputs = new ArrayList();
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, a1Inputs, ref a1Outputs, false);
-                Dictionary<string, double> dicModuleNameValue_Inside = (Dictionary<string, double>)a1Outputs[0];
+                inputs = new ArrayList();
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, inputs, ref outputs, false);
+                Dictionary<string, double> readings = (Dictionary<string, double>)outputs[0];
 
                 // Reuses the empty list from the meter read, so the restore arguments start at
                 // index 0.
-                a1Inputs.Add(CommandCode.ForceMode.UserR);
-                a1Inputs.Add(deviceGpo);
-                a1Inputs.Add(deviceDutContact);
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, true);
-                dicChannelModuleTemperature = dicModuleNameValue_Inside;
+                inputs.Add(CommandCode.ForceMode.UserR);
+                inputs.Add(forceModeReadBack);
+                inputs.Add(measureModeReadBack);
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, true);
+                dicChannelModuleTemperature = readings;
             }
             catch (SITEException)
             {
@@ -161,41 +161,41 @@ namespace Teldetra.DpsDiag
             channelDiagAModuleNameValue = null;
             try
             {
-                ArrayList a1Inputs = new ArrayList();
-                a1Inputs.Add(CommandCode.ForceMode.TestMode);
-                ArrayList a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, false);
-                List<List<int>> deviceGpo = (List<List<int>>)a1Outputs[0];
+                ArrayList inputs = new ArrayList();
+                inputs.Add(CommandCode.ForceMode.TestMode);
+                ArrayList outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, false);
+                List<List<int>> forceModeReadBack = (List<List<int>>)outputs[0];
 
-                Dictionary<string, Dictionary<string, double>> dicModuleNameValue_Inside = new Dictionary<string, Dictionary<string, double>>();
-                foreach (BlockSelectLow loopEnum in Enum.GetValues(typeof(BlockSelectLow)))
+                Dictionary<string, Dictionary<string, double>> readings = new Dictionary<string, Dictionary<string, double>>();
+                foreach (BlockSelectLow selection in Enum.GetValues(typeof(BlockSelectLow)))
                 {
-                    a1Outputs = new ArrayList();
-                    a1Inputs = new ArrayList();
-                    a1Inputs.Add(loopEnum);
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.DiagSelect, a1Inputs, ref a1Outputs, false);
+                    outputs = new ArrayList();
+                    inputs = new ArrayList();
+                    inputs.Add(selection);
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.DiagSelect, inputs, ref outputs, false);
                     // Waits 1 between selecting a diagnostic block and reading it.
                     Teldetra.Dps.Dps.Wait(1);
-                    a1Inputs = new ArrayList();
-                    a1Outputs = new ArrayList();
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, a1Inputs, ref a1Outputs, false);
+                    inputs = new ArrayList();
+                    outputs = new ArrayList();
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, inputs, ref outputs, false);
 
-                    foreach (var item in (Dictionary<string, double>)a1Outputs[0])
+                    foreach (var item in (Dictionary<string, double>)outputs[0])
                     {
-                        if (dicModuleNameValue_Inside.ContainsKey(item.Key))
-                            dicModuleNameValue_Inside[item.Key].Add(loopEnum.ToString(), item.Value);
+                        if (readings.ContainsKey(item.Key))
+                            readings[item.Key].Add(selection.ToString(), item.Value);
                         else
-                            dicModuleNameValue_Inside.Add(item.Key, new Dictionary<string, double>() { { loopEnum.ToString(), item.Value } });
+                            readings.Add(item.Key, new Dictionary<string, double>() { { selection.ToString(), item.Value } });
                     }
                 }
 
-                // The restore passes only the mode and the GPO state, without the DUT contact
-                // entry that the temperature methods add.
-                a1Inputs.Add(CommandCode.ForceMode.UserR);
-                a1Inputs.Add(deviceGpo);
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, true);
-                channelDiagAModuleNameValue = dicModuleNameValue_Inside;
+                // The restore passes only the mode and the saved force mode, without the measure
+                // mode entry that the temperature methods add.
+                inputs.Add(CommandCode.ForceMode.UserR);
+                inputs.Add(forceModeReadBack);
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, true);
+                channelDiagAModuleNameValue = readings;
             }
             catch (SITEException)
             {
@@ -220,38 +220,38 @@ namespace Teldetra.DpsDiag
             channelDiagBModuleNameValue = null;
             try
             {
-                ArrayList a1Inputs = new ArrayList();
-                a1Inputs.Add(CommandCode.ForceMode.IVOS);
-                ArrayList a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, false);
-                List<List<int>> deviceGpo = (List<List<int>>)a1Outputs[0];
+                ArrayList inputs = new ArrayList();
+                inputs.Add(CommandCode.ForceMode.IVOS);
+                ArrayList outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, false);
+                List<List<int>> forceModeReadBack = (List<List<int>>)outputs[0];
 
-                Dictionary<string, Dictionary<string, double>> dicModuleNameValue_Inside = new Dictionary<string, Dictionary<string, double>>();
-                foreach (BlockSelectHigh loopEnum in Enum.GetValues(typeof(BlockSelectHigh)))
+                Dictionary<string, Dictionary<string, double>> readings = new Dictionary<string, Dictionary<string, double>>();
+                foreach (BlockSelectHigh selection in Enum.GetValues(typeof(BlockSelectHigh)))
                 {
-                    a1Outputs = new ArrayList();
-                    a1Inputs = new ArrayList();
-                    a1Inputs.Add(loopEnum);
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.DiagSelect, a1Inputs, ref a1Outputs, false);
+                    outputs = new ArrayList();
+                    inputs = new ArrayList();
+                    inputs.Add(selection);
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.DiagSelect, inputs, ref outputs, false);
                     Teldetra.Dps.Dps.Wait(1);
-                    a1Inputs = new ArrayList();
-                    a1Outputs = new ArrayList();
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, a1Inputs, ref a1Outputs, false);
+                    inputs = new ArrayList();
+                    outputs = new ArrayList();
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, inputs, ref outputs, false);
 
-                    foreach (var item in (Dictionary<string, double>)a1Outputs[0])
+                    foreach (var item in (Dictionary<string, double>)outputs[0])
                     {
-                        if (dicModuleNameValue_Inside.ContainsKey(item.Key))
-                            dicModuleNameValue_Inside[item.Key].Add(loopEnum.ToString(), item.Value);
+                        if (readings.ContainsKey(item.Key))
+                            readings[item.Key].Add(selection.ToString(), item.Value);
                         else
-                            dicModuleNameValue_Inside.Add(item.Key, new Dictionary<string, double>() { { loopEnum.ToString(), item.Value } });
+                            readings.Add(item.Key, new Dictionary<string, double>() { { selection.ToString(), item.Value } });
                     }
                 }
 
-                a1Inputs.Add(CommandCode.ForceMode.UserR);
-                a1Inputs.Add(deviceGpo);
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, true);
-                channelDiagBModuleNameValue = dicModuleNameValue_Inside;
+                inputs.Add(CommandCode.ForceMode.UserR);
+                inputs.Add(forceModeReadBack);
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, true);
+                channelDiagBModuleNameValue = readings;
             }
             catch (SITEException)
             {
@@ -277,36 +277,36 @@ namespace Teldetra.DpsDiag
             channelKSenseModuleNameValue = null;
             try
             {
-                ArrayList a1Inputs = new ArrayList();
-                a1Inputs.Add(CommandCode.ForceMode.UnitIDP);
-                ArrayList a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, false);
-                List<List<int>> deviceGpo = (List<List<int>>)a1Outputs[0];
+                ArrayList inputs = new ArrayList();
+                inputs.Add(CommandCode.ForceMode.UnitIDP);
+                ArrayList outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, false);
+                List<List<int>> forceModeReadBack = (List<List<int>>)outputs[0];
 
-                Dictionary<string, Dictionary<string, double>> dicModuleNameValue_Inside = new Dictionary<string, Dictionary<string, double>>();
-                foreach (KSenseChannel loopEnum in Enum.GetValues(typeof(KSenseChannel)))
+                Dictionary<string, Dictionary<string, double>> readings = new Dictionary<string, Dictionary<string, double>>();
+                foreach (KSenseChannel selection in Enum.GetValues(typeof(KSenseChannel)))
                 {
                     // The wait comes before each read, since no select step precedes it.
                     Teldetra.Dps.Dps.Wait(1);
 
-                    a1Inputs = new ArrayList();
-                    a1Outputs = new ArrayList();
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, a1Inputs, ref a1Outputs, false);
+                    inputs = new ArrayList();
+                    outputs = new ArrayList();
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, inputs, ref outputs, false);
 
-                    foreach (var item in (Dictionary<string, double>)a1Outputs[0])
+                    foreach (var item in (Dictionary<string, double>)outputs[0])
                     {
-                        if (dicModuleNameValue_Inside.ContainsKey(item.Key))
-                            dicModuleNameValue_Inside[item.Key].Add(loopEnum.ToString(), item.Value);
+                        if (readings.ContainsKey(item.Key))
+                            readings[item.Key].Add(selection.ToString(), item.Value);
                         else
-                            dicModuleNameValue_Inside.Add(item.Key, new Dictionary<string, double>() { { loopEnum.ToString(), item.Value } });
+                            readings.Add(item.Key, new Dictionary<string, double>() { { selection.ToString(), item.Value } });
                     }
                 }
 
-                a1Inputs.Add(CommandCode.ForceMode.UserR);
-                a1Inputs.Add(deviceGpo);
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, true);
-                channelKSenseModuleNameValue = dicModuleNameValue_Inside;
+                inputs.Add(CommandCode.ForceMode.UserR);
+                inputs.Add(forceModeReadBack);
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, true);
+                channelKSenseModuleNameValue = readings;
             }
             catch (SITEException)
             {
@@ -332,35 +332,35 @@ namespace Teldetra.DpsDiag
             channelDUTGNDSenseModuleNameValue = null;
             try
             {
-                ArrayList a1Inputs = new ArrayList();
-                a1Inputs.Add(CommandCode.ForceMode.IClamp);
-                ArrayList a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, false);
-                List<List<int>> deviceGpo = (List<List<int>>)a1Outputs[0];
+                ArrayList inputs = new ArrayList();
+                inputs.Add(CommandCode.ForceMode.IClamp);
+                ArrayList outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, false);
+                List<List<int>> forceModeReadBack = (List<List<int>>)outputs[0];
 
-                Dictionary<string, Dictionary<string, double>> dicModuleNameValue_Inside = new Dictionary<string, Dictionary<string, double>>();
-                foreach (DutGroundSelect loopEnum in Enum.GetValues(typeof(DutGroundSelect)))
+                Dictionary<string, Dictionary<string, double>> readings = new Dictionary<string, Dictionary<string, double>>();
+                foreach (DutGroundSelect selection in Enum.GetValues(typeof(DutGroundSelect)))
                 {
                     Teldetra.Dps.Dps.Wait(1);
 
-                    a1Inputs = new ArrayList();
-                    a1Outputs = new ArrayList();
-                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, a1Inputs, ref a1Outputs, false);
+                    inputs = new ArrayList();
+                    outputs = new ArrayList();
+                    FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.MeterGetResult, inputs, ref outputs, false);
 
-                    foreach (var item in (Dictionary<string, double>)a1Outputs[0])
+                    foreach (var item in (Dictionary<string, double>)outputs[0])
                     {
-                        if (dicModuleNameValue_Inside.ContainsKey(item.Key))
-                            dicModuleNameValue_Inside[item.Key].Add(loopEnum.ToString(), item.Value);
+                        if (readings.ContainsKey(item.Key))
+                            readings[item.Key].Add(selection.ToString(), item.Value);
                         else
-                            dicModuleNameValue_Inside.Add(item.Key, new Dictionary<string, double>() { { loopEnum.ToString(), item.Value } });
+                            readings.Add(item.Key, new Dictionary<string, double>() { { selection.ToString(), item.Value } });
                     }
                 }
 
-                a1Inputs.Add(CommandCode.ForceMode.UserR);
-                a1Inputs.Add(deviceGpo);
-                a1Outputs = new ArrayList();
-                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, a1Inputs, ref a1Outputs, true);
-                channelDUTGNDSenseModuleNameValue = dicModuleNameValue_Inside;
+                inputs.Add(CommandCode.ForceMode.UserR);
+                inputs.Add(forceModeReadBack);
+                outputs = new ArrayList();
+                FunctionDispatcher.DispatchFunction(ChannelProperties.HandleList, ChannelProperties.ChannelNoList, ChannelProperties.CardCount, SmuCommand.SetMode, inputs, ref outputs, true);
+                channelDUTGNDSenseModuleNameValue = readings;
             }
             catch (SITEException)
             {
