@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using GtPhyDriver = Ins.GtPhy.GT;
+using Ins.GtPhy;
 
 using ErrorHandler.Models;
 using Diagnostics;
@@ -35,7 +35,7 @@ namespace DmaAccess {
                         int[][] blocks = { data };
                         // One driver call per site and channel pair, each with a single site and a
                         // single block.
-                        GtPhyDriver.DMAWrite(handleList, handleCount, addresses, lengths, blocks);
+                        GT.DMAWrite(handleList, handleCount, addresses, lengths, blocks);
                     }
                 }
             } catch (SITEException){
@@ -72,7 +72,7 @@ namespace DmaAccess {
                         // The buffer is prefilled with -1, so any entries the driver does not fill
                         // read back as -1.
                         int[][] buffer = { Enumerable.Repeat(-1, lengths[handleIndex][channelIndex]).ToArray() };
-                        GtPhyDriver.DMARead(handleList, handleCount, addresses, blockLengths, ref buffer);
+                        GT.DMARead(handleList, handleCount, addresses, blockLengths, ref buffer);
                         results[handleIndex][channelIndex] = buffer[0];
                     }
                 }

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using GtPhyDriver = Ins.GtPhy.GT;
+using Ins.GtPhy;
 using ErrorHandler.Models;
 using Diagnostics;
 
@@ -32,7 +32,7 @@ namespace DmaAccess
                     // The buffer is made fresh for each handle so every odata entry is its own
                     // array of length words.
                     data[0] = new int[length];
-                    GtPhyDriver.DMARead(new int[] { ChannelMeterState.GetHandles()[i] }, 1, new long[] { address }, new int[] { length }, ref data);
+                    GT.DMARead(new int[] { ChannelMeterState.GetHandles()[i] }, 1, new long[] { address }, new int[] { length }, ref data);
                     odata[i] = data[0];
                 }
             }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using Utilities;
 using RegisterAccess;
 using Ins.GtPhy;
-using GtPhyDriver = Ins.GtPhy.GT;
-
 namespace DmaTransfer
 {
     /// <summary>
@@ -27,7 +25,7 @@ namespace DmaTransfer
             List<List<uint>> blocks = new List<List<uint>>();
             blocks.Add(data);
 
-            GtPhyDriver.DMAWrite(handles, count, addresses, lengths, blocks);
+            GT.DMAWrite(handles, count, addresses, lengths, blocks);
 
             // An empty path skips both files. Otherwise the host-side buffer is saved first. The
             // block is then read back into a sibling file with "RB" before the extension, for
@@ -58,7 +56,7 @@ namespace DmaTransfer
             List<List<uint>> blocks = new List<List<uint>>();
             blocks.Add(data);
 
-            GtPhyDriver.DMARead(handles, count, addresses, lengths, ref blocks);
+            GT.DMARead(handles, count, addresses, lengths, ref blocks);
 
             // Takes the driver's list, since the driver receives the container by ref and may
             // return a different inner list.

@@ -12,7 +12,7 @@ using ErrorHandler.Models;
 using HardwareAccess;
 using Ins.Models;
 using SubRegisterAccess;
-using GtPhyDriver = Ins.GtPhy.GT;
+using Ins.GtPhy;
 
 namespace DpsCardInitialization
 {
@@ -88,7 +88,7 @@ namespace DpsCardInitialization
                 // The driver fills both arrays and the found count. Each array has MaxSlots (32)
                 // entries, so the count must not exceed 32 or the loop in BuildCardCollection
                 // would index past the end.
-                GtPhyDriver.Initial(driverType, ref baseAddrList, ref handleList, ref ulRealFoundSlots);
+                GT.Initial(driverType, ref baseAddrList, ref handleList, ref ulRealFoundSlots);
                 if (ulRealFoundSlots > 0)
                 {
                     string dpsCardName;

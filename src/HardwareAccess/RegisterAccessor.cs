@@ -4,7 +4,7 @@ using System.Linq;
 
 using ErrorHandler.Models;
 using Diagnostics;
-using GtPhyDriver = Ins.GtPhy.GT;
+using Ins.GtPhy;
 
 
 namespace HardwareAccess
@@ -27,7 +27,7 @@ namespace HardwareAccess
                 // value.
                 List<uint> values = new List<uint>() { 0 };
                 List<List<uint>> results = new List<List<uint>>() { values };
-                GtPhyDriver.RegisterRead(handles, 1, addresses, counts, ref results);
+                GT.RegisterRead(handles, 1, addresses, counts, ref results);
                 // The unsigned register value is cast to int, so values of 0x80000000 and above
                 // come back negative.
                 value = (int)results[0][0];
@@ -56,7 +56,7 @@ namespace HardwareAccess
 
                 // The handle count matches the one-element arrays, so exactly one register on one
                 // handle is written.
-                GtPhyDriver.RegisterWrite(handles, (uint)handles.Count(), addresses, counts, data);
+                GT.RegisterWrite(handles, (uint)handles.Count(), addresses, counts, data);
             }
             catch (SITEException)
             {
@@ -86,7 +86,7 @@ namespace HardwareAccess
                     // written as 0xFFFFFFFF.
                     List<uint> values = new List<uint>() { (uint)value };
                     List<List<uint>> data = new List<List<uint>>() { values };
-                    GtPhyDriver.RegisterWrite(handleList, 1, addresses, counts, data);
+                    GT.RegisterWrite(handleList, 1, addresses, counts, data);
                 }
             }
             catch (SITEException)

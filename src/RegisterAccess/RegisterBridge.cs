@@ -1,6 +1,5 @@
 using ErrorHandler.Models;
 using Ins.GtPhy;
-using GtPhyDriver = Ins.GtPhy.GT;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +17,7 @@ namespace RegisterAccess
 			registerData = -1;
 			try
 			{
-				// GtPhyDriver takes parallel arrays: card handles, addresses and word counts per
+				// GT takes parallel arrays: card handles, addresses and word counts per
 				// card; here one card, one address, one word.
 				uint[] handles = new uint[]
 				{
@@ -38,7 +37,7 @@ namespace RegisterAccess
 				words.Add(0u);
 				List<List<uint>> data = new List<List<uint>>();
 				data.Add(words);
-				GtPhyDriver.RegisterRead(handles, (uint)handles.Length, addresses, wordCounts, ref data);
+				GT.RegisterRead(handles, (uint)handles.Length, addresses, wordCounts, ref data);
 				// The unsigned word is cast back to int, so values with the top bit set come out
 				// negative.
 				registerData = (int)data[0][0];
@@ -75,7 +74,7 @@ namespace RegisterAccess
 				words.Add((uint)registerData);
 				List<List<uint>> data = new List<List<uint>>();
 				data.Add(words);
-				GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, addresses, wordCounts, data);
+				GT.RegisterWrite(handles, (uint)handles.Length, addresses, wordCounts, data);
 			}
 			catch (SITEException)
 			{
@@ -131,7 +130,7 @@ namespace RegisterAccess
 					words.Add((uint)command);
 					List<List<uint>> data = new List<List<uint>>();
 					data.Add(words);
-					GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, addresses, wordCounts, data);
+					GT.RegisterWrite(handles, (uint)handles.Length, addresses, wordCounts, data);
 				}
 			}
 			catch (SITEException)
@@ -173,7 +172,7 @@ namespace RegisterAccess
 			List<uint> words = Enumerable.Repeat(uint.MaxValue, (int)intSizeList[0]).ToList();
 			memoryData = new List<List<uint>>();
 			memoryData.Add(words);
-			GtPhyDriver.DMARead(handle, offset, memAddressList, intSizeList, ref memoryData);
+			GT.DMARead(handle, offset, memAddressList, intSizeList, ref memoryData);
 			// The read block is saved to the file that ruId names; an empty ruId saves nothing.
 			if (ruId != "")
 			{

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Ins.Models;
 using Ins.GtPhy;
-using GtPhyDriver = Ins.GtPhy.GT;
 using ChannelMeter;
 using Utilities;
 using Diagnostics;
@@ -49,7 +48,7 @@ namespace RegisterBitAccess
                             List<List<UInt32>> readBack = new List<List<UInt32>>();
                             words.Add(0);
                             readBack.Add(words);
-                            GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref readBack);
+                            GT.RegisterRead(handles, 1, addresses, wordCounts, ref readBack);
                             originalValue = (int)readBack[0][0];
                         }
                         // Read-modify-write: each selected channel number is a bit index in the
@@ -85,7 +84,7 @@ namespace RegisterBitAccess
                     writeList.Add(writeValue);
                     // One write per group after all bits are merged, so the register never shows a
                     // half-updated channel set.
-                    GtPhyDriver.RegisterWrite(handles, 1, addresses, wordCounts, writeList);
+                    GT.RegisterWrite(handles, 1, addresses, wordCounts, writeList);
                 }
                 return 0;
             }
@@ -159,7 +158,7 @@ namespace RegisterBitAccess
                             List<List<UInt32>> data = new List<List<UInt32>>();
                             words.Add(0);
                             data.Add(words);
-                            GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref data);
+                            GT.RegisterRead(handles, 1, addresses, wordCounts, ref data);
                             int value = (int)data[0][0];
                             if (regAddress == 768)
                             {
@@ -181,7 +180,7 @@ namespace RegisterBitAccess
                         data.Add(words);
                         // Parallel mode reads the register once per group and splits it into one
                         // 0/1 entry per selected channel bit.
-                        GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref data);
+                        GT.RegisterRead(handles, 1, addresses, wordCounts, ref data);
                         int registerValue = (int)data[0][0];
 
                         for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count(); ++i)
@@ -222,7 +221,7 @@ namespace RegisterBitAccess
                     List<List<UInt32>> data = new List<List<UInt32>>();
                     words.Add(0);
                     data.Add(words);
-                    GtPhyDriver.RegisterRead(handles, 1, addresses, wordCounts, ref data);
+                    GT.RegisterRead(handles, 1, addresses, wordCounts, ref data);
 
                     // One whole 32-bit word per group, stored in group order; the uint is cast to
                     // int, so a word with bit 31 set comes back negative.
@@ -270,7 +269,7 @@ namespace RegisterBitAccess
                         {
                             addresses = new int[1] { regAddress + (ChannelMeterState.GetMeterValues()[selcnt][i] * 4) };
                             writeData[0] = new int[] { data };
-                            GtPhyDriver.RegisterWrite(handles, handleCount, addresses, wordCounts, writeData);
+                            GT.RegisterWrite(handles, handleCount, addresses, wordCounts, writeData);
                         }
                     }
                     else
@@ -282,7 +281,7 @@ namespace RegisterBitAccess
                         if (hasReset)
                         {
                             readData[0] = new int[1];
-                            GtPhyDriver.RegisterRead(handles, handleCount, addresses, wordCounts, ref readData);
+                            GT.RegisterRead(handles, handleCount, addresses, wordCounts, ref readData);
                             registerValue = readData[0][0];
                         }
                         for (int i = 0; i < ChannelMeterState.GetMeterValues()[selcnt].Count; ++i)
@@ -297,7 +296,7 @@ namespace RegisterBitAccess
                             writeData[0] = new int[] { registerValue };
                             // The register is written once per channel, so bits build up one
                             // channel at a time.
-                            GtPhyDriver.RegisterWrite(handles, handleCount, addresses, wordCounts, writeData);
+                            GT.RegisterWrite(handles, handleCount, addresses, wordCounts, writeData);
                         }//for
                     }
                 }//for

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using GtPhyDriver = Ins.GtPhy.GT;
+using Ins.GtPhy;
 using ErrorHandler.Models;
 using Diagnostics;
 
@@ -38,7 +38,7 @@ namespace RegisterBitAccess
                             // Per-lane mode reads one register per lane: the registers sit 4 bytes
                             // apart, so lane 3 of register 0x100 is read at 0x10C.
                             offset = new int[] { register + j * 4 };
-                            GtPhyDriver.RegisterRead(handles, handleCount, offset, length, ref rxdata);
+                            GT.RegisterRead(handles, handleCount, offset, length, ref rxdata);
                             ldata[i].Add(rxdata[0][0]);
                         }
                     }
@@ -46,7 +46,7 @@ namespace RegisterBitAccess
                     {
                         // Toggle mode reads the shared register once and returns bit j for each
                         // lane j, each as 0 or 1.
-                        GtPhyDriver.RegisterRead(handles, handleCount, offset, length, ref rxdata);
+                        GT.RegisterRead(handles, handleCount, offset, length, ref rxdata);
                         foreach (int j in lanelist[i])
                         { ldata[i].Add((rxdata[0][0] >> j) & 1); }
                     }
@@ -81,7 +81,7 @@ namespace RegisterBitAccess
                             // register + lane * 4.
                             offset = new int[] { register + j * 4 };
                             writedata[0] = new int[] { data };
-                            GtPhyDriver.RegisterWrite(handles, handleCount, offset, length, writedata);
+                            GT.RegisterWrite(handles, handleCount, offset, length, writedata);
                         }
                     }
                     else
@@ -90,7 +90,7 @@ namespace RegisterBitAccess
                         readdata[0] = new int[1];
                         // Toggle mode is a read-modify-write of one shared register so that bits
                         // of lanes not listed keep their values.
-                        GtPhyDriver.RegisterRead(handles, handleCount, offset, length, ref readdata);
+                        GT.RegisterRead(handles, handleCount, offset, length, ref readdata);
                         readdata0 = readdata[0][0];
                         foreach (int j in lanelist[i])
                         {
@@ -103,7 +103,7 @@ namespace RegisterBitAccess
                         }
                         writedata[0] = new int[] { readdata0 };
                         // One write per handle, after all lane bits are changed.
-                        GtPhyDriver.RegisterWrite(handles, handleCount, offset, length, writedata);
+                        GT.RegisterWrite(handles, handleCount, offset, length, writedata);
                     }
                 }
             }

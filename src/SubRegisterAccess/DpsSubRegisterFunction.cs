@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Ins.GtPhy;
-using GtPhyDriver = Ins.GtPhy.GT;
 using Ins.Resources;
 using RegisterAddressing;
 using TargetDefinitions;
@@ -48,7 +47,7 @@ namespace SubRegisterAccess
             List<List<uint>> sendData = new List<List<uint>> { new List<uint> { (uint)command } };
 
             //Send to the board
-            GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, commandAddresses, wordCounts, sendData);
+            GT.RegisterWrite(handles, (uint)handles.Length, commandAddresses, wordCounts, sendData);
 
             //Dps8 : AD5560 read data register address.
             uint[] resultAddresses = { 0x34 };
@@ -62,7 +61,7 @@ namespace SubRegisterAccess
             //Only when data exists for receiving
             if (isFifoReady)
             {
-                GtPhyDriver.RegisterRead(handles, (uint)handles.Length, resultAddresses, wordCounts, ref readData);
+                GT.RegisterRead(handles, (uint)handles.Length, resultAddresses, wordCounts, ref readData);
                 // Only the low 16 bits are kept, so a raw word of 0x0001ABCD yields 0xABCD
                 // (43981).
                 readBytes = (int)readData[0][0] & 0xFFFF;
@@ -76,7 +75,7 @@ namespace SubRegisterAccess
                 {
                     // Resends the same read command up to 4 times, with a wait argument of 1
                     // instead of 10, and stops at the first attempt whose FIFO reports ready.
-                    GtPhyDriver.RegisterWrite(handles, (uint)handles.Length, commandAddresses, wordCounts, sendData);
+                    GT.RegisterWrite(handles, (uint)handles.Length, commandAddresses, wordCounts, sendData);
                     isFifoReady = FifoWaiter.WaitReadFifoReady(handle, BoardDevice.AD5560, 1);
                     if (isFifoReady == true)
                     {
@@ -87,7 +86,7 @@ namespace SubRegisterAccess
                 //Dps8 : if it is no longer empty
                 if (isFifoReady == true)
                 {
-                    GtPhyDriver.RegisterRead(handles, (uint)handles.Length, resultAddresses, wordCounts, ref readData);
+                    GT.RegisterRead(handles, (uint)handles.Length, resultAddresses, wordCounts, ref readData);
                     readBytes = (int)readData[0][0] & 0xFFFF;
                 }
                 else
@@ -131,7 +130,7 @@ namespace SubRegisterAccess
                 List<List<uint>> sendData = new List<List<uint>> { new List<uint> { (uint)command } };
 
                 //Send to the board
-                GtPhyDriver.RegisterWrite(handles, 1, commandAddresses, wordCounts, sendData);
+                GT.RegisterWrite(handles, 1, commandAddresses, wordCounts, sendData);
         }
     }
 }

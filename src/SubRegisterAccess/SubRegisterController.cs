@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using GtPhyDriver = Ins.GtPhy.GT;
+using Ins.GtPhy;
 using ErrorHandler.Models;
 using TargetDefinitions;
 using Device.Peripherals;
@@ -68,7 +68,7 @@ namespace SubRegisterAccess
                         List<List<uint>> writedata = new List<List<uint>>();
                         list.Add((uint)subdata);
                         writedata.Add(list);
-                        GtPhyDriver.RegisterWrite(hindexlist, 1, offset.ToArray(), length, writedata);
+                        GT.RegisterWrite(hindexlist, 1, offset.ToArray(), length, writedata);
 
 
                     }
@@ -154,7 +154,7 @@ namespace SubRegisterAccess
                 else
                 { ErrorLog.ReportStringPair("Dps8.DpsBrdSubRegister.ReadSubRegister", String.Format(ErrorMessages.EnumFunctionNotSupport(), regType)); }
                 uint[] length = new uint[1] { 1 };
-                GtPhyDriver.RegisterWrite(hindexlist, (uint)hindexlist.Length, offset.ToArray(), length, writedata);
+                GT.RegisterWrite(hindexlist, (uint)hindexlist.Length, offset.ToArray(), length, writedata);
                 // A time-out is logged but the result register is still read.
                 if (!FifoWaiter.WaitReadFifoReady(hindex, regType, 1000))
                 {
@@ -172,7 +172,7 @@ namespace SubRegisterAccess
                 { offset.Add(0x744u); }
                 else if (regType == BoardDevice.MAXSwitch)
                 { offset.Add(0x424u); }
-                GtPhyDriver.RegisterRead(hindexlist, (uint)hindexlist.Length, offset.ToArray(), length, ref writedata);
+                GT.RegisterRead(hindexlist, (uint)hindexlist.Length, offset.ToArray(), length, ref writedata);
                 // Only the low 16 bits are kept, matching the 0x0..0xFFFF data range.
                 data = (int)writedata[0][0] & 0xFFFF;
                 return 0;

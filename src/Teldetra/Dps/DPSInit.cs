@@ -4,7 +4,6 @@ using Teldetra.Constants;
 using Teldetra.Dps;
 using Ins.ChannelParse.ParameterCheck;
 using Ins.GtPhy;
-using GtPhyDriver = Ins.GtPhy.GT;
 using System.Runtime.CompilerServices;
 using ErrorHandler.Models;
 using Diagnostics;
@@ -100,7 +99,7 @@ namespace Teldetra.Dps
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Close()
         {
-            GtPhyDriver.Close();
+            GT.Close();
         }
 
         /// <summary>
