@@ -8,9 +8,9 @@ namespace CurrentClampReporting
     internal class CurrentClampReporter  
     {
         /// <summary>
-        /// Checks the clamp pair against each channel's current range. The values in currentRangeByChannel
-        /// are used as keys into the calibration range table, and the method reports range lookups
-        /// and clamp limits that fall outside the range.
+        /// Checks the clamp pair against each channel's current range. The values in
+        /// currentRangeByChannel are used as keys into the calibration range table, and the method
+        /// reports range lookups and clamp limits that fall outside the range.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ReportCurrentClamp(
