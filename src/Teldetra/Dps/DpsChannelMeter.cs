@@ -33,14 +33,14 @@ namespace Teldetra.Dps
             {
                 // The results dictionary travels to the dispatcher as the first element of this
                 // list; the dispatcher may fill it or replace it.
-                ArrayList temp = new ArrayList();
-                temp.Add(results);
-                ArrayList respList = new ArrayList();
-                FunctionDispatcher.DispatchFunction(Dps.DpsCardContext.HandleList, Dps.DpsCardContext.ChannelNoList, Dps.DpsCardContext.CardCount, SmuCommand.MeterGetTemperatureByGPO, respList, ref temp, true);
+                ArrayList readings = new ArrayList();
+                readings.Add(results);
+                ArrayList arguments = new ArrayList();
+                FunctionDispatcher.DispatchFunction(Dps.DpsCardContext.HandleList, Dps.DpsCardContext.ChannelNoList, Dps.DpsCardContext.CardCount, SmuCommand.MeterGetTemperatureByGPO, arguments, ref readings, true);
 
                 // Read back from the list because the dispatcher takes the list by ref and may
                 // have swapped the element.
-                results = (Dictionary<string, double>)temp[0];
+                results = (Dictionary<string, double>)readings[0];
             }
             catch (ErrorHandler.Models.SITEException ex)
             {

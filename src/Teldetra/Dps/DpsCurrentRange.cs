@@ -30,7 +30,7 @@ namespace Teldetra.Dps
         {
             // The signed value is kept only for the error message, so that it reports what the
             // caller passed in.
-            var temp = current;
+            var requestedCurrent = current;
             // Only the magnitude matters, so -0.3 A and 0.3 A both select the 500mA range.
             current = Math.Abs(current);
 
@@ -68,7 +68,7 @@ namespace Teldetra.Dps
             else
             {
                 // Reached when the magnitude is above 1 A, or when the input is NaN.
-                ErrorLog.RaiseTwoStrings("Dps8.SetCurrentRange", string.Format(ErrorMessages.OutOfRange(), temp, "", "CurrentRange", -1d, "A", 1d, "A"));
+                ErrorLog.RaiseTwoStrings("Dps8.SetCurrentRange", string.Format(ErrorMessages.OutOfRange(), requestedCurrent, "", "CurrentRange", -1d, "A", 1d, "A"));
             }
         }
 

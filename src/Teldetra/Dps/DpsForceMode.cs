@@ -48,20 +48,20 @@ namespace Teldetra.Dps
         /// <summary>
         /// Set the mode of the DPS channels.
         /// </summary>
-        /// <param name="n">ForceMode.HighImpedance/FVMI/FVMV</param>
+        /// <param name="mode">ForceMode.HighImpedance/FVMI/FVMV</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal void ApplyForceMode(ForceMode n)
+        internal void ApplyForceMode(ForceMode mode)
         {
             try
             {
                 ArrayList respList = new ArrayList();
                 ArrayList parameter = new ArrayList();
-                parameter.Add(n);
+                parameter.Add(mode);
 
                 // Before switching to high impedance, the current connection state is read so it
                 // can be reported. The final flag is false for this query, unlike the set
                 // commands.
-                if (n == ForceMode.HighImpedance)
+                if (mode == ForceMode.HighImpedance)
                 {
                     FunctionDispatcher.DispatchFunction(Dps.DpsCardContext.HandleList, Dps.DpsCardContext.ChannelNoList, Dps.DpsCardContext.CardCount, SmuCommand.GetConnected, parameter, ref respList, false);
                     // The first response element is expected to map channel names to connection

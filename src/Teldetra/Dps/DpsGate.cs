@@ -37,15 +37,15 @@ namespace Teldetra.Dps
         /// <summary>
         /// Set the Gate state.
         /// </summary>
-        /// <param name="n">GateState.ON/OFF</param>
+        /// <param name="state">GateState.ON/OFF</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal void ApplyGateState(GateState n)
+        internal void ApplyGateState(GateState state)
         {
             try
             {
                 ArrayList respList = new ArrayList();
                 ArrayList parameter = new ArrayList();
-                parameter.Add(n);
+                parameter.Add(state);
                 // Sent to all cards in the shared card context. Exceptions other than site errors
                 // are logged and swallowed, so the caller cannot tell whether the gate changed.
                 FunctionDispatcher.DispatchFunction(Dps.DpsCardContext.HandleList, Dps.DpsCardContext.ChannelNoList, Dps.DpsCardContext.CardCount, SmuCommand.SetGate, parameter, ref respList, true);
